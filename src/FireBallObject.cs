@@ -1,0 +1,37 @@
+using UnityEngine;
+using Valve.VR.InteractionSystem;
+
+/// <summary>
+/// Spell item. It attaches to the socket of a hand tagged SpellSlot or Hand, spawns a fireball at
+/// its own pose on use, and returns to beltSocket when released.
+/// </summary>
+public class FireBallObject : Moveable
+{
+    public GameObject fireBall;
+    public HandSocket beltSocket;
+
+    public override void StartInteraction(Hand hand)
+    {
+        if(hand.transform.CompareTag("SpellSlot") || hand.transform.CompareTag("Hand"))
+        {
+            AttachNewSocket(hand.GetSocket());
+        }    
+    }
+
+    public override void Interaction(Hand hand)
+    {
+        Vector3 pos = transform.position;
+        GameObject Bullet_Handler = Instantiate(fireBall, pos, transform.rotation);
+        // The name matters because BadGuyCol recognises fireball hits by the name "FireBall".
+        Bullet_Handler.name = "FireBall";
+        Bullet_Handler.SetActive(true);
+
+    }
+    public override void EndInteraction(Hand hand)
+    {
+        ReleaseOldSocket();
+        AttachNewSocket(beltSocket);
+    }
+
+  
+}
