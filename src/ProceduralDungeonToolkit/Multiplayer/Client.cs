@@ -356,7 +356,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
 
 		public void QuerySeed ()
 		{
-				tcpSendQueue.Enqueue (PacketManager.BuildCMDPacket (hostID, "/getseed"));
+				tcpSendQueue.Enqueue (PacketManager.BuildCMDPacket (connectionID, "/getseed"));
 		}
 
 		private void OnIObjectStateReceived (int oid, InteractiveObjectState state)

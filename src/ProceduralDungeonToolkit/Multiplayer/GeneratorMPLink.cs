@@ -359,7 +359,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
 						server.iobjectStates[netobj.GetNetworkID()] = netobj.GetNetworkState();
 						server.SyncIObjectState(netobj.GetNetworkID());
 				} else {
-						client.tcpSendQueue.Enqueue(PacketManager.GetIObjectStatePacket(client.hostID, netobj.GetNetworkID(), netobj.GetNetworkState()));
+						client.tcpSendQueue.Enqueue(PacketManager.GetIObjectStatePacket(client.connectionID, netobj.GetNetworkID(), netobj.GetNetworkState()));
 				}
 		}
 	}

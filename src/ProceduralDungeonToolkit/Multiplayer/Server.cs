@@ -730,7 +730,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
             {
                 if (connectedClients[i].slotFilled == false)
                 {
-                    return;
+                    continue;
                 }
                 player = connectedClients[i];
 
