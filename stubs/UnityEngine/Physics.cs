@@ -144,6 +144,11 @@ namespace UnityEngine
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask) => null;
         public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents, Quaternion orientation, int layerMask) => null;
         public static Collider[] OverlapCapsule(Vector3 point0, Vector3 point1, float radius, int layerMask) => null;
+
+        // The stand-in's own: the player loop calls this once per fixed step, after FixedUpdate.
+        internal static void Simulate(float deltaTime)
+        {
+        }
     }
 
 }
