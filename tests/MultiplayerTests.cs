@@ -1,0 +1,120 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.NetworkInformation;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using ProceduralDungeonToolkit.Multiplayer;
+using Xunit;
+
+namespace Tests
+{
+    // Host and clients on 127.0.0.1, each test on a port of its own. The network threads write the
+    // clients' net vars themselves, so the tests wait on those.
+    public class MultiplayerTests
+    {
+        static int FreePort()
+        {
+            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
+        static void WaitFor(Func<bool> done)
+        {
+            DateTime end = DateTime.UtcNow.AddSeconds(10);
+            while (!done() && DateTime.UtcNow < end)
+            {
+                Thread.Sleep(10);
+            }
+            Assert.True(done());
+        }
+
+        static Server Host(int port)
+        {
+            Server server = new Server();
+            server.SERVER_PORT = port;
+            server.PureServerInit();
+            // The listener starts on its own thread.
+            WaitFor(() => IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpListeners().Any(e => e.Port == port));
+            return server;
+        }
+
+        static Client Join(int port, int slot)
+        {
+            Client client = new Client();
+            client.ConnectToServer("127.0.0.1", port);
+            WaitFor(() => client.connectionID == slot);
+            return client;
+        }
+
+        // Client.StopClient and Server.Stop close sockets under the threads blocked on them and
+        // abort them; Unity's runtime only logs what that raises, a plain Mono process ends. So
+        // the tests end the loops as those threads check them: running off, then the client's
+        // /disconnect, on which the server closes the connection and both receive loops return.
+        static void Off(object side)
+        {
+            side.GetType().GetField("running", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(side, false);
+        }
+
+        static void Leave(Client client)
+        {
+            Off(client);
+            client.PureSend(PacketManager.BuildCMDPacket(client.connectionID, "/disconnect").rawdata);
+            client.tcpInThread.Join();
+            client.outThread.Join();
+        }
+
+        static void Stop(Server server)
+        {
+            Off(server);
+            server.udpOutThread.Join();
+            server.tcpOutThread.Join();
+            server.connectionListenerThread.IsBackground = true;
+        }
+
+        [Fact]
+        public void ClientGetsTheSeedItAsksFor()
+        {
+            int port = FreePort();
+            Server server = Host(port);
+            Client client = Join(port, 1);
+            try
+            {
+                server.SetSeed(4242);
+                client.QuerySeed();
+                WaitFor(() => client.netvars.NVAR_INT[NetVar.INT_GAMESEED] == 4242);
+            }
+            finally
+            {
+                Leave(client);
+                Stop(server);
+            }
+        }
+
+        [Fact]
+        public void PlayerListStillReachesSlot2AfterSlot1Leaves()
+        {
+            int port = FreePort();
+            Server server = Host(port);
+            Client first = Join(port, 1);
+            Client second = Join(port, 2);
+            try
+            {
+                Leave(first);
+                Assert.False(server.connectedClients[1].slotFilled);
+
+                second.tcpSendQueue.Enqueue(PacketManager.BuildCMDPacket(second.connectionID, "/setname Bea"));
+                WaitFor(() => second.netvars.NVAR_STRING[NetVar.STRING_SLOT3NAME] == "Bea");
+            }
+            finally
+            {
+                Leave(second);
+                Stop(server);
+            }
+        }
+    }
+}
