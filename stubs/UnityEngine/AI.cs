@@ -3,46 +3,135 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 
+namespace UnityEngine
+{
+    // The navmesh updates here finish at once, so the operation is done when it is returned.
+    public class AsyncOperation
+    {
+        public bool isDone => true;
+    }
+}
+
 namespace UnityEngine.AI
 {
+    // Walks its object in a straight line toward the destination at speed each frame, and stops
+    // stoppingDistance short of it; there is no path finding.
     public sealed class NavMeshAgent : Behaviour
     {
-        public bool Warp(Vector3 newPosition) => false;
-        public bool autoRepath
+        private bool hasDestination;
+        private Vector3 m_Destination;
+
+        public float speed { get; set; } = 3.5f;
+        public float stoppingDistance { get; set; }
+        public bool autoRepath { get; set; } = true;
+        public int avoidancePriority { get; set; } = 50;
+
+        public Vector3 destination
         {
-            get => false;
-            set
-            {
-            }
+            get => hasDestination ? m_Destination : transform.position;
+            set => SetDestination(value);
         }
 
-        public int avoidancePriority
+        public bool SetDestination(Vector3 target)
         {
-            get => 0;
-            set
-            {
-            }
+            m_Destination = target;
+            hasDestination = true;
+            return true;
+        }
+
+        // Moves the agent there at once and drops the destination it had.
+        public bool Warp(Vector3 newPosition)
+        {
+            transform.position = newPosition;
+            hasDestination = false;
+            return true;
+        }
+
+        private void Update()
+        {
+            if (!hasDestination)
+                return;
+            Vector3 p = transform.position;
+            float dx = m_Destination.x - p.x, dy = m_Destination.y - p.y, dz = m_Destination.z - p.z;
+            float distance = (float)Math.Sqrt(dx * dx + dy * dy + dz * dz);
+            float step = Math.Min(speed * Time.deltaTime, distance - stoppingDistance);
+            if (step <= 0)
+                return;
+            float k = step / distance;
+            transform.position = new Vector3(p.x + dx * k, p.y + dy * k, p.z + dz * k);
         }
     }
 
     public struct NavMeshHit
     {
-        public Vector3 position
-        {
-            get => default;
-            set
-            {
-            }
-        }
+        public Vector3 position { get; set; }
     }
 
     public static class NavMesh
     {
         public const int AllAreas = -1;
+
+        // The navmesh is taken to cover every point: the nearest point on it is the point itself.
         public static bool SamplePosition(Vector3 sourcePosition, out NavMeshHit hit, float maxDistance, int areaMask)
         {
-            hit = default;
-            return false;
+            hit = new NavMeshHit { position = sourcePosition };
+            return true;
+        }
+
+        public static NavMeshDataInstance AddNavMeshData(NavMeshData navMeshData)
+        {
+            navMeshData.added = true;
+            return new NavMeshDataInstance(navMeshData);
+        }
+
+        public static NavMeshBuildSettings GetSettingsByID(int agentTypeID) => new NavMeshBuildSettings { agentTypeID = agentTypeID };
+    }
+
+    public struct NavMeshBuildSettings
+    {
+        public int agentTypeID { get; set; }
+    }
+
+    // Keeps what its last update was given: the bounds and how many sources.
+    public sealed class NavMeshData : Object
+    {
+        internal bool added;
+
+        public Bounds sourceBounds { get; internal set; }
+        public int sourceCount { get; internal set; }
+    }
+
+    public struct NavMeshDataInstance
+    {
+        private readonly NavMeshData data;
+
+        internal NavMeshDataInstance(NavMeshData data)
+        {
+            this.data = data;
+        }
+
+        public bool valid => data != null && data.added;
+
+        public void Remove()
+        {
+            if (data != null)
+                data.added = false;
+        }
+    }
+
+    public static class NavMeshBuilder
+    {
+        public static bool UpdateNavMeshData(NavMeshData data, NavMeshBuildSettings buildSettings, List<NavMeshBuildSource> sources, Bounds localBounds)
+        {
+            data.sourceBounds = localBounds;
+            data.sourceCount = sources.Count;
+            return true;
+        }
+
+        public static AsyncOperation UpdateNavMeshDataAsync(NavMeshData data, NavMeshBuildSettings buildSettings, List<NavMeshBuildSource> sources, Bounds localBounds)
+        {
+            UpdateNavMeshData(data, buildSettings, sources, localBounds);
+            return new AsyncOperation();
         }
     }
 
@@ -54,36 +143,9 @@ namespace UnityEngine.AI
 
     public struct NavMeshBuildSource
     {
-        public Matrix4x4 transform
-        {
-            get => default;
-            set
-            {
-            }
-        }
-
-        public NavMeshBuildSourceShape shape
-        {
-            get => default;
-            set
-            {
-            }
-        }
-
-        public int area
-        {
-            get => 0;
-            set
-            {
-            }
-        }
-
-        public Object sourceObject
-        {
-            get => null;
-            set
-            {
-            }
-        }
+        public Matrix4x4 transform { get; set; }
+        public NavMeshBuildSourceShape shape { get; set; }
+        public int area { get; set; }
+        public Object sourceObject { get; set; }
     }
 }

@@ -5,23 +5,18 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    // ---------------- rendering / audio / animation / particles / lights ----------------
+    // ---------------- rendering ----------------
     public class Renderer : Component
     {
-        public bool enabled
-        {
-            get => false;
-            set
-            {
-            }
-        }
+        private Material m_Material;
 
+        public bool enabled { get; set; } = true;
+
+        // Never null: a renderer with none assigned gets a material of its own on first read.
         public Material material
         {
-            get => null;
-            set
-            {
-            }
+            get => m_Material ?? (m_Material = new Material());
+            set => m_Material = value;
         }
     }
 
@@ -31,28 +26,36 @@ namespace UnityEngine
 
     public class LineRenderer : Renderer
     {
+        private Vector3[] m_Positions = new Vector3[0];
+
+        public int positionCount => m_Positions.Length;
+        public float startWidth { get; private set; } = 1f;
+        public float endWidth { get; private set; } = 1f;
+
         public void SetPositions(Vector3[] positions)
         {
+            m_Positions = (Vector3[])positions.Clone();
         }
 
+        // An index outside the current positions is ignored, as the engine only reports it.
         public void SetPosition(int index, Vector3 position)
         {
+            if (index >= 0 && index < m_Positions.Length)
+                m_Positions[index] = position;
         }
+
+        public Vector3 GetPosition(int index) => m_Positions[index];
 
         public void SetWidth(float start, float end)
         {
+            startWidth = start;
+            endWidth = end;
         }
     }
 
     public sealed class MeshFilter : Component
     {
-        public Mesh sharedMesh
-        {
-            get => null;
-            set
-            {
-            }
-        }
+        public Mesh sharedMesh { get; set; }
     }
 
     public sealed class Mesh : Object
@@ -61,115 +64,119 @@ namespace UnityEngine
 
     public sealed class TextMesh : Component
     {
-        public string text
-        {
-            get => null;
-            set
-            {
-            }
-        }
+        public string text { get; set; } = "";
     }
 
     public class Shader : Object
     {
-        public static int PropertyToID(string name) => 0;
-    }
+        private static readonly Dictionary<string, int> ids = new Dictionary<string, int>();
 
-    public class Material : Object
-    {
-        public Texture mainTexture
+        // The same name always gives the same id, distinct from every other name's.
+        public static int PropertyToID(string name)
         {
-            get => null;
-            set
+            lock (ids)
             {
+                if (!ids.TryGetValue(name, out int id))
+                {
+                    id = ids.Count + 1;
+                    ids.Add(name, id);
+                }
+                return id;
             }
         }
+    }
 
-        public void SetFloat(int nameID, float value)
+    // Keeps every property it is given by its id (names go through Shader.PropertyToID), so each
+    // reads back with the Get method of its kind; one never set reads as 0 or null.
+    public class Material : Object
+    {
+        private readonly Dictionary<int, object> properties = new Dictionary<int, object>();
+
+        public Texture mainTexture
         {
+            get => GetTexture("_MainTex");
+            set => SetTexture("_MainTex", value);
         }
 
-        public void SetInt(string name, int value)
-        {
-        }
+        private T Get<T>(int nameID) => properties.TryGetValue(nameID, out object v) && v is T t ? t : default;
 
-        public void SetTexture(string name, Texture value)
-        {
-        }
+        public void SetFloat(int nameID, float value) => properties[nameID] = value;
+        public float GetFloat(int nameID) => Get<float>(nameID);
 
-        public void SetVector(string name, Vector4 value)
-        {
-        }
+        public void SetInt(string name, int value) => properties[Shader.PropertyToID(name)] = (float)value;
+        public int GetInt(string name) => (int)Get<float>(Shader.PropertyToID(name));
 
-        public void SetColorArray(string name, Color[] values)
-        {
-        }
+        public void SetTexture(string name, Texture value) => properties[Shader.PropertyToID(name)] = value;
+        public Texture GetTexture(string name) => Get<Texture>(Shader.PropertyToID(name));
+
+        public void SetVector(string name, Vector4 value) => properties[Shader.PropertyToID(name)] = value;
+        public Vector4 GetVector(string name) => Get<Vector4>(Shader.PropertyToID(name));
+
+        public void SetColorArray(string name, Color[] values) => properties[Shader.PropertyToID(name)] = (Color[])values.Clone();
+        public Color[] GetColorArray(string name) => (Get<Color[]>(Shader.PropertyToID(name)))?.Clone() as Color[];
     }
 
     public enum FilterMode
     {
-        Point = 0
+        Point = 0,
+        Bilinear = 1
     }
 
     public class Texture : Object
     {
-        public virtual int width
-        {
-            get => 0;
-            set
-            {
-            }
-        }
-
-        public virtual int height
-        {
-            get => 0;
-            set
-            {
-            }
-        }
-
-        public FilterMode filterMode
-        {
-            get => default;
-            set
-            {
-            }
-        }
-
-        public int anisoLevel
-        {
-            get => 0;
-            set
-            {
-            }
-        }
+        public int width { get; protected set; }
+        public int height { get; protected set; }
+        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
+        public int anisoLevel { get; set; } = 1;
     }
 
+    // A pixel buffer of width * height colours, row by row from the bottom (y = 0).
     public sealed class Texture2D : Texture
     {
+        private readonly Color[] pixels;
+
         public Texture2D(int width, int height)
         {
+            this.width = width;
+            this.height = height;
+            pixels = new Color[width * height];
         }
 
         public void SetPixel(int x, int y, Color color)
         {
+            pixels[y * width + x] = color;
         }
+
+        public Color GetPixel(int x, int y) => pixels[y * width + x];
 
         public void Apply()
         {
         }
     }
 
+    // depth slices of width * height colours each.
     public sealed class Texture2DArray : Texture
     {
+        private readonly Color[][] slices;
+
         public Texture2DArray(int width, int height, int depth, UnityEngine.Experimental.Rendering.GraphicsFormat format, UnityEngine.Experimental.Rendering.TextureCreationFlags flags)
         {
+            this.width = width;
+            this.height = height;
+            this.depth = depth;
+            slices = new Color[depth][];
+            for (int i = 0; i < depth; i++)
+                slices[i] = new Color[width * height];
         }
+
+        public int depth { get; }
 
         public void SetPixels(Color[] colors, int arrayElement)
         {
+            Array.Copy(colors, slices[arrayElement], slices[arrayElement].Length);
         }
+
+        public Color[] GetPixels(int arrayElement) => (Color[])slices[arrayElement].Clone();
 
         public void Apply()
         {
@@ -178,26 +185,59 @@ namespace UnityEngine
 
     public class TextAsset : Object
     {
-        public string text => null;
+        public TextAsset(string text)
+        {
+            this.text = text;
+        }
+
+        public string text { get; }
     }
 
+    // ---------------- lights / particles / terrain ----------------
     public sealed class Light : Behaviour
     {
-        public float intensity
-        {
-            get => 0;
-            set
-            {
-            }
-        }
+        public float intensity { get; set; } = 1f;
+        public float range { get; set; } = 10f;
+    }
 
-        public float range
+    public sealed class ParticleSystem : Component
+    {
+        private bool emissionEnabled = true;
+
+        // Each read gives a new handle; writes through any copy of it reach this system.
+        public EmissionModule emission => new EmissionModule(this);
+
+        public struct EmissionModule
         {
-            get => 0;
-            set
+            private readonly ParticleSystem owner;
+
+            internal EmissionModule(ParticleSystem owner)
             {
+                this.owner = owner;
+            }
+
+            public bool enabled
+            {
+                get => owner.emissionEnabled;
+                set => owner.emissionEnabled = value;
             }
         }
+    }
+
+    public sealed class Terrain : Behaviour
+    {
+        public TerrainData terrainData { get; set; }
+    }
+
+    public sealed class TerrainData : Object
+    {
+    }
+
+    // ---------------- audio / animation ----------------
+    // A played clip or animation lasts this many seconds of Time.time, then stops by itself.
+    internal static class PlayTime
+    {
+        internal const float ClipSeconds = 1f;
     }
 
     public sealed class AudioClip : Object
@@ -210,62 +250,42 @@ namespace UnityEngine
 
     public sealed class AudioSource : AudioBehaviour
     {
-        public AudioClip clip
-        {
-            get => null;
-            set
-            {
-            }
-        }
+        private bool playing;
+        private float startTime;
+
+        public AudioClip clip { get; set; }
+
+        public bool isPlaying => playing && clip != null && Time.time < startTime + PlayTime.ClipSeconds;
 
         public void Play()
         {
+            playing = true;
+            startTime = Time.time;
         }
 
         public void Stop()
         {
+            playing = false;
         }
     }
 
+    // Any clip name plays; playing one stops the one before.
     public sealed class Animation : Behaviour
     {
-        public bool isPlaying => false;
+        private string current;
+        private float startTime;
 
-        public bool Play(string animation) => false;
-        public bool IsPlaying(string name) => false;
-    }
+        public bool isPlaying => current != null && Time.time < startTime + PlayTime.ClipSeconds;
 
-    public sealed class ParticleSystem : Component
-    {
-        public EmissionModule emission => default;
-
-        public struct EmissionModule
+        public bool Play(string animation)
         {
-            public bool enabled
-            {
-                get => false;
-                set
-                {
-                }
-            }
+            current = animation;
+            startTime = Time.time;
+            return true;
         }
-    }
 
-    public sealed class Terrain : Behaviour
-    {
-        public TerrainData terrainData
-        {
-            get => null;
-            set
-            {
-            }
-        }
+        public bool IsPlaying(string name) => isPlaying && current == name;
     }
-
-    public sealed class TerrainData : Object
-    {
-    }
-
 }
 
 namespace UnityEngine.Rendering
