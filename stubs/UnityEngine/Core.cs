@@ -1,248 +1,11 @@
-// Stands in for the Unity engine (UnityEngine.dll): the object model, attributes, input, time, application, debug, resources and JSON. A plain replacement written for this project, not Unity's code.
+// Stands in for the Unity engine (UnityEngine.dll): attributes, input, time, application, debug, resources and scene loading. A plain replacement written for this project, not Unity's code.
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
-    // ---------------- object model ----------------
-    public class Object
-    {
-        public string name
-        {
-            get => null;
-            set
-            {
-            }
-        }
-
-        public static implicit operator bool (Object exists) => false;
-        public static bool operator ==(Object x, Object y) => false;
-        public static bool operator !=(Object x, Object y) => false;
-        public static void Destroy(Object obj)
-        {
-        }
-
-        public static void Destroy(Object obj, float t)
-        {
-        }
-
-        public static void DestroyImmediate(Object obj)
-        {
-        }
-
-        public static void DontDestroyOnLoad(Object target)
-        {
-        }
-
-        public static T Instantiate<T>(T original)
-            where T : Object => null;
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation)
-            where T : Object => null;
-        public static Object[] FindObjectsOfType(Type type) => null;
-    }
-
-    public class Component : Object
-    {
-        public Transform transform => null;
-        public GameObject gameObject => null;
-
-        public string tag
-        {
-            get => null;
-            set
-            {
-            }
-        }
-
-        public bool CompareTag(string tag) => false;
-        public T GetComponent<T>() => default;
-    }
-
-    public class Behaviour : Component
-    {
-        public bool enabled
-        {
-            get => false;
-            set
-            {
-            }
-        }
-
-        public bool isActiveAndEnabled => false;
-    }
-
-    public class MonoBehaviour : Behaviour
-    {
-        public static void print(object message)
-        {
-        }
-
-        public void InvokeRepeating(string methodName, float time, float repeatRate)
-        {
-        }
-
-        public void CancelInvoke()
-        {
-        }
-    }
-
-    public class ScriptableObject : Object
-    {
-    }
-
-    public sealed class GameObject : Object
-    {
-        public GameObject()
-        {
-        }
-
-        public GameObject(string name)
-        {
-        }
-
-        public Transform transform => null;
-
-        public int layer
-        {
-            get => 0;
-            set
-            {
-            }
-        }
-
-        public bool activeSelf => false;
-        public bool activeInHierarchy => false;
-
-        public bool isStatic
-        {
-            get => false;
-            set
-            {
-            }
-        }
-
-        public void SetActive(bool value)
-        {
-        }
-
-        public T GetComponent<T>() => default;
-        public T[] GetComponentsInChildren<T>() => null;
-        public T AddComponent<T>()
-            where T : Component => null;
-        public static GameObject Find(string name) => null;
-        public static GameObject CreatePrimitive(PrimitiveType type) => null;
-    }
-
-    public enum PrimitiveType
-    {
-        Plane = 4
-    }
-
-    public class Transform : Component, IEnumerable
-    {
-        public Vector3 position
-        {
-            get => default;
-            set
-            {
-            }
-        }
-
-        public Vector3 localPosition
-        {
-            get => default;
-            set
-            {
-            }
-        }
-
-        public Quaternion rotation
-        {
-            get => default;
-            set
-            {
-            }
-        }
-
-        public Quaternion localRotation
-        {
-            get => default;
-            set
-            {
-            }
-        }
-
-        public Vector3 eulerAngles
-        {
-            get => default;
-            set
-            {
-            }
-        }
-
-        public Vector3 localEulerAngles
-        {
-            get => default;
-            set
-            {
-            }
-        }
-
-        public Vector3 localScale
-        {
-            get => default;
-            set
-            {
-            }
-        }
-
-        public Vector3 forward
-        {
-            get => default;
-            set
-            {
-            }
-        }
-
-        public Transform parent
-        {
-            get => null;
-            set
-            {
-            }
-        }
-
-        public Transform root => null;
-        public int childCount => 0;
-        public Matrix4x4 localToWorldMatrix => default;
-
-        public void SetParent(Transform p)
-        {
-        }
-
-        public Transform GetChild(int index) => null;
-        public Transform Find(string n) => null;
-        public Vector3 TransformDirection(Vector3 direction) => default;
-        public void Translate(Vector3 translation)
-        {
-        }
-
-        public void Rotate(Vector3 eulers)
-        {
-        }
-
-        public void Rotate(float xAngle, float yAngle, float zAngle)
-        {
-        }
-
-        public void RotateAround(Vector3 point, Vector3 axis, float angle)
-        {
-        }
-
-        public IEnumerator GetEnumerator() => null;
-    }
-
     // ---------------- attributes ----------------
     [AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = true)]
     public class HeaderAttribute : Attribute
@@ -288,7 +51,10 @@ namespace UnityEngine
     {
         public DefaultExecutionOrder(int order)
         {
+            this.order = order;
         }
+
+        internal int order { get; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
@@ -312,6 +78,8 @@ namespace UnityEngine
         Space = 32,
         Alpha0 = 48,
         Alpha1 = 49,
+        C = 99,
+        E = 101,
         F = 102,
         G = 103,
         H = 104,
@@ -320,15 +88,68 @@ namespace UnityEngine
         N = 110,
         O = 111,
         P = 112,
-        LeftShift = 304
+        Q = 113,
+        LeftShift = 304,
+        LeftControl = 306
     }
 
+    // Keys held, and the edges of this frame; the host presses them through StandIn.
     public class Input
     {
-        public static bool GetKey(KeyCode key) => false;
-        public static bool GetKeyDown(KeyCode key) => false;
-        public static bool GetKeyUp(KeyCode key) => false;
-        public static float GetAxis(string axisName) => 0;
+        internal static readonly HashSet<KeyCode> s_Held = new HashSet<KeyCode>();
+        internal static readonly HashSet<KeyCode> s_Down = new HashSet<KeyCode>();
+        internal static readonly HashSet<KeyCode> s_Up = new HashSet<KeyCode>();
+        internal static readonly HashSet<KeyCode> s_Taps = new HashSet<KeyCode>();
+        internal static readonly Dictionary<string, float> s_Axes = new Dictionary<string, float>();
+        internal static readonly Dictionary<string, float> s_FrameAxes = new Dictionary<string, float>();
+
+        public static bool GetKey(KeyCode key) => s_Held.Contains(key);
+        public static bool GetKeyDown(KeyCode key) => s_Down.Contains(key);
+        public static bool GetKeyUp(KeyCode key) => s_Up.Contains(key);
+
+        public static float GetAxis(string axisName) =>
+            s_FrameAxes.TryGetValue(axisName, out float v) || s_Axes.TryGetValue(axisName, out v) ? v : 0f;
+
+        internal static void Press(KeyCode key)
+        {
+            if (s_Held.Add(key))
+            {
+                s_Down.Add(key);
+            }
+        }
+
+        internal static void Release(KeyCode key)
+        {
+            if (s_Held.Remove(key))
+            {
+                s_Up.Add(key);
+            }
+        }
+
+        // Edges last one frame; a tapped key is let go after the frame that saw it pressed.
+        internal static void EndOfFrame()
+        {
+            s_Down.Clear();
+            s_Up.Clear();
+            s_FrameAxes.Clear();
+            foreach (KeyCode key in s_Taps)
+            {
+                Release(key);
+            }
+            s_Taps.Clear();
+        }
+
+        internal static void Reset()
+        {
+            s_Held.Clear();
+            s_Down.Clear();
+            s_Up.Clear();
+            s_Taps.Clear();
+            s_Axes.Clear();
+            s_FrameAxes.Clear();
+            Cursor.lockState = CursorLockMode.None;
+            Cursor.visible = true;
+        }
     }
 
     public enum CursorLockMode
@@ -339,98 +160,152 @@ namespace UnityEngine
 
     public class Cursor
     {
-        public static CursorLockMode lockState
-        {
-            get => default;
-            set
-            {
-            }
-        }
-
-        public static bool visible
-        {
-            get => false;
-            set
-            {
-            }
-        }
+        public static CursorLockMode lockState { get; set; }
+        public static bool visible { get; set; } = true;
     }
 
-    // ---------------- time / application / debug / resources / json ----------------
+    // ---------------- time / application / debug / resources ----------------
     public class Time
     {
-        public static float deltaTime => 0;
-        public static float time => 0;
+        // Inside FixedUpdate, deltaTime is the fixed step and time the fixed clock, as in Unity.
+        public static float deltaTime => PlayerLoop.s_InFixedStep ? fixedDeltaTime : (float)PlayerLoop.s_FrameTime;
+        public static float time => (float)(PlayerLoop.s_InFixedStep ? PlayerLoop.FixedTime : PlayerLoop.s_Time);
+        public static float fixedDeltaTime { get; internal set; } = 0.02f;
     }
 
     public enum LogType
     {
+        Error = 0,
+        Warning = 2,
+        Log = 3,
+        Exception = 4
     }
 
     public class Application
     {
+        internal static string s_DataPath;
+        internal static bool s_Quit;
+
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
-        public static event LogCallback logMessageReceived
-        {
-            add
-            {
-            }
+        public static event LogCallback logMessageReceived;
 
-            remove
-            {
-            }
-        }
+        public static bool isEditor => StandIn.IsEditor;
+        public static bool isPlaying => true;
+        public static string dataPath => s_DataPath ?? System.IO.Path.Combine(System.IO.Directory.GetCurrentDirectory(), "Assets").Replace('\\', '/');
+        public static bool runInBackground { get; set; }
 
-        public static bool isEditor => false;
-        public static bool isPlaying => false;
-        public static string dataPath => null;
-
-        public static bool runInBackground
-        {
-            get => false;
-            set
-            {
-            }
-        }
-
+        // OnApplicationQuit to every active component; the host ends when it sees StandIn.HasQuit.
         public static void Quit()
         {
+            if (s_Quit)
+            {
+                return;
+            }
+            s_Quit = true;
+            PlayerLoop.SendToAll("OnApplicationQuit");
         }
+
+        internal static void Log(string condition, string stackTrace, LogType type)
+        {
+            if (StandIn.LogToConsole)
+            {
+                Console.WriteLine((type == LogType.Log ? "[log] " : "[error] ") + condition);
+                if (type == LogType.Exception)
+                {
+                    Console.WriteLine(stackTrace);
+                }
+            }
+            logMessageReceived?.Invoke(condition, stackTrace, type);
+        }
+
+        internal static void ClearLogHandlers() => logMessageReceived = null;
     }
 
     public class Debug
     {
-        public static void Log(object message)
-        {
-        }
+        public static void Log(object message) => Application.Log(message?.ToString() ?? "Null", Environment.StackTrace, LogType.Log);
+        public static void LogError(object message) => Application.Log(message?.ToString() ?? "Null", Environment.StackTrace, LogType.Error);
 
-        public static void LogError(object message)
+        // A script's exception, as Unity's console shows it.
+        internal static void LogException(Exception e)
         {
+            string trace = e.StackTrace ?? "";
+            int reflection = trace.IndexOf("  at (wrapper managed-to-native) System.Reflection", StringComparison.Ordinal);
+            Application.Log(e.GetType().FullName + ": " + e.Message, reflection > 0 ? trace.Substring(0, reflection).TrimEnd() : trace, LogType.Exception);
         }
     }
 
+    // Reads from every folder named Resources under Application.dataPath.
     public sealed class Resources
     {
-        public static Object Load(string path) => null;
-        public static Object Load(string path, Type systemTypeInstance) => null;
-        public static T Load<T>(string path)
-            where T : Object => null;
-    }
+        public static Object Load(string path) => Load(path, typeof(Object));
 
-    public static class JsonUtility
-    {
-        public static string ToJson(object obj) => null;
-        public static T FromJson<T>(string json) => default;
+        public static Object Load(string path, Type systemTypeInstance)
+        {
+            string file = Find(path);
+            if (file == null)
+            {
+                return null;
+            }
+            string name = System.IO.Path.GetFileNameWithoutExtension(file);
+            if (typeof(ScriptableObject).IsAssignableFrom(systemTypeInstance))
+            {
+                var asset = (ScriptableObject)Serializer.New(systemTypeInstance);
+                Serializer.ApplyDefaults(asset);
+                JsonUtility.Overwrite(System.IO.File.ReadAllText(file), asset);
+                asset.name = name;
+                return asset;
+            }
+            if (systemTypeInstance == typeof(Material))
+            {
+                return new Material { name = name };
+            }
+            if (systemTypeInstance.IsAssignableFrom(typeof(TextAsset)))
+            {
+                return new TextAsset(System.IO.File.ReadAllText(file)) { name = name };
+            }
+            return null;
+        }
+
+        public static T Load<T>(string path)
+            where T : Object => Load(path, typeof(T)) as T;
+
+        static string Find(string path)
+        {
+            string root = Application.dataPath;
+            if (!System.IO.Directory.Exists(root))
+            {
+                return null;
+            }
+            string dir = System.IO.Path.GetDirectoryName(path) ?? "";
+            string stem = System.IO.Path.GetFileName(path);
+            var folders = System.IO.Directory.GetDirectories(root, "Resources", System.IO.SearchOption.AllDirectories);
+            foreach (string resources in folders.OrderBy(f => f, StringComparer.Ordinal))
+            {
+                string folder = System.IO.Path.Combine(resources, dir);
+                if (!System.IO.Directory.Exists(folder))
+                {
+                    continue;
+                }
+                foreach (string file in System.IO.Directory.GetFiles(folder).OrderBy(f => f, StringComparer.Ordinal))
+                {
+                    if (System.IO.Path.GetFileNameWithoutExtension(file) == stem && !file.EndsWith(".meta"))
+                    {
+                        return file;
+                    }
+                }
+            }
+            return null;
+        }
     }
 }
 
 namespace UnityEngine.SceneManagement
 {
+    // Loads at the end of the frame the scene the host registered with StandIn.RegisterScene.
     public class SceneManager
     {
-        public static void LoadScene(int sceneBuildIndex)
-        {
-        }
+        public static void LoadScene(int sceneBuildIndex) => PlayerLoop.RequestScene(sceneBuildIndex);
     }
 }
 
