@@ -68,7 +68,7 @@ namespace Example
                 }
                 case "click":
                 case "call":
-                    return Call(Object(a[0]), a[1], a.Skip(2).ToList());
+                    return Static(a[0]) ? Call(null, a[0], a.Skip(1).ToList()) : Call(Object(a[0]), a[1], a.Skip(2).ToList());
                 case "key":
                 {
                     var key = (KeyCode)Enum.Parse(typeof(KeyCode), a[1], true);
@@ -100,9 +100,12 @@ namespace Example
                 }
                 case "set":
                 {
-                    Member(Object(a[0]), a[1], out object target, out MemberInfo member);
+                    // set <object> <Component.member> <value>, or set <Type.member> <value> for a static one.
+                    int at = Static(a[0]) ? 0 : 1;
+                    GameObject go = at == 0 ? null : Object(a[0]);
+                    Member(go, a[at], out object target, out MemberInfo member);
                     Type type = member is FieldInfo f ? f.FieldType : ((PropertyInfo)member).PropertyType;
-                    object value = Convert(string.Join(" ", a.Skip(2)), type);
+                    object value = Convert(string.Join(" ", a.Skip(at + 1)), type);
                     if (member is FieldInfo field)
                     {
                         field.SetValue(target, value);
@@ -111,17 +114,20 @@ namespace Example
                     {
                         ((PropertyInfo)member).SetValue(target, value);
                     }
-                    return a[0] + " " + a[1] + " = " + Format(value);
+                    return string.Join(" ", a.Take(at + 1)) + " = " + Format(value);
                 }
                 case "get":
                 case "show":
-                    if (a.Count > 1)
+                {
+                    int at = Static(a[0]) ? 0 : 1;
+                    if (at == 1 && a.Count == 1)
                     {
-                        Member(Object(a[0]), a[1], out object target, out MemberInfo member);
-                        object value = member is FieldInfo f ? f.GetValue(target) : ((PropertyInfo)member).GetValue(target);
-                        return a[0] + " " + a[1] + " = " + Format(value);
+                        return Show(Object(a[0]));
                     }
-                    return Show(Object(a[0]));
+                    Member(at == 0 ? null : Object(a[0]), a[at], out object target, out MemberInfo member);
+                    object value = member is FieldInfo f ? f.GetValue(target) : ((PropertyInfo)member).GetValue(target);
+                    return string.Join(" ", a.Take(at + 1)) + " = " + Format(value);
+                }
                 case "texts":
                     return Texts();
                 case "tree":
@@ -195,15 +201,18 @@ namespace Example
             .Where(asm => asm.GetName().Name == "UnityEngine" || asm.GetName().Name == "Assembly-CSharp")
             .SelectMany(asm => asm.GetTypes());
 
+        // "Type.member" with no object before it, when no object has that name: a static member.
+        static bool Static(string word) => word.Contains('.') && GameObject.Find(word) == null && StandIn.Find(word) == null;
+
         // "Component.member": the object's component by class name, or the named type for a static member.
         static Type Resolve(GameObject go, string path, out object target, out string name)
         {
             int dot = path.LastIndexOf('.');
             string typeName = path.Substring(0, dot);
             name = path.Substring(dot + 1);
-            target = StandIn.Components(go).FirstOrDefault(c => c.GetType().Name == typeName || c.GetType().FullName == typeName);
+            target = go == null ? null : StandIn.Components(go).FirstOrDefault(c => c.GetType().Name == typeName || c.GetType().FullName == typeName);
             return target?.GetType() ?? AllTypes().FirstOrDefault(t => t.Name == typeName || t.FullName == typeName)
-                ?? throw new ArgumentException("no component " + typeName + " on " + go.name);
+                ?? throw new ArgumentException("no component " + typeName + (go == null ? "" : " on " + go.name));
         }
 
         static void Member(GameObject go, string path, out object target, out MemberInfo member)
@@ -220,7 +229,7 @@ namespace Example
                 ?? throw new ArgumentException("no method " + name + " with " + args.Count + " arguments on " + type.Name);
             ParameterInfo[] ps = method.GetParameters();
             object result = method.Invoke(method.IsStatic ? null : target, ps.Select((p, i) => Convert(args[i], p.ParameterType)).ToArray());
-            return go.name + " " + path + (method.ReturnType == typeof(void) ? " done" : " = " + Format(result));
+            return (go == null ? "" : go.name + " ") + path + (method.ReturnType == typeof(void) ? " done" : " = " + Format(result));
         }
 
         static T Parse<T>(string s) => (T)Convert(s, typeof(T));
