@@ -215,7 +215,7 @@ namespace UnityEngine
                     Console.WriteLine(stackTrace);
                 }
             }
-            logMessageReceived?.Invoke(condition, stackTrace, type);
+            logMessageReceived?.Invoke(condition, stackTrace ?? Environment.StackTrace, type);
         }
 
         internal static void ClearLogHandlers() => logMessageReceived = null;
@@ -223,8 +223,8 @@ namespace UnityEngine
 
     public class Debug
     {
-        public static void Log(object message) => Application.Log(message?.ToString() ?? "Null", Environment.StackTrace, LogType.Log);
-        public static void LogError(object message) => Application.Log(message?.ToString() ?? "Null", Environment.StackTrace, LogType.Error);
+        public static void Log(object message) => Application.Log(message?.ToString() ?? "Null", null, LogType.Log);
+        public static void LogError(object message) => Application.Log(message?.ToString() ?? "Null", null, LogType.Error);
 
         // A script's exception, as Unity's console shows it.
         internal static void LogException(Exception e)
