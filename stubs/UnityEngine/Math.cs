@@ -384,8 +384,8 @@ namespace UnityEngine
         Vector3 m_Center;
         Vector3 m_Extents;
 
-        // The stand-in's own (Physics).
-        internal Bounds(Vector3 center, Vector3 size)
+        // LocalNavMeshBuilder (the dungeon's bounds) and Physics.
+        public Bounds(Vector3 center, Vector3 size)
         {
             m_Center = center;
             m_Extents = size * 0.5f;
