@@ -16,6 +16,9 @@ namespace Example
         /// </summary>
         public static readonly Dictionary<string, Action> Scenes = new Dictionary<string, Action>
         {
+            { "vr-hub", () => VRScenes.Start(0) },
+            { "vr-game", () => VRScenes.Start(1) },
+            { "vr-death", () => VRScenes.Start(2) },
         };
 
         public static int Main(string[] args)

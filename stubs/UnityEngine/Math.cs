@@ -447,6 +447,8 @@ namespace UnityEngine
         }
 
         public static implicit operator int (LayerMask mask) => mask.m_Mask;
+        // The host sets masks this way, as the inspector would.
+        public static implicit operator LayerMask(int mask) => new LayerMask(mask);
     }
 
     public struct Mathf
