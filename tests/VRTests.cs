@@ -401,7 +401,7 @@ namespace Tests
             Game();
             StandIn.Tap(KeyCode.O);
             StandIn.Frames(200);
-            foreach (string name in new[] { "Area Spawner" })
+            foreach (string name in new[] { "Area Spawner", "Physics Area Spawner" })
             {
                 Transform spawner = Find(name).transform;
                 Vector3 area = spawner.GetComponent<BoxCollider>().size;

@@ -38,18 +38,27 @@ namespace UnityEngine
         }
 
         // The world-space box around the collider's local box, turned and scaled by its transform.
-        public Bounds bounds
+        public Bounds bounds => BoundsAt(transform.localToWorldMatrix);
+
+        // Queries see the pose the collider had at the last physics step (or when it was enabled):
+        // Unity hands transform changes to physics only before each step.
+        internal Matrix4x4? m_SyncedPose;
+
+        internal Bounds QueryBounds => BoundsAt(m_SyncedPose ?? transform.localToWorldMatrix);
+
+        void OnEnable()
         {
-            get
-            {
-                Matrix4x4 m = transform.localToWorldMatrix;
-                Vector3 e = LocalSize * 0.5f;
-                Vector3 ext = new Vector3(
-                    Math.Abs(m.m00) * e.x + Math.Abs(m.m01) * e.y + Math.Abs(m.m02) * e.z,
-                    Math.Abs(m.m10) * e.x + Math.Abs(m.m11) * e.y + Math.Abs(m.m12) * e.z,
-                    Math.Abs(m.m20) * e.x + Math.Abs(m.m21) * e.y + Math.Abs(m.m22) * e.z);
-                return new Bounds(m.MultiplyPoint3x4(LocalCenter), ext * 2f);
-            }
+            m_SyncedPose = transform.localToWorldMatrix;
+        }
+
+        Bounds BoundsAt(Matrix4x4 m)
+        {
+            Vector3 e = LocalSize * 0.5f;
+            Vector3 ext = new Vector3(
+                Math.Abs(m.m00) * e.x + Math.Abs(m.m01) * e.y + Math.Abs(m.m02) * e.z,
+                Math.Abs(m.m10) * e.x + Math.Abs(m.m11) * e.y + Math.Abs(m.m12) * e.z,
+                Math.Abs(m.m20) * e.x + Math.Abs(m.m21) * e.y + Math.Abs(m.m22) * e.z);
+            return new Bounds(m.MultiplyPoint3x4(LocalCenter), ext * 2f);
         }
 
         // The collider's box in its own space.
@@ -243,7 +252,7 @@ namespace UnityEngine
             float nearest = maxDistance;
             foreach (Collider c in Colliders(layerMask))
             {
-                Bounds b = c.bounds;
+                Bounds b = c.QueryBounds;
                 if (RayEnters(origin, dir, b.min, b.max, out float t) && t <= nearest)
                 {
                     nearest = t;
@@ -294,7 +303,7 @@ namespace UnityEngine
             List<Collider> found = new List<Collider>();
             foreach (Collider c in Colliders(layerMask))
             {
-                Bounds b = c.bounds;
+                Bounds b = c.QueryBounds;
                 if ((ClosestPoint(b, position) - position).sqrMagnitude <= radius * radius)
                 {
                     found.Add(c);
@@ -325,7 +334,7 @@ namespace UnityEngine
             List<Collider> found = new List<Collider>();
             foreach (Collider c in Colliders(layerMask))
             {
-                Bounds b = c.bounds;
+                Bounds b = c.QueryBounds;
                 Vector3 between = b.center - center;
                 bool separated = false;
                 foreach (Vector3 n in tests)
@@ -354,7 +363,7 @@ namespace UnityEngine
             List<Collider> found = new List<Collider>();
             foreach (Collider c in Colliders(layerMask))
             {
-                Bounds b = c.bounds;
+                Bounds b = c.QueryBounds;
                 // The distance from the box is convex along the segment: narrow down its minimum.
                 float lo = 0f, hi = 1f;
                 for (int i = 0; i < 40; i++)
@@ -423,6 +432,7 @@ namespace UnityEngine
             for (int i = 0; i < live.Count; i++)
             {
                 boxes[i] = live[i].bounds;
+                live[i].m_SyncedPose = live[i].transform.localToWorldMatrix;
             }
             Rigidbody[] bodies = new Rigidbody[live.Count];
             for (int i = 0; i < live.Count; i++)
