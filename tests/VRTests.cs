@@ -329,8 +329,9 @@ namespace Tests
             Assert.NotNull(Find("Movement Button"));
         }
 
-        // Job 20: while the pointer is held the line runs to the first hit (an interactable turns
-        // it to the Interact material) or full length; released, it is off.
+        // Job 20: while the pointer is held the line runs to the first hit (an interactable, by
+        // layer for Laser and by tag for LaserScript, turns it to the Interact material) or full
+        // length; released, it is off.
         [Fact]
         public void LaserDrawsToTheFirstHitOrFullLength()
         {
@@ -351,6 +352,12 @@ namespace Tests
             Set("Pointer", SteamVR_Input_Sources.RightHand, false);
             Assert.False(line.enabled);
             Assert.False(laser.hitInteractable);
+
+            LaserScript script = Find<LaserScript>("LeftHand");
+            script.transform.position = new Vector3(0f, 0.8f, -0.45f);
+            Set("Pointer", SteamVR_Input_Sources.LeftHand, true);
+            Assert.Equal(-0.35f, script.laserLineRenderer.GetPosition(1).z, 3);
+            Assert.Same(script.Interact, script.laserLineRenderer.material);
         }
 
         // Job 21: the key carried into the chest's lock opens it and spawns one loot item at the
