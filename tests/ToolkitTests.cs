@@ -1,14 +1,44 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using NavmeshScripts;
+using ProceduralDungeonToolkit.Multiplayer;
+using ProceduralDungeonToolkit.Prefabs.LowPolyKit.Scripts;
 using ProceduralDungeonToolkit.Scripts;
 using UnityEngine;
+using UnityEngine.AI;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Tests
 {
+    // The tests that run the stand-in's player loop share its static state, so they share a
+    // collection and never run at once.
+    [Collection("StandIn")]
     public class ToolkitTests
     {
+        // The repository's Assets folder, as Application.dataPath is when the host runs there.
+        static readonly string Assets = FindAssets();
+        static readonly string SavedData = Assets + "/Procedural Dungeon Toolkit/Resources/PDTFiles/Saved Data/";
+
+        static string FindAssets()
+        {
+            DirectoryInfo d = new DirectoryInfo(System.AppDomain.CurrentDomain.BaseDirectory);
+            while (!Directory.Exists(Path.Combine(d.FullName, "Assets")))
+            {
+                d = d.Parent;
+            }
+            return Path.Combine(d.FullName, "Assets").Replace('\\', '/');
+        }
+
+        static void Engine()
+        {
+            StandIn.Reset();
+            StandIn.LogToConsole = false;
+            StandIn.DataPath = Assets;
+        }
+
         // Job 1: the legacy generator, as DungeonGenerator.GenerateTileMap runs it.
         [Fact]
         public void LegacyGeneratorRepeatsItsSeedAndHoldsSpawnAndCorridors()
@@ -103,6 +133,132 @@ namespace Tests
             File.Delete(path);
             Assert.Equal(new object[] { "Hall", 3, 2, 1, 1, 0, 0 }, new object[] { back.type, back.width, back.height, back.levels, back.anchorX, back.anchorY, back.anchorLevel });
             Assert.Equal(model.data, back.data);
+        }
+
+        // Issue 8: the shipped Settings.txt loads (from the file and through Resources, with the
+        // model list's model found through Model's Resources fallback) and saves back the same.
+        [Fact]
+        public void ShippedSettingsLoadAndSaveBackUnchanged()
+        {
+            Engine();
+            DungeonGenerator g = new GameObject("Map").AddComponent<DungeonGenerator>();
+            g.LoadModelList(true);
+            string saved = Path.GetTempFileName();
+            foreach (bool fromResources in new[] { false, true })
+            {
+                g.loadSettingsFile(SavedData + "Settings.txt", fromResources);
+                g.saveSettings(saved);
+                Assert.Equal(File.ReadAllText(SavedData + "Settings.txt"), File.ReadAllText(saved));
+            }
+            File.Delete(saved);
+            Assert.Equal(new[] { "SmallRoom" }, g.v2GenerationRequirements.maximumModelRequirements.Keys.ToArray());
+        }
+
+        [Fact]
+        public void ShippedMapColorsAreTheDefaults()
+        {
+            Engine();
+            DrawMap.LoadTypeColors();
+            Dictionary<TileType, Color> shipped = DrawMap.typeColors;
+            DrawMap.LoadDefaultColors();
+            Assert.Equal(DrawMap.typeColors.Keys, shipped.Keys);
+            // The file holds each component with seven digits (yellow's 0.92156863 as 0.9215686).
+            foreach (KeyValuePair<TileType, Color> c in DrawMap.typeColors)
+            {
+                Color s = shipped[c.Key];
+                Assert.True(System.Math.Abs(c.Value.r - s.r) + System.Math.Abs(c.Value.g - s.g) + System.Math.Abs(c.Value.b - s.b) + System.Math.Abs(c.Value.a - s.a) < 1e-6, c.Key.ToString());
+            }
+        }
+
+        // Job 8: the player walks into an item's trigger, the prompt names the item, F puts it in
+        // the inventory; its state travels in the object-state packet and, applied on another
+        // peer's spawner, removes the item there without giving it.
+        [Fact]
+        public void ItemPickedUpWithFReachesTheInventoryAndTheOtherPeer()
+        {
+            Engine();
+            DungeonGenerator.rand = new System.Random(5);
+            new GameObject("Map").AddComponent<DungeonGenerator>().customItems = new[] { new CustomItem() { type = "Gold Key", pickupable = true } };
+
+            GameObject player = new GameObject("Player");
+            player.SetActive(false);
+            player.AddComponent<BoxCollider>();
+            player.AddComponent<Rigidbody>().isKinematic = true;
+            player.AddComponent<PlayerActionManager>().promptObj = new GameObject("Prompt").AddComponent<Text>().gameObject;
+            player.AddComponent<PlayerInventory>().lamp = new GameObject("Lamp").AddComponent<Light>();
+            player.transform.position = new Vector3(20, 0, 0);
+            player.SetActive(true);
+
+            CustomItemSpawner here = Spawner(player, Vector3.zero);
+            CustomItemSpawner there = Spawner(player, new Vector3(-20, 0, 0));
+            CustomItemSpawner.SpawnItems();
+            StandIn.Frames(3);
+            PlayerActionManager actions = player.GetComponent<PlayerActionManager>();
+            Assert.Null(actions.currentSpawner);
+
+            player.transform.position = Vector3.zero;
+            StandIn.Frames(3);
+            Assert.Same(here, actions.currentSpawner);
+            Assert.Equal("(F) - Pick up Gold Key", actions.promptObj.GetComponent<Text>().text);
+
+            StandIn.Tap(KeyCode.F);
+            StandIn.Frames(3);
+            Assert.Equal(1, player.GetComponent<PlayerInventory>().goldKeys);
+            Assert.Null(actions.currentSpawner);
+
+            Packet p = PacketManager.DecompilePacket(new Packet(PacketManager.GetIObjectStatePacket(1, 0, here.GetNetworkState()).rawdata));
+            Assert.Equal(InteractiveObjectState.STATE_ITEM, p.IOBJSTATE_STATE.type);
+            there.ApplyNetworkState(p.IOBJSTATE_STATE);
+            player.transform.position = new Vector3(-20, 0, 0);
+            StandIn.Frames(3);
+            Assert.Null(actions.currentSpawner);
+            Assert.Equal(1, player.GetComponent<PlayerInventory>().goldKeys);
+        }
+
+        static CustomItemSpawner Spawner(GameObject player, Vector3 at)
+        {
+            GameObject go = new GameObject("ItemSpawner");
+            go.SetActive(false);
+            go.transform.position = at;
+            GameObject zone = new GameObject("Trigger");
+            zone.transform.parent = go.transform;
+            zone.transform.localPosition = Vector3.zero;
+            zone.AddComponent<BoxCollider>().isTrigger = true;
+            go.AddComponent<InteractiveObject>();
+            CustomItemSpawner s = go.AddComponent<CustomItemSpawner>();
+            s.playerObj = player;
+            s.trigger = zone.AddComponent<TriggerManager>();
+            go.SetActive(true);
+            return s;
+        }
+
+        // Job 24: the builder collects the tagged meshes (not untagged ones, nor a tag without a
+        // mesh) and updates its navmesh over the dungeon's bounds.
+        [Fact]
+        public void NavMeshBuilderCollectsTheTaggedSourcesOverTheDungeon()
+        {
+            Engine();
+            NavMeshSourceTag.m_Meshes.Clear();
+            DungeonGenerator g = new GameObject("Map").AddComponent<DungeonGenerator>();
+            g.transform.position = new Vector3(100, 0, 0);
+            g.m = new MapHolder(new TileType[2, 10, 6], 10, 6, 2, 0);
+            GameObject navmap = new GameObject("GlobalNavmap");
+            LocalNavMeshBuilder builder = navmap.AddComponent<LocalNavMeshBuilder>();
+            for (int i = 0; i < 4; i++)
+            {
+                GameObject piece = new GameObject("Navmap");
+                piece.transform.parent = navmap.transform;
+                piece.AddComponent<MeshFilter>().sharedMesh = i == 3 ? null : new Mesh();
+                if (i != 2)
+                {
+                    piece.AddComponent<NavMeshSourceTag>();
+                }
+            }
+            builder.UpdateNavMesh(false);
+            NavMeshData data = (NavMeshData)typeof(LocalNavMeshBuilder).GetField("m_NavMesh", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(builder);
+            Assert.Equal(2, data.sourceCount);
+            // Nodes 3 apart, centred: x from -15 to 12, y at 2 and 7, z from -9 to 6.
+            Assert.Equal(new Vector3(98.5f, 4.5f, -1.5f), data.sourceBounds.center);
         }
     }
 }
