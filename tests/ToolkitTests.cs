@@ -13,9 +13,6 @@ using Xunit;
 
 namespace Tests
 {
-    // The tests that run the stand-in's player loop share its static state, so they share a
-    // collection and never run at once.
-    [Collection("StandIn")]
     public class ToolkitTests
     {
         // The repository's Assets folder, as Application.dataPath is when the host runs there.
