@@ -31,12 +31,14 @@ namespace Example
         public const KeyCode LeanRightKey = (KeyCode)101; // E
         public const KeyCode CrouchKey = (KeyCode)99;     // C
 
-        static readonly List<GameObject> roots = new List<GameObject>();
+        // Each root and whether the scene has it active.
+        static readonly List<KeyValuePair<GameObject, bool>> roots = new List<KeyValuePair<GameObject, bool>>();
 
         public static void Build()
         {
             roots.Clear();
-            GameObject player = Root("Player");
+            // The player waits inactive behind the main menu; generation places and shows it.
+            GameObject player = Root("Player", false);
             GameObject map = Root("Map");
             GameObject navmap = Root("GlobalNavmap");
             GameObject collection = Root("PrefabCollection");
@@ -46,21 +48,17 @@ namespace Example
             BuildPlayer(player, map);
             BuildMap(map, navmap, collection, player);
 
-            foreach (GameObject r in roots)
+            foreach (KeyValuePair<GameObject, bool> r in roots)
             {
-                // The player waits inactive behind the main menu; generation places and shows it.
-                if (r != player)
-                {
-                    r.SetActive(true);
-                }
+                r.Key.SetActive(r.Value);
             }
         }
 
-        static GameObject Root(string name)
+        static GameObject Root(string name, bool active = true)
         {
             GameObject g = new GameObject(name);
             g.SetActive(false);
-            roots.Add(g);
+            roots.Add(new KeyValuePair<GameObject, bool>(g, active));
             return g;
         }
 
@@ -336,7 +334,14 @@ namespace Example
 
         static void ItemSpawner(GameObject spawner, GameObject player)
         {
+            // One hidden model per item type; the spawner shows the one it is given.
+            foreach (CustomItem item in Items)
+            {
+                Child(spawner, item.type).SetActive(false);
+            }
             CustomItemSpawner s = spawner.AddComponent<CustomItemSpawner>();
+            s.playerObj = player;
+            s.trigger = Trigger(spawner, "Trigger", Vector3.zero, new Vector3(2, 3, 2));
         }
 
         // ---------------- the player ----------------
@@ -449,15 +454,15 @@ namespace Example
             InputField clientPort = Field(menu, "ClientPortField", "27000");
             InputField serverPort = Field(menu, "ServerPortField", "27000");
 
-            GameObject playMode = Root("PlayModeCanvas");
+            GameObject playMode = Root("PlayModeCanvas", false);
             playMode.AddComponent<Canvas>();
-            GameObject pause = Root("PauseMenu");
+            GameObject pause = Root("PauseMenu", false);
             pause.AddComponent<Canvas>();
-            GameObject death = Root("DeathCanvas");
+            GameObject death = Root("DeathCanvas", false);
             death.AddComponent<Canvas>();
             Label(death, "DeathText", "You Died");
 
-            GameObject lobby = Root("Lobby");
+            GameObject lobby = Root("Lobby", false);
             Canvas lobbyCanvas = lobby.AddComponent<Canvas>();
             Canvas host = Ui<Canvas>(lobby, "HostLobby", false);
             Canvas client = Ui<Canvas>(lobby, "ClientLobby", false);
@@ -562,11 +567,16 @@ namespace Example
             gen.roomChance = 1;
             gen.v2UseRequirements = true;
             gen.v2MaxGenTries = 10;
-            gen.customItems = new[]
-            {
-                Item("Key"), Item("GoldKey"), Item("Coin"), Item("Oil"), Item("Ingot"), Item("BigIngot", true)
-            };
+            gen.customItems = (CustomItem[])Items.Clone();
         }
+
+        /// <summary>
+        /// The item list: keys, gold keys, coins, oil, ingots and the one big ingot.
+        /// </summary>
+        static readonly CustomItem[] Items =
+        {
+            Item("Key"), Item("Gold Key"), Item("Coin"), Item("Oil"), Item("Ingot"), Item("Big Ingot", true)
+        };
 
         static CustomItem Item(string type, bool unique = false)
         {
