@@ -21,7 +21,7 @@ namespace Example
             "scene <name> | frames [n] | type <object> <text> | click <object> <Component.Method> [args] | " +
             "call <object> <Component.Method> [args] | key down|up|tap <KeyCode> | axis <name> <value> | " +
             "mouse <dx> <dy> | move <object> <x> <y> <z> | set <object> <Component.member> <value> | " +
-            "get|show <object> [<Component.member>] | texts | tree [object] | quit";
+            "get|show <object> [<Component.member>] | texts | map | tree [object] | quit";
 
         public static string Run(string line)
         {
@@ -130,6 +130,8 @@ namespace Example
                 }
                 case "texts":
                     return Texts();
+                case "map":
+                    return DungeonScene.MapText();
                 case "tree":
                 {
                     var sb = new StringBuilder();

@@ -16,15 +16,14 @@ namespace Example
         /// </summary>
         public static readonly Dictionary<string, Action> Scenes = new Dictionary<string, Action>
         {
+            { "dungeon", DungeonScene.Build },
         };
 
         public static int Main(string[] args)
         {
             bool echo = Console.IsInputRedirected;
-            if (args.Length > 0)
-            {
-                Console.WriteLine(Commands.Run("scene " + args[0]));
-            }
+            // The dungeon toolkit's scene unless another is named.
+            Console.WriteLine(Commands.Run("scene " + (args.Length > 0 ? args[0] : "dungeon")));
             string line;
             while (!StandIn.HasQuit && (line = Console.ReadLine()) != null)
             {

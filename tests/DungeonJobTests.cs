@@ -102,7 +102,7 @@ namespace Tests
             Frames(() => { progress.Add(gen.ui.progress.value); return gen.generationCompleted; });
             Assert.Contains(progress, v => v > 0 && v < 1);
             TileType[,,] first = (TileType[,,])gen.m.data.Clone();
-            var names = new HashSet<string>(gen.GetComponentsInChildren<Transform>().Select(t => t.name));
+            var names = new HashSet<string>(gen.gameObject.GetComponentsInChildren<Transform>().Select(t => t.name));
             foreach (string n in new[] { "Node ( 15 , 15 )", "floor(Clone)", "ceiling(Clone)", "wall(Clone)", "door(Clone)", "torch(Clone)", "stairs(Clone)" })
             {
                 Assert.Contains(n, names);
