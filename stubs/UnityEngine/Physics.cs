@@ -4,7 +4,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Reflection;
 
 namespace UnityEngine
 {
@@ -511,20 +510,11 @@ namespace UnityEngine
 
         static void SendTo(GameObject go, string message, Collider other)
         {
-            foreach (Component c in go.GetComponentsInChildren<Component>())
+            foreach (Component c in go.m_Components.ToArray())
             {
-                if (c == null || !ReferenceEquals(c.gameObject, go))
+                if (!c.m_Destroyed)
                 {
-                    continue;
-                }
-                for (Type t = c.GetType(); t != null && t != typeof(Component); t = t.BaseType)
-                {
-                    MethodInfo m = t.GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, new[] { typeof(Collider) }, null);
-                    if (m != null)
-                    {
-                        m.Invoke(c, new object[] { other });
-                        break;
-                    }
+                    PlayerLoop.Send(c, message, other);
                 }
             }
         }
