@@ -428,33 +428,32 @@ namespace UnityEngine
 
             List<Collider> live = LiveColliders();
             Bounds[] boxes = new Bounds[live.Count];
-            for (int i = 0; i < live.Count; i++)
-            {
-                boxes[i] = live[i].bounds;
-                live[i].m_SyncedPose = live[i].transform.localToWorldMatrix;
-            }
             Rigidbody[] bodies = new Rigidbody[live.Count];
+            bool[] moves = new bool[live.Count];
+            List<int> movers = new List<int>();
             for (int i = 0; i < live.Count; i++)
             {
+                live[i].m_SyncedPose = live[i].transform.localToWorldMatrix;
+                boxes[i] = live[i].QueryBounds;
                 bodies[i] = live[i].attachedRigidbody;
+                moves[i] = bodies[i] != null || live[i] is CharacterController;
+                if (moves[i])
+                {
+                    movers.Add(i);
+                }
             }
 
             // Unity's rule: a trigger pair counts when one side moves as a body (a Rigidbody on
             // it or a parent, or a CharacterController), and not within one body.
             HashSet<Pair> touching = new HashSet<Pair>();
             List<Pair> order = new List<Pair>();
-            for (int i = 0; i < live.Count; i++)
+            foreach (int i in movers)
             {
-                for (int j = i + 1; j < live.Count; j++)
+                for (int j = 0; j < live.Count; j++)
                 {
                     Collider a = live[i], b = live[j];
-                    if (!a.isTrigger && !b.isTrigger)
-                    {
-                        continue;
-                    }
-                    bool aMoves = bodies[i] != null || a is CharacterController;
-                    bool bMoves = bodies[j] != null || b is CharacterController;
-                    if (!aMoves && !bMoves || (bodies[i] != null && ReferenceEquals(bodies[i], bodies[j])))
+                    if (j == i || moves[j] && j < i || !a.isTrigger && !b.isTrigger
+                        || bodies[i] != null && ReferenceEquals(bodies[i], bodies[j]))
                     {
                         continue;
                     }
