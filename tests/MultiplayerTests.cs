@@ -5,7 +5,11 @@ using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
+using Example;
 using ProceduralDungeonToolkit.Multiplayer;
+using ProceduralDungeonToolkit.Prefabs.LowPolyKit.Scripts;
+using ProceduralDungeonToolkit.Scripts;
+using UnityEngine;
 using Xunit;
 
 namespace Tests
@@ -23,14 +27,25 @@ namespace Tests
             return port;
         }
 
-        static void WaitFor(Func<bool> done)
+        // Runs engine frames too when asked, for what the peers hand to the main thread in Update.
+        static void WaitFor(Func<bool> done, bool frames = false)
         {
             DateTime end = DateTime.UtcNow.AddSeconds(10);
             while (!done() && DateTime.UtcNow < end)
             {
                 Thread.Sleep(10);
+                if (frames)
+                {
+                    StandIn.Frame();
+                }
             }
             Assert.True(done());
+        }
+
+        static void Do(string line)
+        {
+            string output = Commands.Run(line);
+            Assert.False(output.StartsWith("error"), line + " -> " + output);
         }
 
         static Server Host(int port)
@@ -38,9 +53,14 @@ namespace Tests
             Server server = new Server();
             server.SERVER_PORT = port;
             server.PureServerInit();
-            // The listener starts on its own thread.
-            WaitFor(() => IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpListeners().Any(e => e.Port == port));
+            Listening(port);
             return server;
+        }
+
+        // The server's listener starts on its own thread.
+        static void Listening(int port)
+        {
+            WaitFor(() => IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpListeners().Any(e => e.Port == port));
         }
 
         static Client Join(int port, int slot)
@@ -113,6 +133,56 @@ namespace Tests
             finally
             {
                 Leave(second);
+                Stop(server);
+            }
+        }
+
+        // Job 13: the host clicks Host and Start Game in the dungeon scene and generates; a client
+        // opens the same door (same prefab, same network id) and its GeneratorMPLink sends that.
+        [Fact]
+        public void ClientsDoorOpeningReachesTheHostsDoor()
+        {
+            int port = FreePort();
+            Do("scene dungeon");
+            StandIn.LogToConsole = false;
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (!System.IO.Directory.Exists(System.IO.Path.Combine(dir, "Assets")))
+            {
+                dir = System.IO.Path.GetDirectoryName(dir);
+            }
+            StandIn.DataPath = System.IO.Path.Combine(dir, "Assets");
+            Do("frames 1");
+            Do("type ServerPortField " + port);
+            Do("click Map GeneratorMPLink.Host");
+            Server server = GameObject.Find("Server").GetComponent<Server>();
+            GameObject peer = new GameObject("ClientPeer");
+            Client client = peer.AddComponent<Client>();
+            client.player1 = client.player2 = client.player3 = client.player4 = new GameObject("Avatar");
+            GeneratorMPLink link = peer.AddComponent<GeneratorMPLink>();
+            link.client = client;
+            try
+            {
+                Listening(port);
+                client.ConnectToServer("127.0.0.1", port);
+                WaitFor(() => client.connectionID == 1);
+                Do("type LobbySeedField 5");
+                Do("click Map GeneratorMPLink.SetSeed");
+                Do("click Map GeneratorMPLink.StartGame");
+                DungeonGenerator gen = GameObject.Find("Map").GetComponent<DungeonGenerator>();
+                WaitFor(() => server.iobjectStates != null, true);
+
+                DoorOpener hostDoor = gen.iobjects.OfType<DoorOpener>().First(d => !d.IsLocked && !d.IsOpen);
+                DoorOpener clientDoor = UnityEngine.Object.Instantiate(hostDoor.gameObject).GetComponent<DoorOpener>();
+                clientDoor.ForceOpenDoor();
+                link.PerformNetworkedAction(clientDoor);
+                WaitFor(() => hostDoor.IsOpen, true);
+            }
+            finally
+            {
+                if (client.isConnected)
+                {
+                    Leave(client);
+                }
                 Stop(server);
             }
         }
