@@ -241,7 +241,7 @@ namespace Example
             // Cell with a lever: ToggleLever finds the CellOpener among its siblings and the
             // handle as its model's second child; CellOpener moves its model's second child.
             GameObject cell2 = Child(c, "cell2");
-            GameObject lever = Child(cell2, "Lever", new Vector3(1.2f, 1, 0));
+            GameObject lever = Child(cell2, "CellLever", new Vector3(1.2f, 1, 0));
             GameObject leverModel = Child(lever, "LeverModel");
             Child(leverModel, "Base");
             Child(leverModel, "Handle");
@@ -363,11 +363,13 @@ namespace Example
             GameObject lamp = Child(p, "PlayerLamp", new Vector3(0.3f, 0.2f, 0.3f));
             Light lampLight = AddLight(lamp, 1, 25);
 
-            // A trigger box around the player switches nodes' models on as they come near.
+            // A trigger box around the player that switches nodes' models on as they come near.
+            // Off until switched on (collider and script): its box would also fill the objects'
+            // triggers.
             GameObject occlusion = Child(p, "OcclusionArea");
-            Box(occlusion, new Vector3(30, 10, 30), true, PlayerLayer);
+            Box(occlusion, new Vector3(30, 10, 30), true, PlayerLayer).enabled = false;
             occlusion.AddComponent<Rigidbody>().isKinematic = true;
-            occlusion.AddComponent<CustomOcclusionArea>();
+            occlusion.AddComponent<CustomOcclusionArea>().enabled = false;
 
             CFPSController fps = p.AddComponent<CFPSController>();
             fps.INPUT_SENSITIVITY = 2;
@@ -538,6 +540,7 @@ namespace Example
             gen.GlobalNavmap = navmap;
             gen.prefabCollection = collection;
             gen.removeCollectionAtLaunch = true;
+            gen.customObjectContainer = (CustomObjectListContainer)Resources.Load("PDTFiles/Saved Data/CustomObjects", typeof(CustomObjectListContainer));
             Transform t = collection.transform;
             gen.floor = t.Find("floor").gameObject;
             gen.ceiling = t.Find("ceiling").gameObject;

@@ -41,9 +41,10 @@ namespace Tests
 
         static DungeonGenerator Scene(string dataPath = null)
         {
-            Do("scene dungeon");
+            StandIn.Reset();
             StandIn.LogToConsole = false;
             StandIn.DataPath = dataPath ?? Path.Combine(Repo, "Assets");
+            Program.Scenes["dungeon"]();
             Do("frames 1");
             return GameObject.Find("Map").GetComponent<DungeonGenerator>();
         }
@@ -67,16 +68,74 @@ namespace Tests
 
         static GameObject Player => GameObject.Find("Player");
 
+        static PlayerActionManager Actions => Player.GetComponent<PlayerActionManager>();
+
+        const string SavedData = "Procedural Dungeon Toolkit/Resources/PDTFiles/Saved Data";
+
+        /// <summary>
+        /// A copy of the shipped data whose custom object list holds the given objects, as the
+        /// toolkit's editor saves it; the generator reads it when it first generates.
+        /// </summary>
+        static string UseObjects(params CustomObject[] objects)
+        {
+            string from = Path.Combine(Repo, "Assets");
+            string to = Path.Combine(Path.GetTempPath(), "dungeon-" + Guid.NewGuid().ToString("N"), "Assets");
+            foreach (string f in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+            {
+                string copy = to + f.Substring(from.Length);
+                Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                File.Copy(f, copy);
+            }
+            var container = new CustomObjectListContainer { list = new CustomObjectList { customObjects = objects } };
+            File.WriteAllText(Path.Combine(to, SavedData, "CustomObjects.asset"), JsonUtility.ToJson(container));
+            StandIn.DataPath = to;
+            return to;
+        }
+
+        // A custom object from the scene's template, placed where its tile and its north match.
+        static CustomObject Custom(int id, string template, TileType center, TileType north = TileType.NOREQUIREMENT)
+        {
+            var o = new CustomObject(id, template, GameObject.Find("PrefabCollection").transform.Find(template).gameObject);
+            o.toggle = true;
+            o.extraPatterns[0].center = center;
+            o.extraPatterns[0].north = north;
+            return o;
+        }
+
         static IEnumerable<T> Placed<T>() where T : Component
         {
             return UnityEngine.Object.FindObjectsOfType(typeof(T)).Cast<T>().Where(c => c.transform.root.name != "PrefabCollection");
         }
 
-        // Stands the player where the object is (on its floor) and lets the triggers see it.
-        static void WalkTo(Component target, Vector3 offset = default(Vector3))
+        // Stands the player on the floor of the object's tile, at the object, and lets the
+        // triggers see it.
+        static void WalkTo(DungeonGenerator gen, Component target, Vector3 offset = default(Vector3))
         {
             Vector3 p = target.transform.position + offset;
-            Do("move Player " + p.x + " " + (p.y + 1.05f) + " " + p.z);
+            Vector3 t = gen.worldPosToTileIndex(p);
+            float floor = gen.getNodeCenter((int)t.x, (int)t.y, (int)t.z).y + gen.floorTranslation.y + 1.05f;
+            Do(FormattableString.Invariant($"move Player {p.x} {floor} {p.z}"));
+            Do("frames 3");
+        }
+
+        // Walks to each placed object of the kind until one is the only thing in reach.
+        static T Reach<T>(DungeonGenerator gen, Func<T, PlayerActionManager, bool> onlyThis) where T : Component
+        {
+            foreach (T target in Placed<T>())
+            {
+                WalkTo(gen, target);
+                if (onlyThis(target, Actions))
+                {
+                    return target;
+                }
+            }
+            throw new Exception("no " + typeof(T).Name + " alone in reach");
+        }
+
+        // Taps a key (down one frame, up the next) and lets the frame after see the result.
+        static void Press(string key)
+        {
+            Do("key tap " + key);
             Do("frames 3");
         }
 
@@ -164,6 +223,220 @@ namespace Tests
             Assert.True(gen.getNonEmptyTiles().Length > 6);
             Assert.Equal(TileType.Spawn, TileUnderPlayer(gen));
             File.Delete(path);
+        }
+
+        [Fact]
+        public void Job04_CustomObjectsWhereTheirPatternsMatch()
+        {
+            DungeonGenerator gen = Scene();
+            CustomObject chest = Custom(0, "Chest", TileType.Chest);
+            CustomObject lamp = Custom(1, "Lamp", TileType.Corridor, TileType.Empty);
+            lamp.autoDirectional = true;
+            lamp.useChance = true;
+            lamp.scaledChance = 0.3f;
+            UseObjects(chest, lamp);
+            Generate(gen, "99");
+
+            Vector3[] chestTiles = gen.getTilesOfTypes(TileType.Chest);
+            List<LootableChest> chests = Placed<LootableChest>().ToList();
+            Assert.Equal(chestTiles.Length, chests.Count);
+            Assert.All(chests, c => Assert.Contains(gen.worldPosToTileIndex(c.transform.position), chestTiles));
+            // Each lamp stands on a corridor tile, turned to face away from the empty side it
+            // matched, and only some of the tiles that match get one.
+            List<InteractiveLamp> lamps = Placed<InteractiveLamp>().ToList();
+            Assert.NotEmpty(lamps);
+            int matching = 0;
+            foreach (Vector3 t in gen.getTilesOfTypes(TileType.Corridor))
+            {
+                TileNeighborhood n = gen.m.getNeighbors3D((int)t.x, (int)t.y, (int)t.z);
+                matching += new[] { n.north, n.south, n.east, n.west }.Count(x => x == TileType.Empty);
+            }
+            Assert.True(lamps.Count < matching);
+            foreach (InteractiveLamp l in lamps)
+            {
+                Vector3 t = gen.worldPosToTileIndex(l.transform.position);
+                Assert.Equal(TileType.Corridor, gen.m.data[(int)t.z, (int)t.x, (int)t.y]);
+                Vector3 forward = l.transform.rotation * Vector3.forward;
+                Vector3 behind = t - new Vector3((float)Math.Round(forward.x), (float)Math.Round(forward.z), 0);
+                Assert.Equal(TileType.Empty, gen.m.data[(int)t.z, (int)behind.x, (int)behind.y]);
+            }
+        }
+
+        [Fact]
+        public void Job05_ToolkitFilesReadBackWhatTheyWrite()
+        {
+            DungeonGenerator gen = Scene();
+            string assets = UseObjects(Custom(0, "Chest", TileType.Chest));
+            string dir = Path.GetDirectoryName(assets);
+            string saved = Path.Combine(assets, SavedData);
+
+            Do("call Map DungeonGenerator.loadSettingsFile \"" + DungeonGenerator.DEFAULT_SETTINGS_PATH + "\" false");
+            gen.v2Branch = 0.37f;
+            gen.v2TallRooms = 0.25f;
+            Do("call Map DungeonGenerator.saveSettings \"" + Path.Combine(dir, "s.txt") + "\"");
+            gen.v2Branch = gen.v2TallRooms = 0;
+            Do("call Map DungeonGenerator.loadSettingsFile \"" + Path.Combine(dir, "s.txt") + "\" false");
+            Assert.Equal(0.37f, gen.v2Branch);
+            Assert.Equal(0.25f, gen.v2TallRooms);
+
+            Do("call Map DungeonGenerator.LoadModelList false");
+            List<string> models = DungeonGenerator.modelLibrary;
+            File.Delete(Path.Combine(saved, "ModelList.txt"));
+            Do("call Map DungeonGenerator.SaveModelList");
+            DungeonGenerator.modelLibrary = new List<string>();
+            Do("call Map DungeonGenerator.LoadModelList false");
+            Assert.NotEmpty(models);
+            Assert.Equal(models, DungeonGenerator.modelLibrary);
+
+            DrawMap.LoadDefaultColors();
+            DrawMap.typeColors[TileType.Corridor] = new Color(0.25f, 0.5f, 0.75f, 1);
+            Do("call DrawMap.ArchiveTypeColors");
+            DrawMap.typeColors = null;
+            Do("call DrawMap.LoadTypeColors");
+            Assert.Equal(new Color(0.25f, 0.5f, 0.75f, 1), DrawMap.getTypeColor(TileType.Corridor));
+
+            string list = File.ReadAllText(Path.Combine(saved, "CustomObjects.asset"));
+            Do("call DungeonGenerator.SaveCustomObjectsTo \"" + Path.Combine(dir, "objects.asset") + "\"");
+            File.WriteAllText(Path.Combine(saved, "CustomObjects.asset"), "{}");
+            Do("call Map DungeonGenerator.LoadCustomObjectsFrom \"" + Path.Combine(dir, "objects.asset") + "\"");
+            Assert.Equal(list, File.ReadAllText(Path.Combine(saved, "CustomObjects.asset")));
+
+            Generate(gen, "5");
+            gen.m.saveMap(Path.Combine(dir, "map.txt"), gen.m.data, gen.m.width, gen.m.height, gen.m.levels, gen.m.seed, gen.m.triggers);
+            Do("set Map DungeonGenerator.useSavedMap true");
+            Do("set Map DungeonGenerator.currentMapPath \"" + Path.Combine(dir, "map.txt") + "\"");
+            Do("call Map DungeonGenerator.ArchiveMapForBuild");
+            Assert.Equal(MapHolder.LoadMap(Path.Combine(dir, "map.txt")).data, MapHolder.LoadMapFromString(File.ReadAllText(Path.Combine(saved, "Level.txt"))).data);
+        }
+
+        [Fact]
+        public void Job06_MinimapShowsExploredTilesAndThePlayer()
+        {
+            DungeonGenerator gen = Scene();
+            Generate(gen, "31");
+            Do("frames 2");
+            DrawMap map = GameObject.Find("Minimap").GetComponent<DrawMap>();
+            var texture = (Texture2D)map.image.material.mainTexture;
+            Vector3 p = gen.worldPosToTileIndex(Player.transform.position);
+            Assert.Equal(map.PlayerMarkerColor, texture.GetPixel((int)p.x, (int)p.y));
+            int explored = 0, hidden = 0;
+            for (int x = 0; x < gen.m.width; x++)
+            {
+                for (int y = 0; y < gen.m.height; y++)
+                {
+                    TileType t = gen.m.data[(int)p.z, x, y];
+                    bool near = Math.Abs(x - p.x) <= map.explorationRange && Math.Abs(y - p.y) <= map.explorationRange;
+                    if (t == TileType.Empty || (x == (int)p.x && y == (int)p.y))
+                    {
+                        continue;
+                    }
+                    Assert.Equal(near ? DrawMap.getTypeColor(t) : new Color(0, 0, 0, 0), texture.GetPixel(x, y));
+                    explored += near ? 1 : 0;
+                    hidden += near ? 0 : 1;
+                }
+            }
+            Assert.True(explored > 0 && hidden > 0);
+
+            Material shader = Player.GetComponent<ShaderMinimapManager>().rend.material;
+            Assert.Equal(DrawMap.getTypeColor(TileType.Corridor), shader.GetColorArray("_TypeColors")[(int)TileType.Corridor]);
+            Assert.Equal(gen.m.levels, ((Texture2DArray)shader.GetTexture("_MapData")).depth);
+
+            Press("M");
+            Assert.False(map.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void Job07_VisibilityFollowsTheOrigin()
+        {
+            DungeonGenerator gen = Scene();
+            Generate(gen, "12");
+            Do("set Map DungeonGenerator.usetmbo true");
+            Do("frames 2");
+            Vector3 at = gen.worldPosToTileIndex(Player.transform.position);
+            List<Vector3> near = gen.performTMBOFloodSearch(at, gen.tmboDistance);
+            List<Vector3> filled = gen.getMapNonEmptyNodes();
+            Assert.Contains(filled, t => !near.Contains(t));
+            Assert.All(filled, t => Assert.Equal(near.Contains(t), gen.nodes[(int)t.z, (int)t.x, (int)t.y].activeSelf));
+
+            Vector3 far = filled.First(t => !near.Contains(t));
+            Vector3 c = gen.getNodeCenter((int)far.x, (int)far.y, (int)far.z);
+            Do(FormattableString.Invariant($"move Player {c.x} {c.y - 0.95f} {c.z}"));
+            Do("frames 2");
+            Assert.True(gen.nodes[(int)far.z, (int)far.x, (int)far.y].activeSelf);
+
+            Do("set Map DungeonGenerator.usetmbo false");
+            Do("frames 2");
+            Assert.All(filled, t => Assert.True(gen.nodes[(int)t.z, (int)t.x, (int)t.y].activeSelf));
+        }
+
+        [Fact]
+        public void Job08_DoorsChestsItemsTorchesLeversAndKeys()
+        {
+            DungeonGenerator gen = Scene();
+            Do("set PrefabCollection/door DoorOpener.isIron false");
+            Do("set PrefabCollection/door DoorOpener.isGold true");
+            CustomObject spawner = Custom(0, "ItemSpawner", TileType.Room);
+            spawner.useChance = true;
+            spawner.scaledChance = 0.2f;
+            UseObjects(spawner, Custom(1, "Chest", TileType.Chest));
+            gen.customItems = new[] { new CustomItem { type = "Gold Key", pickupable = true } };
+            Generate(gen, "2024");
+            PlayerInventory inventory = Player.GetComponent<PlayerInventory>();
+            Text hud = GameObject.Find("ItemCount").GetComponent<Text>();
+
+            // A gold door with no gold key stays shut; a picked up gold key opens it.
+            DoorOpener door = Reach<DoorOpener>(gen, (d, a) => a.currentDoor == d && a.currentTorch == null && a.currentSpawner == null && d.LockSide);
+            Assert.Equal("(F) - Use Gold Key", Prompt);
+            Press("F");
+            Assert.True(door.IsLocked);
+            Reach<CustomItemSpawner>(gen, (s, a) => a.currentSpawner == s);
+            Assert.Equal("(F) - Pick up Gold Key", Prompt);
+            Press("F");
+            Assert.Equal(1, inventory.goldKeys);
+            Assert.Contains("Gold Keys : 1", hud.text);
+            WalkTo(gen, door, door.transform.rotation * new Vector3(0, 0, -0.5f));
+            Press("F");
+            Assert.False(door.IsLocked);
+            Assert.Equal(0, inventory.goldKeys);
+            Assert.Equal("(F) - Open Door", Prompt);
+            Press("F");
+            Assert.True(door.IsOpen);
+
+            // A chest spends a key, then opens and gives its items.
+            Reach<LootableChest>(gen, (c, a) => a.currentChest == c && a.currentDoor == null && a.currentTorch == null && a.currentLever == null && a.currentSpawner == null);
+            Assert.Equal("(F) - Unlock Chest", Prompt);
+            Press("F");
+            Assert.Equal(3, inventory.keys);
+            Press("F");
+            Assert.Equal("(F) - Close Chest", Prompt);
+            Assert.True(inventory.goldKeys > 0);
+
+            InteractiveTorch torch = Reach<InteractiveTorch>(gen, (t, a) => a.currentTorch == t && a.currentDoor == null && a.currentSpawner == null);
+            Assert.Equal("(F) - Toggle Torch", Prompt);
+            Press("F");
+            Assert.False(torch.toggled);
+            Assert.False(torch.transform.GetChild(0).GetComponent<Light>().enabled);
+
+            ToggleLever lever = Reach<ToggleLever>(gen, (l, a) => a.currentLever == l && a.currentDoor == null && a.currentTorch == null && a.currentSpawner == null);
+            CellOpener cell = lever.transform.parent.Find("Cell").GetComponent<CellOpener>();
+            Press("F");
+            Assert.True(cell.open);
+
+            // The lamp burns a unit of oil every two seconds while it is on; L, H, M and Escape
+            // toggle the lamp, the HUD, the map and the pause menu; G builds a new dungeon.
+            Do("frames 125");
+            Assert.Equal(99, inventory.oil);
+            foreach (string key in new[] { "L", "H", "M", "Escape" })
+            {
+                Do("key tap " + key);
+            }
+            Do("frames 2");
+            Assert.False(Actions.LampObject.activeSelf);
+            Assert.False(Actions.canvas.activeSelf);
+            Assert.True(Actions.pauseMenu.activeSelf);
+            Do("key tap G");
+            Do("frames 3");
+            Assert.False(door);
         }
     }
 }
