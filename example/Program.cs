@@ -17,6 +17,9 @@ namespace Example
         public static readonly Dictionary<string, Action> Scenes = new Dictionary<string, Action>
         {
             { "dungeon", DungeonScene.Build },
+            { "vr-hub", () => VRScenes.Start(0) },
+            { "vr-game", () => VRScenes.Start(1) },
+            { "vr-death", () => VRScenes.Start(2) },
         };
 
         public static int Main(string[] args)
