@@ -26,10 +26,9 @@ namespace Example
         public const int WallLayer = 10;
         public const int StairsLayer = 11;
 
-        // Keys the scene binds that the engine's KeyCode names only by number (Unity's values).
-        public const KeyCode LeanLeftKey = (KeyCode)113;  // Q
-        public const KeyCode LeanRightKey = (KeyCode)101; // E
-        public const KeyCode CrouchKey = (KeyCode)99;     // C
+        public const KeyCode LeanLeftKey = KeyCode.Q;
+        public const KeyCode LeanRightKey = KeyCode.E;
+        public const KeyCode CrouchKey = KeyCode.C;
 
         // Each root and whether the scene has it active.
         static readonly List<KeyValuePair<GameObject, bool>> roots = new List<KeyValuePair<GameObject, bool>>();
@@ -208,7 +207,7 @@ namespace Example
             torch.AddComponent<InteractiveObject>();
             InteractiveTorch it = torch.AddComponent<InteractiveTorch>();
             it.playerObj = player;
-            it.trigger = Trigger(torch, "Trigger", new Vector3(0, 0, 0.75f), new Vector3(2, 3, 1.5f));
+            it.trigger = Trigger(torch, "Trigger", new Vector3(0, 0, 0.5f), new Vector3(2, 3, 2));
 
             GameObject stairs = Template(c, "stairs", new Vector3(3, 5, 3), StairsLayer);
             GameObject stairNav = Child(stairs, "Navmap");
@@ -239,8 +238,11 @@ namespace Example
             cell.AddComponent<OpenCell>();
 
             // Cell with a lever: ToggleLever finds the CellOpener among its siblings and the
-            // handle as its model's second child; CellOpener moves its model's second child.
+            // handle as its model's second child; CellOpener moves its model's second child. A
+            // LeverToggle placed beside it opens it as the first cell.
             GameObject cell2 = Child(c, "cell2");
+            cell2.AddComponent<Animation>();
+            cell2.AddComponent<OpenCell>();
             GameObject lever = Child(cell2, "CellLever", new Vector3(1.2f, 1, 0));
             GameObject leverModel = Child(lever, "LeverModel");
             Child(leverModel, "Base");
@@ -401,6 +403,7 @@ namespace Example
             adv.maxAngle = 15;
             adv.holsterDistance = 0.5f;
             adv.holsterSpeed = 2;
+            adv.leanSpeed = 2;
             adv.leanLeft = LeanLeftKey;
             adv.leanRight = LeanRightKey;
             adv.crouch = CrouchKey;

@@ -57,13 +57,15 @@ namespace Tests
             Frames(() => gen.generationCompleted);
         }
 
-        static void Frames(Func<bool> until, int max = 300)
+        static void Frames(Func<bool> until, int max = 300, string what = "")
         {
-            for (int i = 0; i < max && !until(); i++)
+            bool done = until();
+            for (int i = 0; i < max && !done; i++)
             {
                 StandIn.Frame();
+                done = until();
             }
-            Assert.True(until());
+            Assert.True(done, what + " still waiting after " + max + " frames");
         }
 
         static GameObject Player => GameObject.Find("Player");
@@ -437,6 +439,161 @@ namespace Tests
             Do("key tap G");
             Do("frames 3");
             Assert.False(door);
+        }
+
+        [Fact]
+        public void Job09_PropsAnimateWhenThePlayerEnters()
+        {
+            DungeonGenerator gen = Scene();
+            // Levers on the tiles where cells stand, animated doors in the doorways.
+            CustomObject lever = Custom(0, "Lever", TileType.ANYROOM);
+            lever.extraPatterns[0].south = lever.extraPatterns[0].west = lever.extraPatterns[0].east = TileType.Empty;
+            UseObjects(lever, Custom(1, "AnimatedDoor", TileType.ANYENTRANCE));
+            Generate(gen, "4");
+
+            // The secret drawer's book is pulled and the drawer slides open.
+            OpenCell drawer = GameObject.Find("SecretDrawer(Clone)").GetComponent<OpenCell>();
+            WalkTo(gen, drawer);
+            Assert.True(drawer.GetComponent<Animation>().IsPlaying("DrawerBookPull"));
+            Frames(() => drawer.open, 300, "drawer");
+            Assert.True(drawer.GetComponent<Animation>().IsPlaying("Open"));
+
+            LeverToggle pull = Placed<LeverToggle>().First(l => l.transform.parent.Find("cell(Clone)") != null);
+            OpenCell cell = pull.transform.parent.Find("cell(Clone)").GetComponent<OpenCell>();
+            WalkTo(gen, pull);
+            Assert.True(pull.transform.Find("Handle").GetComponent<Animation>().IsPlaying("LeverUpToDown"));
+            Frames(() => cell.open, 300, "cell");
+
+            OpenDoorAnimated door = Placed<OpenDoorAnimated>().First();
+            WalkTo(gen, door);
+            Assert.True(door.GetComponent<Animation>().IsPlaying("Open"));
+
+            Light torch = GameObject.Find("torch(Clone)").transform.GetChild(0).GetComponent<Light>();
+            var seen = new HashSet<float>();
+            Frames(() => seen.Add(torch.intensity) && seen.Count > 3, 300, "flicker");
+        }
+
+        [Fact]
+        public void Job10_WalkTurnJumpCrouchLeanHolsterDraw()
+        {
+            DungeonGenerator gen = Scene();
+            Generate(gen, "8");
+            Transform body = Player.transform, pivot = body.Find("LeanPivot"), hand = pivot.Find("Hand");
+            Frames(() => Player.GetComponent<CFPSController>().CANJUMP);
+            Vector3 start = body.position;
+            Vector3 pivotStart = pivot.localPosition;
+
+            Do("mouse 45 0");
+            Do("frames 1");
+            Assert.Equal(90f, body.eulerAngles.y, 2);
+            Do("axis Vertical 1");
+            Do("frames 30");
+            Do("axis Vertical 0");
+            Assert.True(body.position.x - start.x > 1f);
+            Assert.Equal(start.z, body.position.z, 2);
+
+            float ground = body.position.y;
+            Do("key tap Space");
+            Do("frames 10");
+            Assert.True(body.position.y > ground + 0.3f);
+            Frames(() => Player.GetComponent<CFPSController>().CANJUMP);
+
+            Do("key tap C");
+            Do("frames 90");
+            Assert.Equal(pivotStart.y - 0.3f, pivot.localPosition.y, 3);
+            Do("key down Q");
+            Do("frames 40");
+            Assert.Equal(15f, pivot.localEulerAngles.z, 1);
+            Do("key up Q");
+
+            Do("key tap Alpha0");
+            Frames(() => !hand.gameObject.activeSelf);
+            Do("key tap Alpha1");
+            Do("frames 2");
+            Assert.True(hand.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void Job11_MobsSpawnWalkAndLightsReachThePlayer()
+        {
+            DungeonGenerator gen = Scene();
+            CustomObject mob = Custom(0, "Monster", TileType.Corridor);
+            mob.useChance = true;
+            mob.scaledChance = 0.05f;
+            UseObjects(mob);
+            Generate(gen, "21");
+            List<SpawnableMob> mobs = Placed<SpawnableMob>().ToList();
+            Assert.NotEmpty(mobs);
+            Assert.Equal(mobs.Count, DungeonGenerator.SpawnableMobCount);
+            Assert.All(mobs, m =>
+            {
+                Assert.Equal("GlobalNavmap", m.transform.parent.name);
+                Assert.True(m.GetComponent<UnityEngine.AI.NavMeshAgent>().enabled);
+                Assert.Equal(Player, m.toFollow);
+            });
+            Do("frames 70");
+            Assert.All(mobs, m => Assert.NotNull(m.GetComponent<AudioSource>().clip));
+
+            InteractiveTorch torch = Placed<InteractiveTorch>().First();
+            WalkTo(gen, torch, torch.transform.rotation * Vector3.forward);
+            Do("frames 10");
+            Assert.True(LightLevelChecker.totalLightLevel > 0);
+        }
+
+        [Fact]
+        public void Job12_DeathThenBackToTheMenu()
+        {
+            DungeonGenerator gen = Scene();
+            Generate(gen, "3");
+            Do("set GeneratorUILink.PlayerKilledFlag true");
+            Do("frames 1");
+            Assert.True(GameObject.Find("DeathCanvas") != null);
+            Assert.False(Player != null);
+            Assert.Null(GameObject.Find("MainMenu"));
+
+            Do("click Map GeneratorUILink.ExitToMainMenu");
+            Do("frames 1");
+            Assert.True(GameObject.Find("MainMenu") != null);
+            Assert.Null(GameObject.Find("DeathCanvas"));
+            Assert.Equal(0, gen.transform.childCount);
+            Assert.False(GeneratorUILink.PlayerKilledFlag);
+        }
+
+        [Fact]
+        public void Job14_TranslationPreviewBoxAndClear()
+        {
+            DungeonGenerator gen = Scene();
+            GameObject preview = new GameObject("Preview");
+            CustomObject chest = Custom(0, "Chest", TileType.Chest);
+            VisualTranslationEditor.currentObj = chest;
+            VisualTranslationEditor.nodeSize = gen.nodeSize;
+            VisualTranslationEditor.currentTranslation = new Vector3(0, -1, 0.5f);
+            VisualTranslationEditor.active = true;
+            StandIn.IsPlaying = false;
+            VisualTranslationEditor.Initiate(preview);
+            Assert.Equal(7, preview.transform.childCount);
+            Assert.Equal(new Vector3(0, -1.5f, 0), preview.transform.GetChild(0).localPosition);
+            Assert.Equal(new Vector3(0, -1, 0.5f), VisualTranslationEditor.currentPrefab.transform.localPosition);
+            Assert.Equal("Chest(Clone)", preview.transform.GetChild(6).name);
+            VisualTranslationEditor.Clear();
+            Assert.Equal(0, preview.transform.childCount);
+        }
+
+        [Fact]
+        public void Job24_NavmeshBuiltFromTheDungeonsNavmaps()
+        {
+            DungeonGenerator gen = Scene();
+            Generate(gen, "6");
+            Transform navmap = gen.GlobalNavmap.transform;
+            int navmaps = navmap.Cast<Transform>().Count(t => t.name == "Navmap");
+            Assert.True(navmaps > 0);
+            var data = (UnityEngine.AI.NavMeshData)typeof(LocalNavMeshBuilder).GetField("m_NavMesh", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .GetValue(navmap.GetComponent<LocalNavMeshBuilder>());
+            Assert.Equal(navmaps, data.sourceCount);
+            foreach (Vector3 t in gen.getNonEmptyTiles())
+            {
+                Assert.True(data.sourceBounds.Intersects(new Bounds(gen.getNodeCenter((int)t.x, (int)t.y, (int)t.z), Vector3.zero)));
+            }
         }
     }
 }

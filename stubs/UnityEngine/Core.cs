@@ -190,7 +190,7 @@ namespace UnityEngine
         public static event LogCallback logMessageReceived;
 
         public static bool isEditor => StandIn.IsEditor;
-        public static bool isPlaying => true;
+        public static bool isPlaying => StandIn.IsPlaying;
         public static string dataPath => s_DataPath ?? System.IO.Path.Combine(System.IO.Directory.GetCurrentDirectory(), "Assets").Replace('\\', '/');
         public static bool runInBackground { get; set; }
 

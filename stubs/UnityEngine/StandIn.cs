@@ -12,6 +12,9 @@ namespace UnityEngine
         // current directory otherwise).
         public static bool IsEditor { get; set; } = true;
 
+        // Application.isPlaying (true by default; false for the editor's edit mode).
+        public static bool IsPlaying { get; set; } = true;
+
         public static string DataPath
         {
             get => Application.dataPath;
@@ -46,6 +49,7 @@ namespace UnityEngine
             Application.s_DataPath = null;
             Application.ClearLogHandlers();
             IsEditor = true;
+            IsPlaying = true;
             LogToConsole = true;
             Time.fixedDeltaTime = 0.02f;
         }
