@@ -559,6 +559,92 @@ namespace Tests
             Assert.False(GeneratorUILink.PlayerKilledFlag);
         }
 
+        // Runs frames, giving the network threads time between them, until done.
+        static void Until(Func<bool> done)
+        {
+            DateTime end = DateTime.UtcNow.AddSeconds(20);
+            while (!done() && DateTime.UtcNow < end)
+            {
+                StandIn.Frame();
+                System.Threading.Thread.Sleep(2);
+            }
+            Assert.True(done());
+        }
+
+        [Fact]
+        public void Job13_LobbyNamesChatSeedAndStartGame()
+        {
+            // The host's scene, and the client's beside it (its map far off, as in a process of
+            // its own).
+            DungeonGenerator hostGen = Scene();
+            Program.Scenes["dungeon"]();
+            Do("frames 1");
+            DungeonGenerator clientGen = StandIn.FindAll("Map")[1].GetComponent<DungeonGenerator>();
+            clientGen.transform.position = new Vector3(1000, 0, 0);
+            foreach (DungeonGenerator g in new[] { hostGen, clientGen })
+            {
+                g.width = g.height = 16;
+                g.maxFloors = 1;
+            }
+            GeneratorMPLink host = hostGen.GetComponent<GeneratorMPLink>(), client = clientGen.GetComponent<GeneratorMPLink>();
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            string port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port.ToString();
+            listener.Stop();
+
+            host.ServerPortField.text = port;
+            host.Host();
+            System.Threading.Thread.Sleep(300);
+            client.ClientIPField.text = "127.0.0.1";
+            client.ClientPortField.text = port;
+            client.Connect();
+            try
+            {
+                Until(() => host.hostPlayerList.text == "Host\nPlayer\n" && client.clientPlayerList.text == "Host\nPlayer\n");
+                client.clientNameField.text = "Alice";
+                client.ChangeName();
+                host.hostNameField.text = "Bob";
+                host.ChangeName();
+                Until(() => host.hostPlayerList.text == "Bob\nAlice\n" && client.clientPlayerList.text == "Bob\nAlice\n");
+                client.clientChatInput.text = "hello";
+                client.SendChatMessage();
+                Until(() => host.serverChatBox.text.StartsWith("Alice : ") && host.serverChatBox.text.Contains("hello") && client.clientChatBox.text == host.serverChatBox.text);
+                host.seedField.text = "4242";
+                host.SetSeed();
+                Until(() => client.clientGameParams.text == "Map Seed : 4242\n");
+
+                // Both peers share this process's statics (DungeonGenerator.rand), so the client
+                // builds after the host, as a process of its own would.
+                clientGen.gameObject.SetActive(false);
+                host.StartGame();
+                Until(() => hostGen.generationCompleted);
+                clientGen.gameObject.SetActive(true);
+                Until(() => clientGen.generationCompleted && client.client.gameStarted);
+                Assert.Equal(4242, clientGen.seed);
+                Assert.Equal(hostGen.m.data, clientGen.m.data);
+                GameObject clientPlayer = client.playerObject;
+                Until(() => (host.server.player2.transform.position - clientPlayer.transform.position).magnitude < 0.01f);
+
+                // A door the host opens opens on the client.
+                DoorOpener door = Reach<DoorOpener>(hostGen, (d, a) => a.currentDoor == d && !d.IsLocked && a.currentTorch == null && a.currentSpawner == null);
+                Press("F");
+                Assert.True(door.IsOpen);
+                DoorOpener mirror = (DoorOpener)clientGen.iobjects[door.GetNetworkID()];
+                Assert.Equal(door.transform.position + new Vector3(1000, 0, 0), mirror.transform.position);
+                Until(() => mirror.IsOpen);
+            }
+            finally
+            {
+                // Ends the busy send loops as their own code does (running cleared), closing no
+                // socket under a blocked receive; the blocked threads are left to the process's end.
+                var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+                typeof(Client).GetField("running", flags).SetValue(client.client, false);
+                typeof(Server).GetField("running", flags).SetValue(host.server, false);
+                client.client.tcpInThread.IsBackground = true;
+                host.server.connectionListenerThread.IsBackground = true;
+            }
+        }
+
         [Fact]
         public void Job14_TranslationPreviewBoxAndClear()
         {
