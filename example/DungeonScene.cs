@@ -574,6 +574,11 @@ namespace Example
             gen.v2UseRequirements = true;
             gen.v2MaxGenTries = 10;
             gen.customItems = (CustomItem[])Items.Clone();
+
+            // The toolkit editor's translation preview, with the chest chosen in its object list.
+            Root("TranslationPreview").AddComponent<VisualTranslationEditor>();
+            VisualTranslationEditor.currentObj = new CustomObject(0, "Chest", t.Find("Chest").gameObject);
+            VisualTranslationEditor.nodeSize = gen.nodeSize;
         }
 
         /// <summary>

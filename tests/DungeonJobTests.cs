@@ -648,21 +648,19 @@ namespace Tests
         [Fact]
         public void Job14_TranslationPreviewBoxAndClear()
         {
-            DungeonGenerator gen = Scene();
-            GameObject preview = new GameObject("Preview");
-            CustomObject chest = Custom(0, "Chest", TileType.Chest);
-            VisualTranslationEditor.currentObj = chest;
-            VisualTranslationEditor.nodeSize = gen.nodeSize;
-            VisualTranslationEditor.currentTranslation = new Vector3(0, -1, 0.5f);
-            VisualTranslationEditor.active = true;
-            StandIn.IsPlaying = false;
-            VisualTranslationEditor.Initiate(preview);
-            Assert.Equal(7, preview.transform.childCount);
-            Assert.Equal(new Vector3(0, -1.5f, 0), preview.transform.GetChild(0).localPosition);
-            Assert.Equal(new Vector3(0, -1, 0.5f), VisualTranslationEditor.currentPrefab.transform.localPosition);
-            Assert.Equal("Chest(Clone)", preview.transform.GetChild(6).name);
-            VisualTranslationEditor.Clear();
-            Assert.Equal(0, preview.transform.childCount);
+            Scene();
+            Do("set StandIn.IsPlaying false");
+            Do("set VisualTranslationEditor.active true");
+            Do("set VisualTranslationEditor.currentTranslation 0,-1,0.5");
+            Do("call VisualTranslationEditor.Initiate TranslationPreview");
+            Transform preview = GameObject.Find("TranslationPreview").transform;
+            Assert.Equal(7, preview.childCount);
+            Assert.Equal(new Vector3(0, -1.5f, 0), preview.GetChild(0).localPosition);
+            Assert.Equal(new Vector3(0, 0, 1.5f), preview.GetChild(4).localPosition);
+            Assert.Equal("Chest(Clone)", preview.GetChild(6).name);
+            Assert.Equal(new Vector3(0, -1, 0.5f), preview.GetChild(6).localPosition);
+            Do("call VisualTranslationEditor.Clear");
+            Assert.Equal(0, preview.childCount);
         }
 
         [Fact]
