@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.Reflection;
 using System.Text;
 using NavmeshScripts;
 using ProceduralDungeonToolkit.Multiplayer;
@@ -122,29 +120,6 @@ namespace Example
                 clips[i] = new AudioClip();
             }
             return clips;
-        }
-
-        /// <summary>
-        /// LayerMask has no int conversion in the engine's surface (the scripts only read masks),
-        /// so the scene writes the bits into the one int field it keeps, as the inspector does.
-        /// </summary>
-        static LayerMask Mask(params int[] layers)
-        {
-            object mask = default(LayerMask);
-            int bits = 0;
-            foreach (int l in layers)
-            {
-                bits |= 1 << l;
-            }
-            foreach (FieldInfo f in typeof(LayerMask).GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-            {
-                if (f.FieldType == typeof(int))
-                {
-                    f.SetValue(mask, bits);
-                    break;
-                }
-            }
-            return (LayerMask)mask;
         }
 
         static void AudioControl(GameObject g, int categories)
@@ -386,9 +361,9 @@ namespace Example
             fps.CROUCHED_SPEED_SCALE = 0.5f;
             fps.GRAVITY = 20;
             fps.GROUND_DETECTION_RANGE = 0.2f;
-            fps.groundLayer = Mask(GroundLayer);
-            fps.stairsLayer = Mask(StairsLayer);
-            fps.BendCheckLayer = Mask(WallLayer);
+            fps.groundLayer = 1 << GroundLayer;
+            fps.stairsLayer = 1 << StairsLayer;
+            fps.BendCheckLayer = 1 << WallLayer;
             fps.pivot = pivot.transform;
             fps.leanLeft = LeanLeftKey;
             fps.leanRight = LeanRightKey;
