@@ -39,11 +39,11 @@ namespace Tests
             return output;
         }
 
-        static DungeonGenerator Scene(string dataPath = null)
+        static DungeonGenerator Scene()
         {
             StandIn.Reset();
             StandIn.LogToConsole = false;
-            StandIn.DataPath = dataPath ?? Path.Combine(Repo, "Assets");
+            StandIn.DataPath = Path.Combine(Repo, "Assets");
             Program.Scenes["dungeon"]();
             Do("frames 1");
             return GameObject.Find("Map").GetComponent<DungeonGenerator>();
