@@ -231,7 +231,11 @@ namespace ProceduralDungeonToolkit.Multiplayer
             // The loop ends when running is cleared or when /disconnect marks the slot empty.
             while(running && cc.slotFilled)
             {
-                cc.tcpsocket.Receive(buffer);
+                // A closed connection reads nothing, and the buffer still holds the last packet.
+                if (cc.tcpsocket.Receive(buffer) == 0)
+                {
+                    break;
+                }
                 if (PacketManager.GetCompiledConnectionID(buffer) == cc.connectionid)
                 {
                     // A null endpoint marks the TCP path, so OnDataReceived skips the UDP endpoint
