@@ -115,6 +115,29 @@ namespace Tests
             }
         }
 
+        // A client whose connection closes without /disconnect: its last packet is handled once.
+        [Fact]
+        public void ClosedConnectionsLastChatMessageArrivesOnce()
+        {
+            int port = FreePort();
+            Server server = Host(port);
+            Client client = Join(port, 1);
+            try
+            {
+                Off(client);
+                client.outThread.Join();
+                client.PureSend(new ChatMessage("1 : bye", 1).BuildCustomPacket(1).rawdata);
+                client.ptcp.Client.Shutdown(SocketShutdown.Send);
+                client.tcpInThread.IsBackground = true;
+                client.tcpInThread.Join(2000);
+                Assert.Single(server.chatMessages, "1 : bye");
+            }
+            finally
+            {
+                Stop(server);
+            }
+        }
+
         [Fact]
         public void PlayerListStillReachesSlot2AfterSlot1Leaves()
         {
