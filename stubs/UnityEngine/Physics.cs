@@ -64,20 +64,25 @@ namespace UnityEngine
         internal virtual Vector3 LocalCenter => Vector3.zero;
         internal virtual Vector3 LocalSize => Vector3.zero;
 
-        // The Rigidbody on this object or the nearest parent with one.
+        // The Rigidbody on this object or the nearest parent with one, kept while the world's
+        // make-up stays the same.
+        [NonSerialized] Rigidbody m_Body;
+        [NonSerialized] int m_BodyVersion = -1;
+
         internal Rigidbody attachedRigidbody
         {
             get
             {
-                for (Transform t = transform; t != null; t = t.parent)
+                if (m_BodyVersion != PlayerLoop.s_WorldVersion)
                 {
-                    Rigidbody body = t.GetComponent<Rigidbody>();
-                    if (body != null)
+                    m_Body = null;
+                    m_BodyVersion = PlayerLoop.s_WorldVersion;
+                    for (Transform t = transform; t != null && m_Body == null; t = t.parent)
                     {
-                        return body;
+                        m_Body = t.GetComponent<Rigidbody>();
                     }
                 }
-                return null;
+                return m_Body;
             }
         }
     }
@@ -392,19 +397,38 @@ namespace UnityEngine
         // Enabled colliders on active objects whose layer is in the mask.
         static IEnumerable<Collider> Colliders(int layerMask)
         {
-            foreach (Collider c in LiveColliders())
+            Refresh();
+            foreach (Object o in s_Colliders)
             {
-                if ((layerMask & (1 << c.gameObject.layer)) != 0)
+                Collider c = (Collider)o;
+                if (c.enabled && (layerMask & (1 << c.gameObject.layer)) != 0)
                 {
                     yield return c;
                 }
             }
         }
 
+        // The colliders and rigidbodies on active objects, looked up again after the world's
+        // make-up changed.
+        static int s_Version = -1;
+        static Object[] s_Colliders;
+        static Object[] s_Bodies;
+
+        static void Refresh()
+        {
+            if (s_Version != PlayerLoop.s_WorldVersion)
+            {
+                s_Colliders = Object.FindObjectsOfType(typeof(Collider));
+                s_Bodies = Object.FindObjectsOfType(typeof(Rigidbody));
+                s_Version = PlayerLoop.s_WorldVersion;
+            }
+        }
+
         static List<Collider> LiveColliders()
         {
+            Refresh();
             List<Collider> live = new List<Collider>();
-            foreach (Object o in Object.FindObjectsOfType(typeof(Collider)))
+            foreach (Object o in s_Colliders)
             {
                 Collider c = (Collider)o;
                 if (c.enabled)
@@ -421,7 +445,8 @@ namespace UnityEngine
         // The stand-in's own: the player loop calls this once per fixed step, after FixedUpdate.
         internal static void Simulate(float deltaTime)
         {
-            foreach (Object o in Object.FindObjectsOfType(typeof(Rigidbody)))
+            Refresh();
+            foreach (Object o in s_Bodies)
             {
                 ((Rigidbody)o).Step(deltaTime);
             }

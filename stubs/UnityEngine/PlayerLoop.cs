@@ -33,13 +33,24 @@ namespace UnityEngine
 
         internal static int NextSerial() => ++s_Serial;
 
+        // Bumped whenever objects or components come, go, or change their active state or parent,
+        // so lookups over the live objects (Physics) may keep their answer until it changes.
+        internal static int s_WorldVersion;
+
+        internal static void Changed() => s_WorldVersion++;
+
         // The components that have each message, in execution order; rebuilt after a change.
         static readonly Dictionary<string, List<Component>> s_ByMessage = new Dictionary<string, List<Component>>();
 
-        internal static void Register(GameObject go) => s_GameObjects.Add(go);
+        internal static void Register(GameObject go)
+        {
+            s_GameObjects.Add(go);
+            Changed();
+        }
 
         internal static void Register(Component c)
         {
+            Changed();
             s_Components.Add(c);
             s_Unstarted.Add(c);
             s_ByMessage.Clear();
@@ -127,6 +138,7 @@ namespace UnityEngine
         // After an object's activeSelf or parent changed: messages for the part that changed state.
         internal static void ActivationChanged(GameObject go, bool wasActive)
         {
+            Changed();
             bool now = go.activeInHierarchy;
             if (now == wasActive)
             {
@@ -216,6 +228,7 @@ namespace UnityEngine
             {
                 obj.m_Destroyed = true;
             }
+            Changed();
         }
 
         // ---------------- invokes ----------------
@@ -400,6 +413,7 @@ namespace UnityEngine
             s_FixedTime = 0;
             s_FrameTime = 1.0 / 60.0;
             s_InFixedStep = false;
+            Changed();
         }
     }
 }
