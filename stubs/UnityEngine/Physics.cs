@@ -37,27 +37,82 @@ namespace UnityEngine
         }
 
         // The world-space box around the collider's local box, turned and scaled by its transform.
-        public Bounds bounds => BoundsAt(transform.localToWorldMatrix);
+        public Bounds bounds
+        {
+            get
+            {
+                Matrix4x4 m = transform.localToWorldMatrix;
+                if (!Boxed(transform.m_WorldStamp))
+                {
+                    m_Box = BoundsAt(m, m_BoxCenter, m_BoxSize);
+                }
+                return m_Box;
+            }
+        }
 
         // Queries see the pose the collider had at the last physics step (or when it was enabled):
         // Unity hands transform changes to physics only before each step.
         internal Matrix4x4? m_SyncedPose;
+        [NonSerialized] int m_SyncedStamp;
 
-        internal Bounds QueryBounds => BoundsAt(m_SyncedPose ?? transform.localToWorldMatrix);
+        internal Bounds QueryBounds
+        {
+            get
+            {
+                if (m_SyncedPose == null)
+                {
+                    return bounds;
+                }
+                if (!Boxed(m_SyncedStamp))
+                {
+                    m_Box = BoundsAt(m_SyncedPose.Value, m_BoxCenter, m_BoxSize);
+                }
+                return m_Box;
+            }
+        }
 
         void OnEnable()
         {
-            m_SyncedPose = transform.localToWorldMatrix;
+            Sync();
         }
 
-        Bounds BoundsAt(Matrix4x4 m)
+        internal void Sync()
         {
-            Vector3 e = LocalSize * 0.5f;
+            m_SyncedPose = transform.localToWorldMatrix;
+            m_SyncedStamp = transform.m_WorldStamp;
+        }
+
+        // The last box worked out, with the stamp of the pose and the local box it was made from.
+        [NonSerialized] int m_BoxStamp;
+        [NonSerialized] Vector3 m_BoxCenter;
+        [NonSerialized] Vector3 m_BoxSize;
+        [NonSerialized] Bounds m_Box;
+
+        // Whether the last box was made from the pose with this stamp (0: not known) and the local
+        // box as it is now; if not, these are taken for the next box.
+        bool Boxed(int stamp)
+        {
+            Vector3 center = LocalCenter, size = LocalSize;
+            if (stamp != 0 && stamp == m_BoxStamp && Same(center, m_BoxCenter) && Same(size, m_BoxSize))
+            {
+                return true;
+            }
+            m_BoxStamp = stamp;
+            m_BoxCenter = center;
+            m_BoxSize = size;
+            return false;
+        }
+
+        static bool Same(Vector3 a, Vector3 b) => a.x == b.x && a.y == b.y && a.z == b.z;
+
+        static Bounds BoundsAt(Matrix4x4 m, Vector3 localCenter, Vector3 localSize)
+        {
+            Vector3 e = localSize * 0.5f;
             Vector3 ext = new Vector3(
                 Math.Abs(m.m00) * e.x + Math.Abs(m.m01) * e.y + Math.Abs(m.m02) * e.z,
                 Math.Abs(m.m10) * e.x + Math.Abs(m.m11) * e.y + Math.Abs(m.m12) * e.z,
                 Math.Abs(m.m20) * e.x + Math.Abs(m.m21) * e.y + Math.Abs(m.m22) * e.z);
-            return new Bounds(m.MultiplyPoint3x4(LocalCenter), ext * 2f);
+            return new Bounds(m.MultiplyPoint3x4(localCenter), ext * 2f);
         }
 
         // The collider's box in its own space.
@@ -254,8 +309,12 @@ namespace UnityEngine
                 return false;
             }
             float nearest = maxDistance;
-            foreach (Collider c in Colliders(layerMask))
+            foreach (Collider c in Colliders())
             {
+                if (!Counts(c, layerMask))
+                {
+                    continue;
+                }
                 Bounds b = c.QueryBounds;
                 if (RayEnters(origin, dir, b.min, b.max, out float t) && t <= nearest)
                 {
@@ -278,28 +337,28 @@ namespace UnityEngine
         {
             enter = float.NegativeInfinity;
             float leave = float.PositiveInfinity;
-            for (int i = 0; i < 3; i++)
+            return Slab(o.x, d.x, min.x, max.x, ref enter, ref leave) && Slab(o.y, d.y, min.y, max.y, ref enter, ref leave)
+                && Slab(o.z, d.z, min.z, max.z, ref enter, ref leave) && enter >= 0f && enter <= leave;
+        }
+
+        // One axis: false when the ray runs beside the slab, else the span narrowed to it.
+        static bool Slab(float o, float d, float min, float max, ref float enter, ref float leave)
+        {
+            if (d == 0f)
             {
-                if (d[i] == 0f)
-                {
-                    if (o[i] < min[i] || o[i] > max[i])
-                    {
-                        return false;
-                    }
-                    continue;
-                }
-                float t0 = (min[i] - o[i]) / d[i];
-                float t1 = (max[i] - o[i]) / d[i];
-                if (t0 > t1)
-                {
-                    float s = t0;
-                    t0 = t1;
-                    t1 = s;
-                }
-                enter = Math.Max(enter, t0);
-                leave = Math.Min(leave, t1);
+                return !(o < min || o > max);
             }
-            return enter >= 0f && enter <= leave;
+            float t0 = (min - o) / d;
+            float t1 = (max - o) / d;
+            if (t0 > t1)
+            {
+                float s = t0;
+                t0 = t1;
+                t1 = s;
+            }
+            enter = Math.Max(enter, t0);
+            leave = Math.Min(leave, t1);
+            return true;
         }
 
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask)
@@ -397,40 +456,39 @@ namespace UnityEngine
         // Enabled colliders on active objects whose layer is in the mask.
         static IEnumerable<Collider> Colliders(int layerMask)
         {
-            Refresh();
-            foreach (Object o in s_Colliders)
+            foreach (Collider c in Colliders())
             {
-                Collider c = (Collider)o;
-                if (c.enabled && (layerMask & (1 << c.gameObject.layer)) != 0)
+                if (Counts(c, layerMask))
                 {
                     yield return c;
                 }
             }
         }
 
+        static bool Counts(Collider c, int layerMask) => c.enabled && (layerMask & (1 << c.gameObject.layer)) != 0;
+
         // The colliders and rigidbodies on active objects, looked up again after the world's
         // make-up changed.
         static int s_Version = -1;
-        static Object[] s_Colliders;
-        static Object[] s_Bodies;
+        static Collider[] s_Colliders;
+        static Rigidbody[] s_Bodies;
 
-        static void Refresh()
+        static Collider[] Colliders()
         {
             if (s_Version != PlayerLoop.s_WorldVersion)
             {
-                s_Colliders = Object.FindObjectsOfType(typeof(Collider));
-                s_Bodies = Object.FindObjectsOfType(typeof(Rigidbody));
+                s_Colliders = (Collider[])Object.FindObjectsOfType(typeof(Collider));
+                s_Bodies = (Rigidbody[])Object.FindObjectsOfType(typeof(Rigidbody));
                 s_Version = PlayerLoop.s_WorldVersion;
             }
+            return s_Colliders;
         }
 
         static List<Collider> LiveColliders()
         {
-            Refresh();
             List<Collider> live = new List<Collider>();
-            foreach (Object o in s_Colliders)
+            foreach (Collider c in Colliders())
             {
-                Collider c = (Collider)o;
                 if (c.enabled)
                 {
                     live.Add(c);
@@ -445,10 +503,10 @@ namespace UnityEngine
         // The stand-in's own: the player loop calls this once per fixed step, after FixedUpdate.
         internal static void Simulate(float deltaTime)
         {
-            Refresh();
-            foreach (Object o in s_Bodies)
+            Colliders();
+            foreach (Rigidbody body in s_Bodies)
             {
-                ((Rigidbody)o).Step(deltaTime);
+                body.Step(deltaTime);
             }
 
             List<Collider> live = LiveColliders();
@@ -458,7 +516,7 @@ namespace UnityEngine
             List<int> movers = new List<int>();
             for (int i = 0; i < live.Count; i++)
             {
-                live[i].m_SyncedPose = live[i].transform.localToWorldMatrix;
+                live[i].Sync();
                 boxes[i] = live[i].QueryBounds;
                 bodies[i] = live[i].attachedRigidbody;
                 moves[i] = bodies[i] != null || live[i] is CharacterController;
@@ -499,10 +557,15 @@ namespace UnityEngine
             }
             // A pair that no longer touches is told so; a pair whose collider was disabled,
             // deactivated or destroyed is only forgotten.
-            HashSet<Collider> alive = new HashSet<Collider>(live, ReferenceComparer.Instance);
+            HashSet<Collider> alive = null;
             foreach (Pair p in before)
             {
-                if (!touching.Contains(p) && alive.Contains(p.a) && alive.Contains(p.b))
+                if (touching.Contains(p))
+                {
+                    continue;
+                }
+                alive = alive ?? new HashSet<Collider>(live, ReferenceComparer.Instance);
+                if (alive.Contains(p.a) && alive.Contains(p.b))
                 {
                     Notify(p, "OnTriggerExit");
                 }

@@ -200,6 +200,7 @@ namespace UnityEngine
                 }
                 go.transform.m_Parent?.m_Children.Remove(go.transform);
                 go.transform.m_Parent = null;
+                go.transform.Moved();
                 var objects = new List<GameObject>();
                 Subtree(go.transform, objects);
                 foreach (GameObject o in objects)

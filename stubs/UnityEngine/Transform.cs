@@ -14,34 +14,52 @@ namespace UnityEngine
         Quaternion m_LocalRotation = Quaternion.identity;
         Vector3 m_LocalScale = Vector3.one;
 
+        // The world matrix, kept until this transform or one above it moves; m_WorldStamp (0 when
+        // it must be worked out again) tells one worked-out matrix from another.
+        [NonSerialized] Matrix4x4 m_World;
+        [NonSerialized] internal int m_WorldStamp;
+        static int s_Stamps;
+
         public Vector3 localPosition
         {
             get => m_LocalPosition;
-            set => m_LocalPosition = value;
+            set
+            {
+                m_LocalPosition = value;
+                Moved();
+            }
         }
 
         public Quaternion localRotation
         {
             get => m_LocalRotation;
-            set => m_LocalRotation = value;
+            set
+            {
+                m_LocalRotation = value;
+                Moved();
+            }
         }
 
         public Vector3 localScale
         {
             get => m_LocalScale;
-            set => m_LocalScale = value;
+            set
+            {
+                m_LocalScale = value;
+                Moved();
+            }
         }
 
         public Vector3 position
         {
             get => m_Parent == null ? m_LocalPosition : m_Parent.TransformPoint(m_LocalPosition);
-            set => m_LocalPosition = m_Parent == null ? value : m_Parent.InverseTransformPoint(value);
+            set => localPosition = m_Parent == null ? value : m_Parent.InverseTransformPoint(value);
         }
 
         public Quaternion rotation
         {
             get => m_Parent == null ? m_LocalRotation : Quaternion.Multiply(m_Parent.rotation, m_LocalRotation);
-            set => m_LocalRotation = m_Parent == null ? value : Quaternion.Multiply(Quaternion.Inverse(m_Parent.rotation), value);
+            set => localRotation = m_Parent == null ? value : Quaternion.Multiply(Quaternion.Inverse(m_Parent.rotation), value);
         }
 
         public Vector3 eulerAngles
@@ -53,7 +71,7 @@ namespace UnityEngine
         public Vector3 localEulerAngles
         {
             get => m_LocalRotation.eulerAngles;
-            set => m_LocalRotation = Quaternion.Euler(value);
+            set => localRotation = Quaternion.Euler(value);
         }
 
         // The product of the local scales up the chain.
@@ -86,8 +104,27 @@ namespace UnityEngine
         {
             get
             {
-                Matrix4x4 local = Matrix4x4.TRS(m_LocalPosition, m_LocalRotation, m_LocalScale);
-                return m_Parent == null ? local : Multiply(m_Parent.localToWorldMatrix, local);
+                if (m_WorldStamp == 0)
+                {
+                    Matrix4x4 local = Matrix4x4.TRS(m_LocalPosition, m_LocalRotation, m_LocalScale);
+                    m_World = m_Parent == null ? local : Multiply(m_Parent.localToWorldMatrix, local);
+                    m_WorldStamp = ++s_Stamps;
+                }
+                return m_World;
+            }
+        }
+
+        // After the local pose or the parent changed. A transform whose matrix is to be worked out
+        // again has all below it so too.
+        internal void Moved()
+        {
+            if (m_WorldStamp != 0)
+            {
+                m_WorldStamp = 0;
+                foreach (Transform child in m_Children)
+                {
+                    child.Moved();
+                }
             }
         }
 
@@ -116,6 +153,7 @@ namespace UnityEngine
             {
                 m_LocalScale = scale;
             }
+            Moved();
             PlayerLoop.ActivationChanged(m_GameObject, wasActive);
         }
 
@@ -168,7 +206,7 @@ namespace UnityEngine
         // Self space: along the object's own axes, not scaled.
         public void Translate(Vector3 translation) => position = position + TransformDirection(translation);
 
-        public void Rotate(Vector3 eulers) => m_LocalRotation = Quaternion.Multiply(m_LocalRotation, Quaternion.Euler(eulers));
+        public void Rotate(Vector3 eulers) => localRotation = Quaternion.Multiply(m_LocalRotation, Quaternion.Euler(eulers));
 
         public void Rotate(float xAngle, float yAngle, float zAngle) => Rotate(new Vector3(xAngle, yAngle, zAngle));
 
