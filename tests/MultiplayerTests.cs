@@ -124,16 +124,16 @@ namespace Tests
             Client client = Join(port, 1);
             try
             {
-                Off(client);
-                client.outThread.Join();
-                client.PureSend(new ChatMessage("1 : bye", 1).BuildCustomPacket(1).rawdata);
+                client.SendChatMessage("bye", 1);
+                WaitFor(() => server.chatMessages.Count > 0);
                 client.ptcp.Client.Shutdown(SocketShutdown.Send);
-                client.tcpInThread.IsBackground = true;
-                client.tcpInThread.Join(2000);
+                Thread.Sleep(200);
                 Assert.Single(server.chatMessages, "1 : bye");
             }
             finally
             {
+                Off(client);
+                client.tcpInThread.IsBackground = true;
                 Stop(server);
             }
         }
