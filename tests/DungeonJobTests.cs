@@ -533,6 +533,10 @@ namespace Tests
             });
             Do("frames 70");
             Assert.All(mobs, m => Assert.NotNull(m.GetComponent<AudioSource>().clip));
+            Transform eyes = mobs[0].visionOrigin.transform;
+            Player.transform.position = eyes.position + eyes.forward * 1.5f;
+            Do("frames 2");
+            Assert.True(mobs[0].GetComponent<UnityEngine.AI.NavMeshAgent>().destination == Player.transform.position);
 
             InteractiveTorch torch = Placed<InteractiveTorch>().First();
             WalkTo(gen, torch, torch.transform.rotation * Vector3.forward);

@@ -122,6 +122,15 @@ namespace ProceduralDungeonToolkit.Scripts
                     gameObject.GetComponent<NavMeshAgent>().enabled = true;
                 }
             }catch { }
+            //Wait for the start delay, then follow the player while seen, else to where it was last seen
+            startTimer += Time.deltaTime;
+            if (startTimer < startDelay || toFollow == null) return;
+            Vector3 toPlayer = toFollow.transform.position - visionOrigin.transform.position;
+            seeingPlayer = toPlayer.magnitude <= visionRange && Vector3.Angle(visionOrigin.transform.forward, toPlayer) <= visionFOV
+                && Physics.Raycast(visionOrigin.transform.position, toPlayer, out currentRayCast, visionRange)
+                && currentRayCast.transform == toFollow.transform;
+            if (seeingPlayer) lastKnownPos = toFollow.transform.position;
+            gameObject.GetComponent<NavMeshAgent>().SetDestination(lastKnownPos);
         }
 
         bool seeingPlayer;
