@@ -7,6 +7,7 @@ using ProceduralDungeonToolkit.Scripts;
 using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.UI;
+using static Example.SceneParts;
 
 namespace Example
 {
@@ -57,23 +58,6 @@ namespace Example
             g.SetActive(false);
             roots.Add(new KeyValuePair<GameObject, bool>(g, active));
             return g;
-        }
-
-        static GameObject Child(GameObject parent, string name, Vector3 localPosition = default(Vector3))
-        {
-            GameObject g = new GameObject(name);
-            g.transform.parent = parent.transform;
-            g.transform.localPosition = localPosition;
-            return g;
-        }
-
-        static BoxCollider Box(GameObject g, Vector3 size, bool trigger = false, int layer = 0)
-        {
-            BoxCollider c = g.AddComponent<BoxCollider>();
-            c.size = size;
-            c.isTrigger = trigger;
-            g.layer = layer;
-            return c;
         }
 
         static TriggerManager Trigger(GameObject parent, string name, Vector3 localPosition, Vector3 size)
@@ -137,7 +121,8 @@ namespace Example
         static GameObject Template(GameObject collection, string name, Vector3 size, int layer = 0)
         {
             GameObject g = Child(collection, name);
-            Box(g, size, false, layer);
+            g.layer = layer;
+            Box(g, size);
             return g;
         }
 
@@ -328,7 +313,8 @@ namespace Example
             p.layer = PlayerLayer;
             Rigidbody body = p.AddComponent<Rigidbody>();
             body.useGravity = false;
-            Box(p, new Vector3(0.6f, 1.8f, 0.6f), false, PlayerLayer);
+            p.layer = PlayerLayer;
+            Box(p, new Vector3(0.6f, 1.8f, 0.6f));
             p.AddComponent<AudioSource>();
 
             GameObject pivot = Child(p, "LeanPivot", new Vector3(0, 0.6f, 0));
@@ -336,7 +322,8 @@ namespace Example
             GameObject hand = Child(pivot, "Hand", new Vector3(0.3f, -0.3f, 0.5f));
             GameObject feet = Child(p, "Feet", new Vector3(0, -0.9f, 0));
             GameObject head = Child(p, "PlayerHead", new Vector3(0, 0.7f, 0));
-            BoxCollider headCollider = Box(head, new Vector3(0.4f, 0.4f, 0.4f), false, PlayerLayer);
+            head.layer = PlayerLayer;
+            BoxCollider headCollider = Box(head, new Vector3(0.4f, 0.4f, 0.4f));
             GameObject lamp = Child(p, "PlayerLamp", new Vector3(0.3f, 0.2f, 0.3f));
             Light lampLight = AddLight(lamp, 1, 25);
 
@@ -344,7 +331,8 @@ namespace Example
             // Off until switched on (collider and script): its box would also fill the objects'
             // triggers.
             GameObject occlusion = Child(p, "OcclusionArea");
-            Box(occlusion, new Vector3(30, 10, 30), true, PlayerLayer).enabled = false;
+            occlusion.layer = PlayerLayer;
+            Box(occlusion, new Vector3(30, 10, 30), true).enabled = false;
             occlusion.AddComponent<Rigidbody>().isKinematic = true;
             occlusion.AddComponent<CustomOcclusionArea>().enabled = false;
 

@@ -3,6 +3,7 @@ using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.UI;
 using Valve.VR;
+using static Example.SceneParts;
 
 namespace Example
 {
@@ -54,7 +55,7 @@ namespace Example
         public static void Game()
         {
             Floor();
-            GameObject prefabs = Node("Prefabs", null, Vector3.zero);
+            GameObject prefabs = Child(null, "Prefabs", Vector3.zero);
             prefabs.SetActive(false);
             GameObject fireBall = FireBall(prefabs);
 
@@ -65,7 +66,7 @@ namespace Example
             Lasers(left, right);
 
             // The belt with its three slots and their starting items.
-            GameObject belt = Node("Belt", player, new Vector3(0f, 0.8f, 0f));
+            GameObject belt = Child(player, "Belt", new Vector3(0f, 0.8f, 0f));
             belt.AddComponent<Belt>();
             GameObject spellSlot = BeltSlot(belt, new Vector3(-0.25f, 0f, 0.1f));
             GameObject swordSlot = BeltSlot(belt, new Vector3(0.25f, 0f, 0.1f));
@@ -75,64 +76,64 @@ namespace Example
             StartIn(spell.gameObject, spellSlot);
             Moveable sword = Item<Moveable>("Sword", null, new Vector3(0.1f, 0.1f, 0.2f));
             sword.gameObject.AddComponent<Sword>();
-            Box(Node("Blade", sword.gameObject, new Vector3(0f, 0f, 0.6f)), new Vector3(0.05f, 0.05f, 1f), true);
+            Box(Child(sword.gameObject, "Blade", new Vector3(0f, 0f, 0.6f)), new Vector3(0.05f, 0.05f, 1f), true);
             StartIn(sword.gameObject, swordSlot);
             BookInteraction book = Item<BookInteraction>("Book", null, new Vector3(0.3f, 0.1f, 0.4f));
             book.bookAnimation = book.gameObject.AddComponent<Animation>();
             StartIn(book.gameObject, bookSlot);
 
             // A shelf that puts a new spell into an empty hand, and the spell tester.
-            Static shelf = Node("Spell Shelf", null, new Vector3(-1f, 1f, 0.5f)).AddComponent<Static>();
+            Static shelf = Child(null, "Spell Shelf", new Vector3(-1f, 1f, 0.5f)).AddComponent<Static>();
             Box(shelf.gameObject, new Vector3(0.4f, 0.4f, 0.4f), true);
             shelf.spawnPrefab = Spell("FireBall Spell", prefabs, fireBall, spellSlot).gameObject;
-            FireBallObjectTesting tester = Node("FireBall Tester", null, new Vector3(-3f, 2f, 0f)).AddComponent<FireBallObjectTesting>();
+            FireBallObjectTesting tester = Child(null, "FireBall Tester", new Vector3(-3f, 2f, 0f)).AddComponent<FireBallObjectTesting>();
             tester.fireBall = fireBall;
 
             // Enemies, health and score.
             Enemy("Skeleton", new Vector3(-1.5f, 1f, 4f), 3, 10);
             Enemy("Skeleton", new Vector3(1.5f, 1f, 4f), 3, 10);
-            Node("Health", null, new Vector3(-0.5f, 2f, 2f)).AddComponent<TextMesh>().gameObject.AddComponent<Health>().Player = controller;
-            Node("Score", null, new Vector3(0.5f, 2f, 2f)).AddComponent<TextMesh>().gameObject.AddComponent<Score>();
+            Child(null, "Health", new Vector3(-0.5f, 2f, 2f)).AddComponent<TextMesh>().gameObject.AddComponent<Health>().Player = controller;
+            Child(null, "Score", new Vector3(0.5f, 2f, 2f)).AddComponent<TextMesh>().gameObject.AddComponent<Score>();
 
             // The key, and the chest it opens: lid, lock, loot point.
             Moveable key = Item<Moveable>("Key", null, new Vector3(0.1f, 0.1f, 0.2f));
             key.tag = "Key";
             key.transform.position = new Vector3(1f, 1f, 1f);
-            GameObject chest = Node("Chest", null, new Vector3(3f, 0.5f, 3f));
+            GameObject chest = Child(null, "Chest", new Vector3(3f, 0.5f, 3f));
             Animation chestAnimation = chest.AddComponent<Animation>();
             LootItems loot = chest.AddComponent<LootItems>();
             loot.lootItems = new[] { Item<Moveable>("Potion", prefabs, new Vector3(0.2f, 0.3f, 0.2f)).gameObject, Item<Moveable>("Gold", prefabs, new Vector3(0.2f, 0.1f, 0.2f)).gameObject };
             chest.AddComponent<ChestLoot>().items = loot;
-            Node("Chest Lid", chest, new Vector3(0f, 0.5f, 0f));
-            GameObject chestLock = Node("Lock", chest, new Vector3(0f, 0.3f, -0.5f));
+            Child(chest, "Chest Lid", new Vector3(0f, 0.5f, 0f));
+            GameObject chestLock = Child(chest, "Lock", new Vector3(0f, 0.3f, -0.5f));
             Box(chestLock, new Vector3(0.3f, 0.3f, 0.3f), true);
             chestLock.AddComponent<Key>().chestAnimator = chestAnimation;
-            Node("Loot Point", chest, new Vector3(0f, 0.6f, 0f));
+            Child(chest, "Loot Point", new Vector3(0f, 0.6f, 0f));
 
             // The boss, asleep until the player walks into its trigger, and the agent spawners.
-            GameObject boss = Node("Boss", null, new Vector3(0f, 0f, 20f));
+            GameObject boss = Child(null, "Boss", new Vector3(0f, 0f, 20f));
             BossFight fight = boss.AddComponent<BossFight>();
             fight.navMesh = boss.AddComponent<NavMeshAgent>();
             fight.behavior = boss.AddComponent<BehaviorExecutor>();
-            Box(Node("Boss Trigger", null, new Vector3(0f, 1f, 15f)), new Vector3(6f, 3f, 1f), true).gameObject.AddComponent<BossFightStart>();
+            Box(Child(null, "Boss Trigger", new Vector3(0f, 1f, 15f)), new Vector3(6f, 3f, 1f), true).gameObject.AddComponent<BossFightStart>();
 
-            GameObject agent = Node("Agent", prefabs, Vector3.zero);
+            GameObject agent = Child(prefabs, "Agent", Vector3.zero);
             agent.AddComponent<NavMeshAgent>();
             agent.AddComponent<BehaviorExecutor>();
-            GameObject wanderArea = Node("Wander Area", null, new Vector3(10f, 0f, 10f));
+            GameObject wanderArea = Child(null, "Wander Area", new Vector3(10f, 0f, 10f));
             Box(wanderArea, new Vector3(8f, 1f, 8f), true);
-            Spawner spawner = Node("Spawner", null, new Vector3(10f, 0f, 6f)).AddComponent<Spawner>();
+            Spawner spawner = Child(null, "Spawner", new Vector3(10f, 0f, 6f)).AddComponent<Spawner>();
             spawner.prefab = agent;
             spawner.position = new Vector3(10f, 0f, 8f);
             spawner.wanderArea = wanderArea;
             spawner.player = player;
-            MassSpawner mass = Node("Mass Spawner", null, new Vector3(12f, 0f, 6f)).AddComponent<MassSpawner>();
+            MassSpawner mass = Child(null, "Mass Spawner", new Vector3(12f, 0f, 6f)).AddComponent<MassSpawner>();
             mass.prefab = agent;
             mass.Spawns = 5;
             mass.wanderArea = wanderArea;
 
             // A room with two prop spawners (O begins, P clears): one AABB, one physics.
-            GameObject room = Node("Room", null, new Vector3(-10f, 0f, 10f));
+            GameObject room = Child(null, "Room", new Vector3(-10f, 0f, 10f));
             SpawnableObjectParams[] props = { Prop("Crate", prefabs, new Vector3(1f, 1f, 1f), 1f), Prop("Barrel", prefabs, new Vector3(0.6f, 1f, 0.6f), 0.5f) };
             AreaSpawner(room, "Area Spawner", new Vector3(-4f, 1f, 0f), props, true, 7);
             AreaSpawner(room, "Physics Area Spawner", new Vector3(4f, 1f, 0f), props, false, 11);
@@ -158,10 +159,10 @@ namespace Example
         // left hand teleports. With movement, the play area carries the VRController.
         static GameObject Player(out GameObject left, out GameObject right, bool movement = true)
         {
-            GameObject player = Node("Player", null, Vector3.zero);
+            GameObject player = Child(null, "Player", Vector3.zero);
             player.layer = 12;
             player.AddComponent<CharacterController>();
-            Node("Head", player, new Vector3(0f, 1.6f, 0f)).AddComponent<SteamVR_Camera>();
+            Child(player, "Head", new Vector3(0f, 1.6f, 0f)).AddComponent<SteamVR_Camera>();
             left = TrackedHand("LeftHand", player, SteamVR_Input_Sources.LeftHand, new Vector3(-0.3f, 1f, 0.3f));
             right = TrackedHand("RightHand", player, SteamVR_Input_Sources.RightHand, new Vector3(0.3f, 1f, 0.3f));
             if (movement)
@@ -178,7 +179,7 @@ namespace Example
 
         static GameObject TrackedHand(string name, GameObject player, SteamVR_Input_Sources source, Vector3 position)
         {
-            GameObject hand = Node(name, player, position);
+            GameObject hand = Child(player, name, position);
             hand.tag = "Hand";
             hand.layer = 9;
             hand.AddComponent<SteamVR_Behaviour_Pose>().inputSource = source;
@@ -214,7 +215,7 @@ namespace Example
 
         static GameObject BeltSlot(GameObject belt, Vector3 position)
         {
-            GameObject slot = Node("Slot", belt, position);
+            GameObject slot = Child(belt, "Slot", position);
             slot.layer = 8;
             slot.AddComponent<Rigidbody>().isKinematic = true;
             slot.AddComponent<FixedJoint>();
@@ -235,7 +236,7 @@ namespace Example
         // A carried item: interactable layer, its own body (held by joints, so no gravity), a box.
         static T Item<T>(string name, GameObject parent, Vector3 size) where T : Moveable
         {
-            GameObject item = Node(name, parent, Vector3.zero);
+            GameObject item = Child(parent, name, Vector3.zero);
             item.layer = 8;
             item.tag = "Interactable";
             item.AddComponent<Rigidbody>().useGravity = false;
@@ -258,10 +259,10 @@ namespace Example
         // it touches anything.
         static GameObject FireBall(GameObject prefabs)
         {
-            GameObject fireBall = Node("FireBall Prefab", prefabs, Vector3.zero);
+            GameObject fireBall = Child(prefabs, "FireBall Prefab", Vector3.zero);
             fireBall.layer = 14;
             fireBall.AddComponent<Rigidbody>().isKinematic = true;
-            GameObject ball = Node("Ball", fireBall, new Vector3(0f, 0f, 0.6f));
+            GameObject ball = Child(fireBall, "Ball", new Vector3(0f, 0f, 0.6f));
             ball.layer = 14;
             Box(ball, new Vector3(0.3f, 0.3f, 0.3f), true);
             fireBall.AddComponent<F>().movmentSpeed = 8;
@@ -273,7 +274,7 @@ namespace Example
         // tagged "Bad Guy" that hurts the player while the body's Attack clip plays.
         static void Enemy(string name, Vector3 position, int health, int killScore)
         {
-            GameObject enemy = Node(name, null, position);
+            GameObject enemy = Child(null, name, position);
             enemy.AddComponent<Rigidbody>().isKinematic = true;
             Box(enemy, new Vector3(0.8f, 2f, 0.8f), true);
             enemy.AddComponent<Animation>();
@@ -281,15 +282,15 @@ namespace Example
             BadGuyCol col = enemy.AddComponent<BadGuyCol>();
             col.health = health;
             col.killScore = killScore;
-            col.slider = Node("Health Bar", enemy, new Vector3(0f, 1.3f, 0f)).AddComponent<Slider>();
-            GameObject weapon = Node("Weapon", enemy, new Vector3(0f, 0f, -0.7f));
+            col.slider = Child(enemy, "Health Bar", new Vector3(0f, 1.3f, 0f)).AddComponent<Slider>();
+            GameObject weapon = Child(enemy, "Weapon", new Vector3(0f, 0f, -0.7f));
             weapon.tag = "Bad Guy";
             Box(weapon, new Vector3(0.3f, 0.3f, 0.6f), true);
         }
 
         static SpawnableObjectParams Prop(string name, GameObject prefabs, Vector3 size, float chance)
         {
-            GameObject prop = Node(name, prefabs, Vector3.zero);
+            GameObject prop = Child(prefabs, name, Vector3.zero);
             prop.layer = 10;
             SpawnableObjectParams sop = prop.AddComponent<SpawnableObjectParams>();
             sop.boundingBox = Box(prop, size, false);
@@ -300,7 +301,7 @@ namespace Example
 
         static void AreaSpawner(GameObject room, string name, Vector3 position, SpawnableObjectParams[] props, bool aabb, int seed)
         {
-            GameObject area = Node(name, room, position);
+            GameObject area = Child(room, name, position);
             AreaSpawner3D spawner = area.AddComponent<AreaSpawner3D>();
             spawner.spawnArea = Box(area, new Vector3(6f, 2f, 6f), true);
             spawner.availableObjects = props;
@@ -315,7 +316,7 @@ namespace Example
 
         static GameObject Button(string name, Vector3 position)
         {
-            GameObject button = Node(name, null, position);
+            GameObject button = Child(null, name, position);
             button.tag = "Button";
             Box(button, new Vector3(0.3f, 0.1f, 0.3f), true);
             button.AddComponent<MeshRenderer>().material = new Material();
@@ -327,35 +328,16 @@ namespace Example
 
         static GameObject Label(string name, GameObject button, string text)
         {
-            GameObject label = Node(name, button, new Vector3(0f, 0.2f, 0f));
+            GameObject label = Child(button, name, new Vector3(0f, 0.2f, 0f));
             label.AddComponent<Text>().text = text;
             return label;
         }
 
         // ---------------- plain parts ----------------
 
-        static GameObject Node(string name, GameObject parent, Vector3 localPosition)
-        {
-            GameObject node = new GameObject(name);
-            if (parent != null)
-            {
-                node.transform.SetParent(parent.transform);
-            }
-            node.transform.localPosition = localPosition;
-            return node;
-        }
-
-        static BoxCollider Box(GameObject node, Vector3 size, bool trigger)
-        {
-            BoxCollider box = node.AddComponent<BoxCollider>();
-            box.size = size;
-            box.isTrigger = trigger;
-            return box;
-        }
-
         static void Floor()
         {
-            Box(Node("Floor", null, new Vector3(0f, -0.1f, 0f)), new Vector3(60f, 0.2f, 60f), false);
+            Box(Child(null, "Floor", new Vector3(0f, -0.1f, 0f)), new Vector3(60f, 0.2f, 60f), false);
         }
 
         static void Bind(GameObject hand, string action, Action press, Action release)
