@@ -10,6 +10,7 @@ using ProceduralDungeonToolkit.Scripts;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Tests.TestHost;
 
 namespace Tests
 {
@@ -19,36 +20,6 @@ namespace Tests
     /// </summary>
     public class DungeonJobTests
     {
-        static readonly string Repo = FindRepo();
-
-        static string FindRepo()
-        {
-            string dir = AppDomain.CurrentDomain.BaseDirectory;
-            while (!Directory.Exists(Path.Combine(dir, "Assets")) || !Directory.Exists(Path.Combine(dir, "src")))
-            {
-                dir = Path.GetDirectoryName(dir);
-            }
-            return dir;
-        }
-
-        // Runs a host command; a command the host refuses fails the test.
-        static string Do(string line)
-        {
-            string output = Commands.Run(line);
-            Assert.False(output.StartsWith("error"), line + " -> " + output);
-            return output;
-        }
-
-        static DungeonGenerator Scene()
-        {
-            StandIn.Reset();
-            StandIn.LogToConsole = false;
-            StandIn.DataPath = Path.Combine(Repo, "Assets");
-            Program.Scenes["dungeon"]();
-            Do("frames 1");
-            return GameObject.Find("Map").GetComponent<DungeonGenerator>();
-        }
-
         // Types the seed, clicks Generate and runs frames until the generator is done.
         static void Generate(DungeonGenerator gen, string seed)
         {
@@ -80,7 +51,7 @@ namespace Tests
         /// </summary>
         static string UseObjects(params CustomObject[] objects)
         {
-            string from = Path.Combine(Repo, "Assets");
+            string from = Assets;
             string to = Path.Combine(Path.GetTempPath(), "dungeon-" + Guid.NewGuid().ToString("N"), "Assets");
             foreach (string f in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
             {

@@ -11,6 +11,7 @@ using ProceduralDungeonToolkit.Prefabs.LowPolyKit.Scripts;
 using ProceduralDungeonToolkit.Scripts;
 using UnityEngine;
 using Xunit;
+using static Tests.TestHost;
 
 namespace Tests
 {
@@ -40,12 +41,6 @@ namespace Tests
                 }
             }
             Assert.True(done());
-        }
-
-        static void Do(string line)
-        {
-            string output = Commands.Run(line);
-            Assert.False(output.StartsWith("error"), line + " -> " + output);
         }
 
         static Server Host(int port)
@@ -166,15 +161,7 @@ namespace Tests
         public void ClientsDoorOpeningReachesTheHostsDoor()
         {
             int port = FreePort();
-            Do("scene dungeon");
-            StandIn.LogToConsole = false;
-            string dir = AppDomain.CurrentDomain.BaseDirectory;
-            while (!System.IO.Directory.Exists(System.IO.Path.Combine(dir, "Assets")))
-            {
-                dir = System.IO.Path.GetDirectoryName(dir);
-            }
-            StandIn.DataPath = System.IO.Path.Combine(dir, "Assets");
-            Do("frames 1");
+            Scene();
             Do("type ServerPortField " + port);
             Do("click Map GeneratorMPLink.Host");
             Server server = GameObject.Find("Server").GetComponent<Server>();

@@ -10,24 +10,13 @@ using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.UI;
 using Xunit;
+using static Tests.TestHost;
 
 namespace Tests
 {
     public class ToolkitTests
     {
-        // The repository's Assets folder, as Application.dataPath is when the host runs there.
-        static readonly string Assets = FindAssets();
         static readonly string SavedData = Assets + "/Procedural Dungeon Toolkit/Resources/PDTFiles/Saved Data/";
-
-        static string FindAssets()
-        {
-            DirectoryInfo d = new DirectoryInfo(System.AppDomain.CurrentDomain.BaseDirectory);
-            while (!Directory.Exists(Path.Combine(d.FullName, "Assets")))
-            {
-                d = d.Parent;
-            }
-            return Path.Combine(d.FullName, "Assets").Replace('\\', '/');
-        }
 
         static void Engine()
         {
