@@ -70,9 +70,9 @@ namespace ProceduralDungeonToolkit.Multiplayer
         private string remoteAdminPassword = "password";
 
         [HideInInspector]
-        public System.Collections.Queue udpSendQueue = new System.Collections.Queue();
+        public System.Collections.Queue udpSendQueue = System.Collections.Queue.Synchronized(new System.Collections.Queue());
         [HideInInspector]
-        public System.Collections.Queue tcpSendQueue = new System.Collections.Queue();
+        public System.Collections.Queue tcpSendQueue = System.Collections.Queue.Synchronized(new System.Collections.Queue());
         [HideInInspector]
         public static Queue<string> globalDebugQueue = new Queue<string>();
         [HideInInspector]
