@@ -11,12 +11,12 @@ namespace Tests
     {
         // generateMap as DungeonGenerator.GenerateTileMap calls it, on three levels with stairs,
         // rooms, tall rooms, large corridors and corridors grown from rooms.
-        static MapGeneratorV2 Generate(int seed, List<Model> models = null)
+        static MapGeneratorV2 Generate(int seed, List<Model> models = null, float largeCorridors = 0.1f)
         {
             MapGeneratorV2 g = new MapGeneratorV2(seed, 50, 50, 3, models);
             g.generateMap(true, true, true, true, 25, 25, 0.1f, 0.1f, 0.02f, 0.1f, 0.05f, 1, false, false, true, true,
                 models != null, false, 0.3f, PScale.NoScalingDefault(), 40, TileType.Ending, 0, 0, false, 0.3f, 0.3f,
-                2, 2, 2, 2, 0.1f, 0.2f);
+                2, 2, 2, 2, largeCorridors, 0.2f);
             return g;
         }
 
@@ -28,13 +28,13 @@ namespace Tests
         // Job 2: the same seed gives the same map and another seed another. The map holds one
         // Spawn, the Ending, rooms and stairs; after clearInaccessibleAreas the spawn reaches
         // every filled tile through the six neighbours, as DungeonGenerator's flood search does,
-        // and a stray tile is gone.
+        // and a stray tile is gone. Every corridor is large here, so its turns are crossed too.
         [Fact]
         public void SeedRepeatsTheMapAndTheSpawnReachesEveryTile()
         {
-            MapGeneratorV2 a = Generate(42);
-            Assert.Equal(a.data, Generate(42).data);
-            Assert.NotEqual(a.data, Generate(43).data);
+            MapGeneratorV2 a = Generate(29, null, 1);
+            Assert.Equal(a.data, Generate(29, null, 1).data);
+            Assert.NotEqual(a.data, Generate(30, null, 1).data);
             List<TileType> tiles = Tiles(a);
             Assert.Equal(1, tiles.Count(t => t == TileType.Spawn));
             Assert.Contains(TileType.Ending, tiles);

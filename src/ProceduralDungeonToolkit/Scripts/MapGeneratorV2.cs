@@ -483,7 +483,7 @@ namespace ProceduralDungeonToolkit.Scripts
         /// Turns c a quarter. A corridor that turned before turns back to its earlier heading, so
         /// it keeps its general direction; otherwise the side is random. When avoiding, only a
         /// heading whose next tile is free and touches nothing is taken, and false means there
-        /// was none. A large corridor moves onto its side tile first so the turn keeps its width.
+        /// was none. A large corridor moves onto its side tile first, carving it, so the turn keeps its width.
         /// </summary>
         private bool turnCorridor(CorridorInfo c, bool avoiding)
         {
@@ -511,6 +511,10 @@ namespace ProceduralDungeonToolkit.Scripts
             {
                 c.x += dh;
                 c.y += dv;
+                if (inside(c.x, c.y) && data[c.x, c.y, c.l] == TileType.Empty)
+                {
+                    data[c.x, c.y, c.l] = c.secret ? TileType.SecretCorridor : TileType.Corridor;
+                }
             }
             return true;
         }
