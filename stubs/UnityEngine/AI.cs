@@ -80,42 +80,27 @@ namespace UnityEngine.AI
 
         public static NavMeshDataInstance AddNavMeshData(NavMeshData navMeshData)
         {
-            navMeshData.added = true;
-            return new NavMeshDataInstance(navMeshData);
+            return new NavMeshDataInstance();
         }
 
-        public static NavMeshBuildSettings GetSettingsByID(int agentTypeID) => new NavMeshBuildSettings { agentTypeID = agentTypeID };
+        public static NavMeshBuildSettings GetSettingsByID(int agentTypeID) => new NavMeshBuildSettings();
     }
 
     public struct NavMeshBuildSettings
     {
-        public int agentTypeID { get; set; }
     }
 
     // Keeps what its last update was given: the bounds and how many sources.
     public sealed class NavMeshData : Object
     {
-        internal bool added;
-
         public Bounds sourceBounds { get; internal set; }
         public int sourceCount { get; internal set; }
     }
 
     public struct NavMeshDataInstance
     {
-        private readonly NavMeshData data;
-
-        internal NavMeshDataInstance(NavMeshData data)
-        {
-            this.data = data;
-        }
-
-        public bool valid => data != null && data.added;
-
         public void Remove()
         {
-            if (data != null)
-                data.added = false;
         }
     }
 

@@ -483,12 +483,6 @@ namespace UnityEngine
     {
         static System.Random s_Random = new System.Random();
 
-        // The stand-in's own: makes the sequence repeatable (the host or a test may seed it).
-        internal static void InitState(int seed)
-        {
-            s_Random = new System.Random(seed);
-        }
-
         // Both ends included.
         public static float Range(float minInclusive, float maxInclusive)
         {

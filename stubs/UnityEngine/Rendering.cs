@@ -28,10 +28,6 @@ namespace UnityEngine
     {
         private Vector3[] m_Positions = new Vector3[0];
 
-        public int positionCount => m_Positions.Length;
-        public float startWidth { get; private set; } = 1f;
-        public float endWidth { get; private set; } = 1f;
-
         public void SetPositions(Vector3[] positions)
         {
             m_Positions = (Vector3[])positions.Clone();
@@ -48,8 +44,6 @@ namespace UnityEngine
 
         public void SetWidth(float start, float end)
         {
-            startWidth = start;
-            endWidth = end;
         }
     }
 
@@ -86,8 +80,8 @@ namespace UnityEngine
         }
     }
 
-    // Keeps every property it is given by its id (names go through Shader.PropertyToID), so each
-    // reads back with the Get method of its kind; one never set reads as 0 or null.
+    // Keeps every property it is given by its id (names go through Shader.PropertyToID); textures
+    // and colour arrays read back, and one never set reads as null.
     public class Material : Object
     {
         private readonly Dictionary<int, object> properties = new Dictionary<int, object>();
@@ -101,16 +95,13 @@ namespace UnityEngine
         private T Get<T>(int nameID) => properties.TryGetValue(nameID, out object v) && v is T t ? t : default;
 
         public void SetFloat(int nameID, float value) => properties[nameID] = value;
-        public float GetFloat(int nameID) => Get<float>(nameID);
 
         public void SetInt(string name, int value) => properties[Shader.PropertyToID(name)] = (float)value;
-        public int GetInt(string name) => (int)Get<float>(Shader.PropertyToID(name));
 
         public void SetTexture(string name, Texture value) => properties[Shader.PropertyToID(name)] = value;
         public Texture GetTexture(string name) => Get<Texture>(Shader.PropertyToID(name));
 
         public void SetVector(string name, Vector4 value) => properties[Shader.PropertyToID(name)] = value;
-        public Vector4 GetVector(string name) => Get<Vector4>(Shader.PropertyToID(name));
 
         public void SetColorArray(string name, Color[] values) => properties[Shader.PropertyToID(name)] = (Color[])values.Clone();
         public Color[] GetColorArray(string name) => (Get<Color[]>(Shader.PropertyToID(name)))?.Clone() as Color[];
@@ -175,8 +166,6 @@ namespace UnityEngine
         {
             Array.Copy(colors, slices[arrayElement], slices[arrayElement].Length);
         }
-
-        public Color[] GetPixels(int arrayElement) => (Color[])slices[arrayElement].Clone();
 
         public void Apply()
         {
