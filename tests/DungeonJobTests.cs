@@ -502,12 +502,16 @@ namespace Tests
                 Assert.True(m.GetComponent<UnityEngine.AI.NavMeshAgent>().enabled);
                 Assert.Equal(Player, m.toFollow);
             });
+            Dictionary<SpawnableMob, Vector3> start = mobs.ToDictionary(m => m, m => m.transform.position);
             Do("frames 70");
             Assert.All(mobs, m => Assert.NotNull(m.GetComponent<AudioSource>().clip));
-            Transform eyes = mobs[0].visionOrigin.transform;
-            Player.transform.position = eyes.position + eyes.forward * 1.5f;
+            // The mob that walked furthest faces the way it walked, and sees a player standing ahead.
+            SpawnableMob walker = mobs.OrderByDescending(m => (m.transform.position - start[m]).magnitude).First();
+            Vector3 walked = walker.transform.position - start[walker];
+            walked.y = 0;
+            Player.transform.position = walker.visionOrigin.transform.position + walked.normalized * 1.5f;
             Do("frames 2");
-            Assert.True(mobs[0].GetComponent<UnityEngine.AI.NavMeshAgent>().destination == Player.transform.position);
+            Assert.True(walker.GetComponent<UnityEngine.AI.NavMeshAgent>().destination == Player.transform.position);
 
             InteractiveTorch torch = Placed<InteractiveTorch>().First();
             WalkTo(gen, torch, torch.transform.rotation * Vector3.forward);
