@@ -61,7 +61,7 @@ namespace UnityEngine.AI
             transform.position = new Vector3(p.x + dx * k, p.y + dy * k, p.z + dz * k);
             // It turns about the vertical axis to face the way it moves.
             if (dx != 0 || dz != 0)
-                transform.rotation = Quaternion.Euler(0, (float)(Math.Atan2(dx, dz) * 180 / Math.PI), 0);
+                transform.rotation = Quaternion.Euler(0, Mathf.Atan2(dx, dz) * Mathf.Rad2Deg, 0);
         }
     }
 

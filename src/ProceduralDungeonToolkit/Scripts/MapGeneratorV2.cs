@@ -409,14 +409,10 @@ namespace ProceduralDungeonToolkit.Scripts
             {
                 return true;
             }
-            TileType t = c.secret ? TileType.SecretCorridor : TileType.Corridor;
-            data[nx, ny, c.l] = t;
+            data[nx, ny, c.l] = c.secret ? TileType.SecretCorridor : TileType.Corridor;
             for (int side = -1; side <= 1 && c.large; side += 2)
             {
-                if (inside(nx + side * c.dv, ny + side * c.dh) && data[nx + side * c.dv, ny + side * c.dh, c.l] == TileType.Empty)
-                {
-                    data[nx + side * c.dv, ny + side * c.dh, c.l] = t;
-                }
+                carveIfEmpty(c, nx + side * c.dv, ny + side * c.dh);
             }
             c.x = nx;
             c.y = ny;
@@ -511,12 +507,21 @@ namespace ProceduralDungeonToolkit.Scripts
             {
                 c.x += dh;
                 c.y += dv;
-                if (inside(c.x, c.y) && data[c.x, c.y, c.l] == TileType.Empty)
-                {
-                    data[c.x, c.y, c.l] = c.secret ? TileType.SecretCorridor : TileType.Corridor;
-                }
+                carveIfEmpty(c, c.x, c.y);
             }
             return true;
+        }
+
+        /// <summary>
+        /// Carves (x, y) on c's level with c's corridor tile when it is inside and empty, as a
+        /// large corridor's side tiles are.
+        /// </summary>
+        private void carveIfEmpty(CorridorInfo c, int x, int y)
+        {
+            if (inside(x, y) && data[x, y, c.l] == TileType.Empty)
+            {
+                data[x, y, c.l] = c.secret ? TileType.SecretCorridor : TileType.Corridor;
+            }
         }
 
         private bool free(CorridorInfo c, int dh, int dv)
