@@ -4,6 +4,7 @@ using System.Net;
 using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Threading;
 using UnityEngine;
@@ -56,9 +57,9 @@ namespace ProceduralDungeonToolkit.Multiplayer
 		[HideInInspector]
 		public Thread udpInThread; //used exclusively to handle receiving UDP, as recvfrom is blocking by default if no data is available
 		[HideInInspector]
-		public Queue<Packet> udpSendQueue;
+		public ConcurrentQueue<Packet> udpSendQueue;
 		[HideInInspector]
-		public Queue<Packet> tcpSendQueue;
+		public ConcurrentQueue<Packet> tcpSendQueue;
 		[HideInInspector]
 		public bool threadStarted = false;
 		[HideInInspector]
@@ -109,8 +110,8 @@ namespace ProceduralDungeonToolkit.Multiplayer
 		public void PureNetworkInit ()
 		{
 				running = true;
-				udpSendQueue = new Queue<Packet> ();
-				tcpSendQueue = new Queue<Packet> ();
+				udpSendQueue = new ConcurrentQueue<Packet> ();
+				tcpSendQueue = new ConcurrentQueue<Packet> ();
 
 				//pureTCP section
 				ptcp = new TcpClient ();
@@ -160,12 +161,11 @@ namespace ProceduralDungeonToolkit.Multiplayer
 		public void SendStep ()
 		{
 				while (running) {
-						if (udpSendQueue.Count > 0) {
-								Packet temp = udpSendQueue.Dequeue ();
+						Packet temp;
+						if (udpSendQueue.TryDequeue (out temp)) {
 								PureSendFast (temp.rawdata);
 						}
-						if (tcpSendQueue.Count > 0) {
-								Packet temp = tcpSendQueue.Dequeue ();
+						if (tcpSendQueue.TryDequeue (out temp)) {
 								PureSend (temp.rawdata);
 						}
 				}
