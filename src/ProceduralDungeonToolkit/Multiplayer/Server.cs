@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using UnityEngine;
 
@@ -727,6 +728,9 @@ namespace ProceduralDungeonToolkit.Multiplayer
             return info;
         }
 
+        // The main thread and the receive threads call this; one call at a time reads the names
+        // and queues them, so the last list sent holds the last names.
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void CommunicatePlayerList()
         {
             ClientConnectionInfo player;
