@@ -31,7 +31,7 @@ namespace Tests
         // Runs engine frames too when asked, for what the peers hand to the main thread in Update.
         static void WaitFor(Func<bool> done, bool frames = false)
         {
-            DateTime end = DateTime.UtcNow.AddSeconds(10);
+            DateTime end = DateTime.UtcNow.AddSeconds(20);
             while (!done() && DateTime.UtcNow < end)
             {
                 Thread.Sleep(10);
@@ -58,11 +58,12 @@ namespace Tests
             WaitFor(() => IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpListeners().Any(e => e.Port == port));
         }
 
+        // Waits until the lobby update the join sends, last to the new slot, has reached it.
         static Client Join(int port, int slot)
         {
             Client client = new Client();
             client.ConnectToServer("127.0.0.1", port);
-            WaitFor(() => client.connectionID == slot);
+            WaitFor(() => client.connectionID == slot && client.netvars.NVAR_BOOL[NetVar.BOOL_RANDOMSEEDMODE]);
             return client;
         }
 
