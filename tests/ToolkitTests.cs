@@ -49,6 +49,8 @@ namespace Tests
             Assert.False(TileTypeUtils.IsTileTypeMatching(TileType.ANYENTRANCE_NOT_SECRET, TileType.SecretEntrance));
             Assert.True(TileTypeUtils.IsTileTypeMatching(TileType.NOREQUIREMENT, TileType.ERROR));
             Assert.False(TileTypeUtils.IsTileTypeMatching(TileType.Room, TileType.Room2));
+            Assert.True(TileTypeUtils.IsTileTypeMatching(TileType.WALKABLE_NOT_ROOM, TileType.Corridor));
+            Assert.False(TileTypeUtils.IsTileTypeMatching(TileType.WALKABLE_NOT_ROOM, TileType.ToiletRoom));
         }
 
         // Job 4: a turned pattern must require at each turned offset what the northbound pattern

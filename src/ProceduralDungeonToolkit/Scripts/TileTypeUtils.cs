@@ -95,7 +95,7 @@ namespace ProceduralDungeonToolkit.Scripts
                     && tile != TileType.BossStairs
                     && tile != TileType.Room_RaisedFloor
                     && tile != TileType.Room_RaisedStairs
-                    && tile != TileType.BossRaised
+                    && tile != TileType.ToiletRoom
                     && tile != TileType.Room_Stairs);
             }
             else if (requirement == TileType.WALKABLE_NOT_CORRIDOR)
