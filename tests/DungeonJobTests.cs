@@ -640,6 +640,19 @@ namespace Tests
             Assert.Equal(new Vector3(0, -1, 0.5f), preview.GetChild(6).localPosition);
             Do("call VisualTranslationEditor.Clear");
             Assert.Equal(0, preview.childCount);
+
+            // The side walls, turned about z, span the node's height along their x; the front
+            // and back walls, turned about x, along their z.
+            Do("set VisualTranslationEditor.nodeSize 2,4,6");
+            Do("call VisualTranslationEditor.Initiate TranslationPreview");
+            for (int i = 2; i < 4; i++)
+            {
+                Assert.Equal(new Vector3(0.4f, 1, 0.6f), preview.GetChild(i).localScale);
+            }
+            for (int i = 4; i < 6; i++)
+            {
+                Assert.Equal(new Vector3(0.2f, 1, 0.4f), preview.GetChild(i).localScale);
+            }
         }
 
         [Fact]

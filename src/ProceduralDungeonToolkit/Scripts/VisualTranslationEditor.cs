@@ -80,7 +80,7 @@ namespace ProceduralDungeonToolkit.Scripts
                     faces[2] = GameObject.CreatePrimitive(PrimitiveType.Plane);
                     faces[2].transform.parent = gameObject.transform;
                     faces[2].transform.localPosition = new Vector3(nodeSize.x / 2f, 0, 0);
-                    faces[2].transform.localScale = new Vector3(nodeSize.x / 10f, 1, nodeSize.z / 10f);
+                    faces[2].transform.localScale = new Vector3(nodeSize.y / 10f, 1, nodeSize.z / 10f);
                     faces[2].transform.localEulerAngles = new Vector3(0, 0, 90);
                     faces[2].GetComponent<MeshRenderer>().material = planeMat;
                 }
@@ -89,7 +89,7 @@ namespace ProceduralDungeonToolkit.Scripts
                     faces[3] = GameObject.CreatePrimitive(PrimitiveType.Plane);
                     faces[3].transform.parent = gameObject.transform;
                     faces[3].transform.localPosition = new Vector3(-nodeSize.x / 2f, 0, 0);
-                    faces[3].transform.localScale = new Vector3(nodeSize.x / 10f, 1, nodeSize.z / 10f);
+                    faces[3].transform.localScale = new Vector3(nodeSize.y / 10f, 1, nodeSize.z / 10f);
                     faces[3].transform.localEulerAngles = new Vector3(0, 0, -90);
                     faces[3].GetComponent<MeshRenderer>().material = planeMat;
                 }
@@ -98,7 +98,7 @@ namespace ProceduralDungeonToolkit.Scripts
                     faces[4] = GameObject.CreatePrimitive(PrimitiveType.Plane);
                     faces[4].transform.parent = gameObject.transform;
                     faces[4].transform.localPosition = new Vector3(0, 0, nodeSize.z / 2f);
-                    faces[4].transform.localScale = new Vector3(nodeSize.x / 10f, 1, nodeSize.z / 10f);
+                    faces[4].transform.localScale = new Vector3(nodeSize.x / 10f, 1, nodeSize.y / 10f);
                     faces[4].transform.localEulerAngles = new Vector3(-90, 0, 0);
                     faces[4].GetComponent<MeshRenderer>().material = planeMat;
                 }
@@ -107,7 +107,7 @@ namespace ProceduralDungeonToolkit.Scripts
                     faces[5] = GameObject.CreatePrimitive(PrimitiveType.Plane);
                     faces[5].transform.parent = gameObject.transform;
                     faces[5].transform.localPosition = new Vector3(0, 0, -nodeSize.z / 2f);
-                    faces[5].transform.localScale = new Vector3(nodeSize.x / 10f, 1, nodeSize.z / 10f);
+                    faces[5].transform.localScale = new Vector3(nodeSize.x / 10f, 1, nodeSize.y / 10f);
                     faces[5].transform.localEulerAngles = new Vector3(90, 0, 0);
                     faces[5].GetComponent<MeshRenderer>().material = planeMat;
                 }
