@@ -37,6 +37,19 @@ namespace Tests
             List<TileType> tiles = a.map.Cast<TileType>().ToList();
             Assert.Contains(TileType.Spawn, tiles);
             Assert.Contains(TileType.Corridor, tiles);
+
+            // With a spread of 1, a room is roomsize tiles each way from its entrance: 7 by 7 for
+            // roomsize 3, less the 3 by 3 around the corridor tile beside the entrance. Corridors
+            // end at once (end chance 18), so the entrance placed here is the only one.
+            MapGeneratorV1 c = new MapGeneratorV1(40, 1234, 1, 18, 1, 1, 1);
+            c.map[0, 10, 9] = TileType.Corridor;
+            c.map[0, 10, 10] = TileType.Entrance;
+            c.generateMap(1, 3);
+            Assert.Equal(40, c.map.Cast<TileType>().Count(t => t == TileType.Room || t == TileType.Chest));
+            for (int x = 7; x <= 13; x++)
+            {
+                Assert.Contains(c.map[0, x, 13], new[] { TileType.Room, TileType.Chest });
+            }
         }
 
         [Fact]

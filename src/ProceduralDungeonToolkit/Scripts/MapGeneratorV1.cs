@@ -117,9 +117,7 @@ namespace ProceduralDungeonToolkit.Scripts
                 // Written after the corridors so Spawn replaces the Corridor tile the walks
                 // started on.
                 map[currentLevel, lastgoalx, lastgoaly] = TileType.Spawn;
-                // growRooms names its parameters (roomsize, roomrand), so roomrand here arrives as
-                // its roomsize.
-                growRooms(roomrand, roomsize);
+                growRooms(roomsize, roomrand);
             } while (!confirmGeneration());
             // Runs after all rooms exist, so it can tell which entrances gained a room.
             cleanFakeEntrances();
