@@ -57,8 +57,6 @@ namespace ProceduralDungeonToolkit.Scripts
             genmap = new int[levels];
             this.seed = seed;
             r = new System.Random(seed);
-            // currentLevel is still 0 here because it is set below, so the tile loop in clear
-            // touches level 0.
             clear(); //Create map filled with Empty tiles
             // Generation starts at the map centre, e.g. size 64 gives (32, 32).
             lastgoalx = mapsize / 2;
@@ -81,7 +79,10 @@ namespace ProceduralDungeonToolkit.Scripts
             {
                 for (int x = 0; x < mapsize; x++)
                 {
-                    map[currentLevel, y, x] = TileType.Empty; // Set default value
+                    for (int h = 0; h < levels; h++)
+                    {
+                        map[h, y, x] = TileType.Empty; // Set default value
+                    }
                     // These resets sit inside the tile loop, so with mapsize 0 they keep their old
                     // values.
                     goalplaced = false;
