@@ -38,6 +38,16 @@ namespace Tests
             Assert.Contains(TileType.Spawn, tiles);
             Assert.Contains(TileType.Corridor, tiles);
 
+            // Saved and loaded back, the map is the generator's own, and clear empties it.
+            string path = Path.GetTempFileName();
+            a.saveMap(path, a.map, 40, 1234, 3);
+            MapGeneratorV1 loaded = new MapGeneratorV1();
+            loaded.loadMap(path);
+            File.Delete(path);
+            Assert.Equal(a.map, loaded.map);
+            loaded.clear();
+            Assert.All(loaded.map.Cast<TileType>(), t => Assert.Equal(TileType.Empty, t));
+
             // With a spread of 1, a room is roomsize tiles each way from its entrance: 7 by 7 for
             // roomsize 3, less the 3 by 3 around the corridor tile beside the entrance. Corridors
             // end at once (end chance 18), so the entrance placed here is the only one.

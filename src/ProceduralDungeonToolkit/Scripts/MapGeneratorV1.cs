@@ -559,7 +559,7 @@ namespace ProceduralDungeonToolkit.Scripts
             // Skips the "-" separator.
             reader.ReadLine();
 
-            TileType[,,] temp = new TileType[loadedLevels, loadedMapSize, loadedMapSize];
+            TileType[,,] temp = new TileType[loadedLevels, loadedMapSize + 2, loadedMapSize + 2];
             for (int h = 0; h < loadedLevels; h++)
             {
                 for (int y = 0; y < loadedMapSize; y++)
@@ -577,6 +577,7 @@ namespace ProceduralDungeonToolkit.Scripts
             seed = loadedSeed;
             r = new System.Random(loadedSeed);
             levels = loadedLevels;
+            genmap = new int[loadedLevels];
             map = temp;
 
         }
@@ -600,7 +601,7 @@ namespace ProceduralDungeonToolkit.Scripts
 
             reader.ReadLine();
 
-            TileType[,,] temp = new TileType[loadedLevels, loadedMapSize, loadedMapSize];
+            TileType[,,] temp = new TileType[loadedLevels, loadedMapSize + 2, loadedMapSize + 2];
             for (int h = 0; h < loadedLevels; h++)
             {
                 for (int y = 0; y < loadedMapSize; y++)
@@ -617,6 +618,7 @@ namespace ProceduralDungeonToolkit.Scripts
             seed = loadedSeed;
             r = new System.Random(loadedSeed);
             levels = loadedLevels;
+            genmap = new int[loadedLevels];
             map = temp;
         }
     }
