@@ -308,7 +308,7 @@ namespace ProceduralDungeonToolkit.Scripts
                         // 10.
                         if ((r.Next(1000)) % (10 / branchchance) == 0)// 1/18 chance to branch a second time , at the same location , with no chance of sub branches for deep engulf perspective
                         {
-                            generateCorridor(x, y - t, ((length / 2)), 0, t, currentLevel);
+                            generateCorridor(x, y - t, ((length / 2)), 0, -t, currentLevel);
                         }
                     }
                     else
@@ -316,7 +316,7 @@ namespace ProceduralDungeonToolkit.Scripts
                         generateCorridor(x + t, y, (length / 2), t, 0, currentLevel);
                         if ((r.Next(1000)) % (10 / branchchance) == 0)// 1/18 chance to branch a second time , at the same location , with no chance of sub branches for deep engulf perspective
                         {
-                            generateCorridor(x - t, y, (length / 2), 0, t, currentLevel);
+                            generateCorridor(x - t, y, (length / 2), -t, 0, currentLevel);
                         }
                     }
                     wait = true; // Causes the stretch of corridor to branch without stopping the engine processes extreme branching occurances
