@@ -522,7 +522,7 @@ namespace ProceduralDungeonToolkit.Scripts
         //  saves map to the path of the specified TileType[] with the mapsize and seed for tracking / storage
         public void saveMap(string path, TileType[,,] data, int mapsize, int seed, int levels)
         {
-            StreamWriter writer = new StreamWriter(path);
+            using StreamWriter writer = new StreamWriter(path);
             writer.WriteLine("Mapsize =" + mapsize);
             writer.WriteLine("Seed =" + seed);
             writer.WriteLine("Levels =" + levels);
@@ -544,7 +544,7 @@ namespace ProceduralDungeonToolkit.Scripts
         //  Loads the map from the path , setting this classes local mapdata to that of the saved file , ready for recreation
         public void loadMap(string path)
         {
-            StreamReader reader = new StreamReader(path);
+            using StreamReader reader = new StreamReader(path);
 
             //Get Header Values
 
@@ -552,9 +552,9 @@ namespace ProceduralDungeonToolkit.Scripts
             string se = (reader.ReadLine().Replace("Seed =", ""));
             string lv = (reader.ReadLine().Replace("Levels =", ""));
             int loadedMapSize = 0, loadedSeed = 0, loadedLevels = 0;
-            try { loadedMapSize = int.Parse(ms); } catch { Debug.Log("Map Corrupted / " + ms); }
-            try { loadedSeed = int.Parse(se); } catch { Debug.Log("Map Corrupted / " + se); }
-            try { loadedLevels = int.Parse(lv); } catch { Debug.Log("Map Corrupted / " + lv); }
+            try { loadedMapSize = int.Parse(ms); } catch { Debug.Log("Map Corrupted / " + ms); throw; }
+            try { loadedSeed = int.Parse(se); } catch { Debug.Log("Map Corrupted / " + se); throw; }
+            try { loadedLevels = int.Parse(lv); } catch { Debug.Log("Map Corrupted / " + lv); throw; }
 
             // Skips the "-" separator.
             reader.ReadLine();
@@ -566,7 +566,7 @@ namespace ProceduralDungeonToolkit.Scripts
                 {
                     for (int x = 0; x < loadedMapSize; x++)
                     {
-                        try { temp[h, y, x] = (TileType)(short.Parse(reader.ReadLine())); } catch { Debug.Log("Map Corrupted"); }
+                        try { temp[h, y, x] = (TileType)(short.Parse(reader.ReadLine())); } catch { Debug.Log("Map Corrupted"); throw; }
 
                     }
                 }
@@ -595,9 +595,9 @@ namespace ProceduralDungeonToolkit.Scripts
             string se = (reader.ReadLine().Replace("Seed =", ""));
             string lv = (reader.ReadLine().Replace("Levels =", ""));
             int loadedMapSize = 0, loadedSeed = 0, loadedLevels = 0;
-            try { loadedMapSize = int.Parse(ms); } catch { Debug.Log("Map Corrupted / " + ms); }
-            try { loadedSeed = int.Parse(se); } catch { Debug.Log("Map Corrupted / " + se); }
-            try { loadedLevels = int.Parse(lv); } catch { Debug.Log("Map Corrupted / " + lv); }
+            try { loadedMapSize = int.Parse(ms); } catch { Debug.Log("Map Corrupted / " + ms); throw; }
+            try { loadedSeed = int.Parse(se); } catch { Debug.Log("Map Corrupted / " + se); throw; }
+            try { loadedLevels = int.Parse(lv); } catch { Debug.Log("Map Corrupted / " + lv); throw; }
 
             reader.ReadLine();
 
@@ -608,7 +608,7 @@ namespace ProceduralDungeonToolkit.Scripts
                 {
                     for (int x = 0; x < loadedMapSize; x++)
                     {
-                        try { temp[h, y, x] = (TileType)(short.Parse(reader.ReadLine())); } catch { Debug.Log("Map Corrupted"); }
+                        try { temp[h, y, x] = (TileType)(short.Parse(reader.ReadLine())); } catch { Debug.Log("Map Corrupted"); throw; }
 
                     }
                 }
