@@ -67,16 +67,21 @@ namespace Tests
         {
             GameObject player = Box("Player", new Vector3(0, 1, 0), Vector3.one);
             Box("Wall", new Vector3(0, 1, 3), new Vector3(4, 4, 0.5f));
-            Light(new Vector3(0, 1, -2.5f), player);
+            GameObject front = Light(new Vector3(0, 1, -2.5f), player);
             Light(new Vector3(0, 1, 6), player);
             StandIn.Frames(2);
 
             // Only the light in front reaches it: its ray meets the player's face 2 units away,
             // 1 / 2^2 of its intensity 2.
             Assert.Equal(0.5f, LightLevelChecker.computeLightLevel(), 5);
+
+            // A destroyed light no longer counts.
+            UnityEngine.Object.Destroy(front);
+            StandIn.Frames(1);
+            Assert.Equal(0f, LightLevelChecker.computeLightLevel(), 5);
         }
 
-        static void Light(Vector3 position, GameObject player)
+        static GameObject Light(Vector3 position, GameObject player)
         {
             GameObject g = new GameObject("Torch");
             g.transform.position = position;
@@ -84,6 +89,7 @@ namespace Tests
             chk.playerObj = player;
             chk.lightIntensity = 2;
             chk.lightRange = 10;
+            return g;
         }
     }
 }

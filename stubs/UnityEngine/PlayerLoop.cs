@@ -208,6 +208,10 @@ namespace UnityEngine
                     o.m_Destroyed = true;
                     foreach (Component c in o.m_Components)
                     {
+                        if (c.m_Awoken)
+                        {
+                            Send(c, "OnDestroy");
+                        }
                         c.m_Destroyed = true;
                     }
                 }
@@ -221,6 +225,10 @@ namespace UnityEngine
                 if (c.m_Awoken && c.Runs && c.m_GameObject.activeInHierarchy)
                 {
                     Send(c, "OnDisable");
+                }
+                if (c.m_Awoken)
+                {
+                    Send(c, "OnDestroy");
                 }
                 c.m_GameObject.m_Components.Remove(c);
                 c.m_Destroyed = true;

@@ -33,12 +33,16 @@ namespace ProceduralDungeonToolkit.Prefabs.LowPolyKit.Scripts {
 
         void Start () {
             playerInfo = playerObj.GetComponent<VRController>();
-            // Every checker registers here, and the list keeps all of them; computeLightLevel sums
-            // over the whole list.
+            // Every checker registers here until it is destroyed; computeLightLevel sums over the
+            // whole list.
             lightCheckers.Add (this);
         }
 
         void OnDisable () {
+        }
+
+        void OnDestroy () {
+            lightCheckers.Remove (this);
         }
 
         public static float computeLightLevel () {
