@@ -316,6 +316,29 @@ namespace Tests
 
             Press("M");
             Assert.False(map.gameObject.activeSelf);
+
+            // An overview map with no player to follow shows the middle floor, marked at its centre.
+            Player.name = "Hero";
+            GameObject o = new GameObject("Overview");
+            o.AddComponent<Image>();
+            DrawMap overview = o.AddComponent<DrawMap>();
+            overview.mapObject = gen.gameObject;
+            overview.explorable = false;
+            Do("frames 1");
+            texture = (Texture2D)overview.image.material.mainTexture;
+            int mid = gen.m.levels / 2, cx = gen.m.width / 2, cz = gen.m.height / 2;
+            Assert.Equal(overview.PlayerMarkerColor, texture.GetPixel(cx, cz));
+            for (int x = 0; x < gen.m.width; x++)
+            {
+                for (int y = 0; y < gen.m.height; y++)
+                {
+                    TileType t = gen.m.data[mid, x, y];
+                    if (t != TileType.Empty && (x != cx || y != cz))
+                    {
+                        Assert.Equal(DrawMap.getTypeColor(t), texture.GetPixel(x, y));
+                    }
+                }
+            }
         }
 
         [Fact]

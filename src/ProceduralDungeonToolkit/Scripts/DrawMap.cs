@@ -199,10 +199,10 @@ namespace ProceduralDungeonToolkit.Scripts{
                  
                 }else{
                 // Without a player there is nothing to follow, so the view uses fixed centre cells
-                // instead.
-                px = width/2;
-                py = levels/2 + 1;
-                pz = height/2;
+                // instead: the cell at the generator's origin on the middle floor.
+                px = 0;
+                py = levels/2;
+                pz = 0;
                 }
 
                 //mark the area around the player as explored.
