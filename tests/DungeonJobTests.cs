@@ -505,6 +505,12 @@ namespace Tests
             Do("key tap Alpha1");
             Do("frames 2");
             Assert.True(hand.gameObject.activeSelf);
+            // The drawn hand eases up from where it was holstered, never below it.
+            Frames(() =>
+            {
+                Assert.InRange(hand.localPosition.y, -0.801f, -0.299f);
+                return hand.localPosition == new Vector3(0.3f, -0.3f, 0.5f);
+            }, 60, "draw");
         }
 
         [Fact]

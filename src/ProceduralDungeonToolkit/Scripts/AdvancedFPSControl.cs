@@ -119,7 +119,7 @@ namespace ProceduralDungeonToolkit.Scripts
 
                 if (hand.localPosition != handStart)
                 {
-                    hand.localPosition = Vector3.Lerp(hand.localPosition - new Vector3(0, holsterDistance, 0), handStart, (Time.time - equipStartTime) * holsterSpeed);
+                    hand.localPosition = Vector3.Lerp(handStart - new Vector3(0, holsterDistance, 0), handStart, (Time.time - equipStartTime) * holsterSpeed);
                 }
                 else
                 {
