@@ -471,6 +471,8 @@ namespace Tests
         public void Job10_WalkTurnJumpCrouchLeanHolsterDraw()
         {
             DungeonGenerator gen = Scene();
+            // The view pivot sits low, so a crouch takes it below the body's centre.
+            Do("set Player/LeanPivot Transform.localPosition 0,0.1,0");
             Generate(gen, "8");
             Transform body = Player.transform, pivot = body.Find("LeanPivot"), hand = pivot.Find("Hand");
             Frames(() => Player.GetComponent<CFPSController>().CANJUMP);
@@ -492,9 +494,13 @@ namespace Tests
             Assert.True(body.position.y > ground + 0.3f);
             Frames(() => Player.GetComponent<CFPSController>().CANJUMP);
 
-            Do("key tap C");
-            Do("frames 90");
-            Assert.Equal(pivotStart.y - 0.3f, pivot.localPosition.y, 3);
+            // C crouches, stands back up and crouches again.
+            foreach (float y in new[] { pivotStart.y - 0.3f, pivotStart.y, pivotStart.y - 0.3f })
+            {
+                Do("key tap C");
+                Do("frames 90");
+                Assert.Equal(y, pivot.localPosition.y, 3);
+            }
             Do("key down Q");
             Do("frames 40");
             Assert.Equal(15f, pivot.localEulerAngles.z, 1);

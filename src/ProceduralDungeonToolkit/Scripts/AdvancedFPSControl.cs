@@ -195,7 +195,7 @@ namespace ProceduralDungeonToolkit.Scripts
             {
                 if (crouched)
                 {
-                    if (Vector3.Distance(pivot.localPosition, pivotStart - new Vector3(0, crouchDistance, 0)) != 0)
+                    if (pivot.localPosition != pivotStart - new Vector3(0, crouchDistance, 0))
                     {
                         // Time to cover crouchDistance is 1/crouchSpeed seconds, e.g. about 1.1 s
                         // at 0.9.
@@ -208,7 +208,7 @@ namespace ProceduralDungeonToolkit.Scripts
                 }
                 else
                 {
-                    if (Vector3.Distance(pivotStart, pivot.localPosition) != 0)
+                    if (pivotStart != pivot.localPosition)
                     {
                         pivot.localPosition = Vector3.Lerp(pivotStart - new Vector3(0, crouchDistance, 0), pivotStart, (Time.time - crouchStartTime) * crouchSpeed);
                     }
