@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Example;
@@ -263,9 +264,19 @@ namespace Tests
 
             DrawMap.LoadDefaultColors();
             DrawMap.typeColors[TileType.Corridor] = new Color(0.25f, 0.5f, 0.75f, 1);
-            Do("call DrawMap.ArchiveTypeColors");
-            DrawMap.typeColors = null;
-            Do("call DrawMap.LoadTypeColors");
+            // The colours read back also where the locale writes a decimal comma.
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Do("call DrawMap.ArchiveTypeColors");
+                DrawMap.typeColors = null;
+                Do("call DrawMap.LoadTypeColors");
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
             Assert.Equal(new Color(0.25f, 0.5f, 0.75f, 1), DrawMap.getTypeColor(TileType.Corridor));
 
             string list = File.ReadAllText(Path.Combine(saved, "CustomObjects.asset"));

@@ -457,12 +457,12 @@ namespace ProceduralDungeonToolkit.Scripts{
             // is skipped on read.
             W.WriteLine("TypeValue :" + (short)t);
             W.WriteLine("TypeName :" + Enum.GetName(typeof(TileType),t));
-            // Components are written with the current culture but parsed with the invariant one.
-            // On a comma-decimal locale the saved file would not read back.
-            W.WriteLine("R :" + c.r);
-            W.WriteLine("G :" + c.g);
-            W.WriteLine("B :" + c.b);
-            W.WriteLine("A :" + c.a);
+            // Components are written and parsed with the invariant culture, so the file reads back
+            // on any locale.
+            W.WriteLine("R :" + c.r.ToString(System.Globalization.CultureInfo.InvariantCulture));
+            W.WriteLine("G :" + c.g.ToString(System.Globalization.CultureInfo.InvariantCulture));
+            W.WriteLine("B :" + c.b.ToString(System.Globalization.CultureInfo.InvariantCulture));
+            W.WriteLine("A :" + c.a.ToString(System.Globalization.CultureInfo.InvariantCulture));
             }
 
             W.Close();
