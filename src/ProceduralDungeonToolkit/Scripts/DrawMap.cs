@@ -157,13 +157,13 @@ namespace ProceduralDungeonToolkit.Scripts{
                 gen.mapRedrawFlag = true;
            } 
        
-            // The dimensions are retried from the "Map" object until it reports a non-zero size,
+            // The dimensions are retried from mapObject's generator until it reports a non-zero size,
             // and nothing is drawn until then.
             if(width == 0 || levels == 0 || height == 0)
             {
-            width = GameObject.Find("Map").GetComponent<DungeonGenerator>().width;
-            height = GameObject.Find("Map").GetComponent<DungeonGenerator>().height;
-            levels = GameObject.Find("Map").GetComponent<DungeonGenerator>().m.levels;
+            width = gen.width;
+            height = gen.height;
+            levels = gen.m.levels;
             return; 
             }       
             if(drawmap){
@@ -219,7 +219,7 @@ namespace ProceduralDungeonToolkit.Scripts{
                 }
 
                 try{
-                dungeon = GameObject.Find("Map").GetComponent<DungeonGenerator>().m.data;
+                dungeon = gen.m.data;
                 } catch{ ;}
 
                 //Iterate over each tile in the array, and color accordingly.
