@@ -205,7 +205,7 @@ namespace ProceduralDungeonToolkit.Prefabs.LowPolyKit.Scripts
             openLockside = false;
             if (audioControl != null)
             {
-                audioControl.PlayNextClip(ACAT_UNLOCK);
+                audioControl.PlayNextClip(ACAT_CLOSED);
             }
         }
 
