@@ -97,8 +97,8 @@ namespace ProceduralDungeonToolkit.Prefabs.LowPolyKit.Scripts
                 lockSide = locktrig.IsTriggered;
             }
 
-            // Runs only on the frame the player leaves or enters the open trigger, so the prompt
-            // and currentDoor are not rewritten every frame.
+            // Runs only on the frame the player leaves or enters the open trigger, or after the door
+            // opens, closes or unlocks, so the prompt and currentDoor are not rewritten each frame.
             if (!openRange && lastTriggered)
             {
                 PlayerObj.GetComponent<PlayerActionManager>().currentDoor = null;
@@ -170,6 +170,7 @@ namespace ProceduralDungeonToolkit.Prefabs.LowPolyKit.Scripts
                         openLockside = false;
                     }
                     isOpen = true;
+                    lastTriggered = false;
                     if(audioControl != null){
                         audioControl.PlayNextClip(ACAT_OPEN);
                     }
@@ -193,6 +194,7 @@ namespace ProceduralDungeonToolkit.Prefabs.LowPolyKit.Scripts
                 openLockside = false;
             }
             isOpen = true;
+            lastTriggered = false;
             if (audioControl != null)
             {
                 audioControl.PlayNextClip(ACAT_OPEN);
@@ -203,6 +205,7 @@ namespace ProceduralDungeonToolkit.Prefabs.LowPolyKit.Scripts
             transform.localEulerAngles = new Vector3(transform.rotation.eulerAngles.x, 0, transform.rotation.eulerAngles.z);
             isOpen = false;
             openLockside = false;
+            lastTriggered = false;
             if (audioControl != null)
             {
                 audioControl.PlayNextClip(ACAT_CLOSED);
@@ -225,6 +228,7 @@ namespace ProceduralDungeonToolkit.Prefabs.LowPolyKit.Scripts
                 transform.localEulerAngles = new Vector3(transform.rotation.eulerAngles.x, 0, transform.rotation.eulerAngles.z);
                 isOpen = false;
                 openLockside = false;
+                lastTriggered = false;
                 if (audioControl != null)
                 {
                     audioControl.PlayNextClip(ACAT_CLOSED);
