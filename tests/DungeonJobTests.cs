@@ -325,6 +325,17 @@ namespace Tests
             Assert.Equal(DrawMap.getTypeColor(TileType.Corridor), shader.GetColorArray("_TypeColors")[(int)TileType.Corridor]);
             Assert.Equal(gen.m.levels, ((Texture2DArray)shader.GetTexture("_MapData")).depth);
 
+            // A new game starts a fresh map: a far tile explored in the last one is hidden again.
+            Vector3 far = gen.getMapNonEmptyNodes().First(t => t.z == p.z && Math.Abs(t.x - p.x) > 2 * map.explorationRange);
+            Vector3 c = gen.getNodeCenter((int)far.x, (int)far.y, (int)far.z);
+            Do(FormattableString.Invariant($"move Player {c.x} {c.y - 0.95f} {c.z}"));
+            Do("frames 2");
+            Assert.Equal(map.PlayerMarkerColor, texture.GetPixel((int)far.x, (int)far.y));
+            Do("click Map GeneratorUILink.ExitToMainMenu");
+            Generate(gen, "31");
+            Do("frames 2");
+            Assert.Equal(new Color(0, 0, 0, 0), texture.GetPixel((int)far.x, (int)far.y));
+
             Press("M");
             Assert.False(map.gameObject.activeSelf);
 

@@ -88,8 +88,8 @@ namespace ProceduralDungeonToolkit.Scripts{
         
        public void updateExplorationMap(int x,int y,int range, int level, int width, int height){
             if(!explorable){return;}
-            // The first call allocates lazily. Update resets expInit during init, so a new dungeon
-            // gets a fresh map.
+            // The first call allocates lazily. Update resets expInit during init and when the
+            // generator raises mapRedrawFlag, so a new dungeon gets a fresh map.
             if(!expInit){initExplorationMap(width, height, levels);}
 
             // With range 0 only the single cell is marked, and any out-of-range index is swallowed
@@ -188,8 +188,9 @@ namespace ProceduralDungeonToolkit.Scripts{
 
                 // A redraw happens only when the player's cell changes or the generator raises
                 // mapRedrawFlag. The flag is cleared here, before any drawing, so each raise
-                // triggers exactly one redraw.
-                if(lastDraw == new Vector3(px,py,pz) && !gen.mapRedrawFlag){return;}else{gen.mapRedrawFlag = false;}
+                // triggers exactly one redraw; a raise means a new dungeon, so exploration starts
+                // afresh.
+                if(lastDraw == new Vector3(px,py,pz) && !gen.mapRedrawFlag){return;}else{if(gen.mapRedrawFlag){expInit = false;} gen.mapRedrawFlag = false;}
                 
                 // The level is clamped after the early-out check, so lastDraw keeps the clamped
                 // value. A player below level 0 or above the top level is drawn on the nearest
