@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Example;
@@ -263,9 +264,19 @@ namespace Tests
 
             DrawMap.LoadDefaultColors();
             DrawMap.typeColors[TileType.Corridor] = new Color(0.25f, 0.5f, 0.75f, 1);
-            Do("call DrawMap.ArchiveTypeColors");
-            DrawMap.typeColors = null;
-            Do("call DrawMap.LoadTypeColors");
+            // The colours read back also where the locale writes a decimal comma.
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Do("call DrawMap.ArchiveTypeColors");
+                DrawMap.typeColors = null;
+                Do("call DrawMap.LoadTypeColors");
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
             Assert.Equal(new Color(0.25f, 0.5f, 0.75f, 1), DrawMap.getTypeColor(TileType.Corridor));
 
             string list = File.ReadAllText(Path.Combine(saved, "CustomObjects.asset"));
@@ -314,8 +325,42 @@ namespace Tests
             Assert.Equal(DrawMap.getTypeColor(TileType.Corridor), shader.GetColorArray("_TypeColors")[(int)TileType.Corridor]);
             Assert.Equal(gen.m.levels, ((Texture2DArray)shader.GetTexture("_MapData")).depth);
 
+            // A new game starts a fresh map: a far tile explored in the last one is hidden again.
+            Vector3 far = gen.getMapNonEmptyNodes().First(t => t.z == p.z && Math.Abs(t.x - p.x) > 2 * map.explorationRange);
+            Vector3 c = gen.getNodeCenter((int)far.x, (int)far.y, (int)far.z);
+            Do(FormattableString.Invariant($"move Player {c.x} {c.y - 0.95f} {c.z}"));
+            Do("frames 2");
+            Assert.Equal(map.PlayerMarkerColor, texture.GetPixel((int)far.x, (int)far.y));
+            Do("click Map GeneratorUILink.ExitToMainMenu");
+            Generate(gen, "31");
+            Do("frames 2");
+            Assert.Equal(new Color(0, 0, 0, 0), texture.GetPixel((int)far.x, (int)far.y));
+
             Press("M");
             Assert.False(map.gameObject.activeSelf);
+
+            // An overview map with no player to follow shows the middle floor, marked at its centre.
+            Player.name = "Hero";
+            GameObject o = new GameObject("Overview");
+            o.AddComponent<Image>();
+            DrawMap overview = o.AddComponent<DrawMap>();
+            overview.mapObject = gen.gameObject;
+            overview.explorable = false;
+            Do("frames 1");
+            texture = (Texture2D)overview.image.material.mainTexture;
+            int mid = gen.m.levels / 2, cx = gen.m.width / 2, cz = gen.m.height / 2;
+            Assert.Equal(overview.PlayerMarkerColor, texture.GetPixel(cx, cz));
+            for (int x = 0; x < gen.m.width; x++)
+            {
+                for (int y = 0; y < gen.m.height; y++)
+                {
+                    TileType t = gen.m.data[mid, x, y];
+                    if (t != TileType.Empty && (x != cx || y != cz))
+                    {
+                        Assert.Equal(DrawMap.getTypeColor(t), texture.GetPixel(x, y));
+                    }
+                }
+            }
         }
 
         [Fact]
@@ -448,6 +493,8 @@ namespace Tests
         public void Job10_WalkTurnJumpCrouchLeanHolsterDraw()
         {
             DungeonGenerator gen = Scene();
+            // The view pivot sits low, so a crouch takes it below the body's centre.
+            Do("set Player/LeanPivot Transform.localPosition 0,0.1,0");
             Generate(gen, "8");
             Transform body = Player.transform, pivot = body.Find("LeanPivot"), hand = pivot.Find("Hand");
             Frames(() => Player.GetComponent<CFPSController>().CANJUMP);
@@ -469,9 +516,13 @@ namespace Tests
             Assert.True(body.position.y > ground + 0.3f);
             Frames(() => Player.GetComponent<CFPSController>().CANJUMP);
 
-            Do("key tap C");
-            Do("frames 90");
-            Assert.Equal(pivotStart.y - 0.3f, pivot.localPosition.y, 3);
+            // C crouches, stands back up and crouches again.
+            foreach (float y in new[] { pivotStart.y - 0.3f, pivotStart.y, pivotStart.y - 0.3f })
+            {
+                Do("key tap C");
+                Do("frames 90");
+                Assert.Equal(y, pivot.localPosition.y, 3);
+            }
             Do("key down Q");
             Do("frames 40");
             Assert.Equal(15f, pivot.localEulerAngles.z, 1);
@@ -482,6 +533,12 @@ namespace Tests
             Do("key tap Alpha1");
             Do("frames 2");
             Assert.True(hand.gameObject.activeSelf);
+            // The drawn hand eases up from where it was holstered, never below it.
+            Frames(() =>
+            {
+                Assert.InRange(hand.localPosition.y, -0.801f, -0.299f);
+                return hand.localPosition == new Vector3(0.3f, -0.3f, 0.5f);
+            }, 60, "draw");
         }
 
         [Fact]

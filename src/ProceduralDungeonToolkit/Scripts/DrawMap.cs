@@ -88,8 +88,8 @@ namespace ProceduralDungeonToolkit.Scripts{
         
        public void updateExplorationMap(int x,int y,int range, int level, int width, int height){
             if(!explorable){return;}
-            // The first call allocates lazily. Update resets expInit during init, so a new dungeon
-            // gets a fresh map.
+            // The first call allocates lazily. Update resets expInit during init and when the
+            // generator raises mapRedrawFlag, so a new dungeon gets a fresh map.
             if(!expInit){initExplorationMap(width, height, levels);}
 
             // With range 0 only the single cell is marked, and any out-of-range index is swallowed
@@ -157,13 +157,13 @@ namespace ProceduralDungeonToolkit.Scripts{
                 gen.mapRedrawFlag = true;
            } 
        
-            // The dimensions are retried from the "Map" object until it reports a non-zero size,
+            // The dimensions are retried from mapObject's generator until it reports a non-zero size,
             // and nothing is drawn until then.
             if(width == 0 || levels == 0 || height == 0)
             {
-            width = GameObject.Find("Map").GetComponent<DungeonGenerator>().width;
-            height = GameObject.Find("Map").GetComponent<DungeonGenerator>().height;
-            levels = GameObject.Find("Map").GetComponent<DungeonGenerator>().m.levels;
+            width = gen.width;
+            height = gen.height;
+            levels = gen.m.levels;
             return; 
             }       
             if(drawmap){
@@ -188,8 +188,9 @@ namespace ProceduralDungeonToolkit.Scripts{
 
                 // A redraw happens only when the player's cell changes or the generator raises
                 // mapRedrawFlag. The flag is cleared here, before any drawing, so each raise
-                // triggers exactly one redraw.
-                if(lastDraw == new Vector3(px,py,pz) && !gen.mapRedrawFlag){return;}else{gen.mapRedrawFlag = false;}
+                // triggers exactly one redraw; a raise means a new dungeon, so exploration starts
+                // afresh.
+                if(lastDraw == new Vector3(px,py,pz) && !gen.mapRedrawFlag){return;}else{if(gen.mapRedrawFlag){expInit = false;} gen.mapRedrawFlag = false;}
                 
                 // The level is clamped after the early-out check, so lastDraw keeps the clamped
                 // value. A player below level 0 or above the top level is drawn on the nearest
@@ -199,10 +200,10 @@ namespace ProceduralDungeonToolkit.Scripts{
                  
                 }else{
                 // Without a player there is nothing to follow, so the view uses fixed centre cells
-                // instead.
-                px = width/2;
-                py = levels/2 + 1;
-                pz = height/2;
+                // instead: the cell at the generator's origin on the middle floor.
+                px = 0;
+                py = levels/2;
+                pz = 0;
                 }
 
                 //mark the area around the player as explored.
@@ -219,7 +220,7 @@ namespace ProceduralDungeonToolkit.Scripts{
                 }
 
                 try{
-                dungeon = GameObject.Find("Map").GetComponent<DungeonGenerator>().m.data;
+                dungeon = gen.m.data;
                 } catch{ ;}
 
                 //Iterate over each tile in the array, and color accordingly.
@@ -457,12 +458,12 @@ namespace ProceduralDungeonToolkit.Scripts{
             // is skipped on read.
             W.WriteLine("TypeValue :" + (short)t);
             W.WriteLine("TypeName :" + Enum.GetName(typeof(TileType),t));
-            // Components are written with the current culture but parsed with the invariant one.
-            // On a comma-decimal locale the saved file would not read back.
-            W.WriteLine("R :" + c.r);
-            W.WriteLine("G :" + c.g);
-            W.WriteLine("B :" + c.b);
-            W.WriteLine("A :" + c.a);
+            // Components are written and parsed with the invariant culture, so the file reads back
+            // on any locale.
+            W.WriteLine("R :" + c.r.ToString(System.Globalization.CultureInfo.InvariantCulture));
+            W.WriteLine("G :" + c.g.ToString(System.Globalization.CultureInfo.InvariantCulture));
+            W.WriteLine("B :" + c.b.ToString(System.Globalization.CultureInfo.InvariantCulture));
+            W.WriteLine("A :" + c.a.ToString(System.Globalization.CultureInfo.InvariantCulture));
             }
 
             W.Close();
