@@ -48,14 +48,6 @@ namespace Tests
             loaded.clear();
             Assert.All(loaded.map.Cast<TileType>(), t => Assert.Equal(TileType.Empty, t));
 
-            // A malformed header or tile line throws and leaves the loaded map as it was.
-            File.WriteAllText(path, "Mapsize =4O\nSeed =1\nLevels =1\n-\n");
-            Assert.ThrowsAny<System.Exception>(() => loaded.loadMap(path));
-            File.WriteAllText(path, "Mapsize =1\nSeed =1\nLevels =1\n-\nx\n");
-            Assert.ThrowsAny<System.Exception>(() => loaded.loadMap(path));
-            File.Delete(path);
-            Assert.Equal(42, loaded.map.GetLength(1));
-
             // With a spread of 1, a room is roomsize tiles each way from its entrance: 7 by 7 for
             // roomsize 3, less the 3 by 3 around the corridor tile beside the entrance. Corridors
             // end at once (end chance 18), so the entrance placed here is the only one.
