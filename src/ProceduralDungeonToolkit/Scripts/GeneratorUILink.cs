@@ -32,9 +32,9 @@ namespace ProceduralDungeonToolkit.Scripts
             // being typed.
             if (!(String.IsNullOrEmpty(seedField.text)) && seedField.text != "-")
             {
-                // Parsing as float reads out-of-range input without int overflow, so "3000000000"
-                // is rewritten to 2147483647.
-                float inp = float.Parse(seedField.text);
+                // Parsing as double reads out-of-range input without int overflow, and holds the
+                // int limits exactly, so "2147483648" is rewritten to 2147483647.
+                double inp = double.Parse(seedField.text);
                 if(inp > 2147483647)
                 {
                     seedField.text = Int32.MaxValue.ToString();
