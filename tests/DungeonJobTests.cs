@@ -148,6 +148,13 @@ namespace Tests
             Generate(gen, "");
             Assert.True(gen.randomSeedMode);
             Assert.NotEqual(0, gen.seed);
+
+            // Filling area spawners on generate, in a scene with none idle.
+            Do("click Map GeneratorUILink.ExitToMainMenu");
+            AreaSpawner3D.idleSceneSpawners.Clear();
+            Do("set Map DungeonGenerator.fillAreaSpawnersOnGenerate true");
+            Generate(gen, "1234");
+            Assert.Equal(first, gen.m.data);
         }
 
         [Fact]

@@ -543,11 +543,10 @@ namespace ProceduralDungeonToolkit.Scripts {
 
                 if (fillAreaSpawnersOnGenerate) {
                     // Each Begin is expected to take the spawner out of the idle list. The loop
-                    // runs until the list is empty and assumes at least one idle spawner exists.
-                    do {
+                    // runs until the list is empty; with no idle spawner it does nothing.
+                    while (AreaSpawner3D.idleSceneSpawners.Count > 0) {
                         AreaSpawner3D.idleSceneSpawners[0].Begin();
                     }
-                    while (AreaSpawner3D.idleSceneSpawners.Count > 0);
                 }
 
                 if (player == null) {
@@ -688,10 +687,9 @@ namespace ProceduralDungeonToolkit.Scripts {
                 CustomItemSpawner.SpawnItems();
 
                     if (fillAreaSpawnersOnGenerate) {
-                        do {
+                        while (AreaSpawner3D.idleSceneSpawners.Count > 0) {
                             AreaSpawner3D.idleSceneSpawners[0].Begin();
                         }
-                        while (AreaSpawner3D.idleSceneSpawners.Count > 0);
                     }
                 
                 if (player==null) {
