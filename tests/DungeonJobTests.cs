@@ -214,8 +214,12 @@ namespace Tests
             lamp.autoDirectional = true;
             lamp.useChance = true;
             lamp.scaledChance = 0.3f;
-            UseObjects(chest, lamp);
+            // An object whose prefab is not in the scene is skipped.
+            CustomObject missing = Custom(2, "barrel", TileType.Corridor);
+            missing.prefabName = "NoSuchPrefab";
+            UseObjects(chest, lamp, missing);
             Generate(gen, "99");
+            Assert.Null(GameObject.Find("emptyobject").transform.parent);
 
             Vector3[] chestTiles = gen.getTilesOfTypes(TileType.Chest);
             List<LootableChest> chests = Placed<LootableChest>().ToList();

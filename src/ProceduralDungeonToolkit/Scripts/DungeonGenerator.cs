@@ -479,7 +479,7 @@ namespace ProceduralDungeonToolkit.Scripts {
                                
                             }
 
-                            if (!String.IsNullOrEmpty(temp.slot.name)) {
+                            if (temp.slot != null && !String.IsNullOrEmpty(temp.slot.name)) {
                                 temp.prefabName = temp.slot.name;
                                  objectFound = true;
                             }
@@ -2296,6 +2296,7 @@ namespace ProceduralDungeonToolkit.Scripts {
             node1 = Instantiate(genobj);
              } catch {
             Debug.LogError("Error trying to generate custom object! " + customObjInfo.prefabName);
+            return null;
              }
 
             //Disable spawnable mob until we are ready to spawn it or the coroutines will go berserk.
