@@ -174,6 +174,13 @@ namespace UnityEngine
 
     public class ScriptableObject : Object
     {
+        // A new asset with its serialized fields filled as a load fills them.
+        public static T CreateInstance<T>() where T : ScriptableObject
+        {
+            var asset = (T)Serializer.New(typeof(T));
+            Serializer.ApplyDefaults(asset);
+            return asset;
+        }
     }
 
     public sealed class GameObject : Object

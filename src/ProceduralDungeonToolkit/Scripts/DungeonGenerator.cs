@@ -443,6 +443,8 @@ namespace ProceduralDungeonToolkit.Scripts {
                 customObjectContainer = Resources.Load("PDTFiles/Saved Data/CustomObjects", typeof(CustomObjectListContainer)) as CustomObjectListContainer;
                 if (customObjectContainer == null || customObjectContainer.list.customObjects == null) {
                     Debug.Log("Custom Objects File Corrupt or Missing - Open the Toolkit GUI to create a new Save File");
+                    // An empty list stands in, so the dungeon is built from the built-in pieces.
+                    customObjectContainer = ScriptableObject.CreateInstance<CustomObjectListContainer>();
                 }
 
                 UpgradeObjects();
