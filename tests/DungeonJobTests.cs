@@ -284,6 +284,8 @@ namespace Tests
             File.WriteAllText(Path.Combine(saved, "CustomObjects.asset"), "{}");
             Do("call Map DungeonGenerator.LoadCustomObjectsFrom \"" + Path.Combine(dir, "objects.asset") + "\"");
             Assert.Equal(list, File.ReadAllText(Path.Combine(saved, "CustomObjects.asset")));
+            Do("call Map DungeonGenerator.LoadCustomObjectsFrom \"" + Path.Combine(dir, "none.asset") + "\"");
+            Assert.Equal(list, File.ReadAllText(Path.Combine(saved, "CustomObjects.asset")));
 
             Generate(gen, "5");
             gen.m.saveMap(Path.Combine(dir, "map.txt"), gen.m.data, gen.m.width, gen.m.height, gen.m.levels, gen.m.seed, gen.m.triggers);

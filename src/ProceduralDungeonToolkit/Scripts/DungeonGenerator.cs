@@ -3406,7 +3406,8 @@ namespace ProceduralDungeonToolkit.Scripts {
         }
         /// <summary>
         /// Replaces CustomObjects.asset with the file at path. The previous asset is kept as
-        /// CustomObjectsOLD.asset by way of a temporary OLDTEMP copy.
+        /// CustomObjectsOLD.asset by way of a temporary OLDTEMP copy, which is put back if the copy
+        /// from path fails.
         /// </summary>
         public void LoadCustomObjectsFrom(String path) {
             if (String.IsNullOrEmpty(path)) return;
@@ -3426,6 +3427,9 @@ namespace ProceduralDungeonToolkit.Scripts {
                 }
                 catch (Exception e) {
                     //revert and show error
+                    if (!File.Exists(Application.dataPath + "/Procedural Dungeon Toolkit/Resources/PDTFiles/Saved Data/CustomObjects.asset") && File.Exists(Application.dataPath + "/Procedural Dungeon Toolkit/Resources/PDTFiles/Saved Data/CustomObjectsOLDTEMP.asset")) {
+                        File.Copy(Application.dataPath + "/Procedural Dungeon Toolkit/Resources/PDTFiles/Saved Data/CustomObjectsOLDTEMP.asset", Application.dataPath + "/Procedural Dungeon Toolkit/Resources/PDTFiles/Saved Data/CustomObjects.asset");
+                    }
                     customObjectContainer = tempcoll;
                     Debug.LogError("PDT ERROR : Could not load the selected file.\n" + e.StackTrace);
                 }
