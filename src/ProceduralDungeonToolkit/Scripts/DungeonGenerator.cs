@@ -3334,6 +3334,7 @@ namespace ProceduralDungeonToolkit.Scripts {
                     }
                 }
             }
+            reader.Close();
             omapwidth = tw;
             omapheight = th;
             oseed = seed;
