@@ -149,6 +149,13 @@ namespace Tests
             Generate(gen, "");
             Assert.True(gen.randomSeedMode);
             Assert.NotEqual(0, gen.seed);
+
+            // Filling area spawners on generate, in a scene with none idle.
+            Do("click Map GeneratorUILink.ExitToMainMenu");
+            AreaSpawner3D.idleSceneSpawners.Clear();
+            Do("set Map DungeonGenerator.fillAreaSpawnersOnGenerate true");
+            Generate(gen, "1234");
+            Assert.Equal(first, gen.m.data);
         }
 
         [Fact]
@@ -208,8 +215,12 @@ namespace Tests
             lamp.autoDirectional = true;
             lamp.useChance = true;
             lamp.scaledChance = 0.3f;
-            UseObjects(chest, lamp);
+            // An object whose prefab is not in the scene is skipped.
+            CustomObject missing = Custom(2, "barrel", TileType.Corridor);
+            missing.prefabName = "NoSuchPrefab";
+            UseObjects(chest, lamp, missing);
             Generate(gen, "99");
+            Assert.Null(GameObject.Find("emptyobject").transform.parent);
 
             Vector3[] chestTiles = gen.getTilesOfTypes(TileType.Chest);
             List<LootableChest> chests = Placed<LootableChest>().ToList();
@@ -283,6 +294,8 @@ namespace Tests
             Do("call DungeonGenerator.SaveCustomObjectsTo \"" + Path.Combine(dir, "objects.asset") + "\"");
             File.WriteAllText(Path.Combine(saved, "CustomObjects.asset"), "{}");
             Do("call Map DungeonGenerator.LoadCustomObjectsFrom \"" + Path.Combine(dir, "objects.asset") + "\"");
+            Assert.Equal(list, File.ReadAllText(Path.Combine(saved, "CustomObjects.asset")));
+            Do("call Map DungeonGenerator.LoadCustomObjectsFrom \"" + Path.Combine(dir, "none.asset") + "\"");
             Assert.Equal(list, File.ReadAllText(Path.Combine(saved, "CustomObjects.asset")));
 
             Generate(gen, "5");

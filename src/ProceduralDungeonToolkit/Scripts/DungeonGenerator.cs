@@ -443,6 +443,8 @@ namespace ProceduralDungeonToolkit.Scripts {
                 customObjectContainer = Resources.Load("PDTFiles/Saved Data/CustomObjects", typeof(CustomObjectListContainer)) as CustomObjectListContainer;
                 if (customObjectContainer == null || customObjectContainer.list.customObjects == null) {
                     Debug.Log("Custom Objects File Corrupt or Missing - Open the Toolkit GUI to create a new Save File");
+                    // An empty list stands in, so the dungeon is built from the built-in pieces.
+                    customObjectContainer = ScriptableObject.CreateInstance<CustomObjectListContainer>();
                 }
 
                 UpgradeObjects();
@@ -479,7 +481,7 @@ namespace ProceduralDungeonToolkit.Scripts {
                                
                             }
 
-                            if (!String.IsNullOrEmpty(temp.slot.name)) {
+                            if (temp.slot != null && !String.IsNullOrEmpty(temp.slot.name)) {
                                 temp.prefabName = temp.slot.name;
                                  objectFound = true;
                             }
@@ -543,11 +545,10 @@ namespace ProceduralDungeonToolkit.Scripts {
 
                 if (fillAreaSpawnersOnGenerate) {
                     // Each Begin is expected to take the spawner out of the idle list. The loop
-                    // runs until the list is empty and assumes at least one idle spawner exists.
-                    do {
+                    // runs until the list is empty; with no idle spawner it does nothing.
+                    while (AreaSpawner3D.idleSceneSpawners.Count > 0) {
                         AreaSpawner3D.idleSceneSpawners[0].Begin();
                     }
-                    while (AreaSpawner3D.idleSceneSpawners.Count > 0);
                 }
 
                 if (player == null) {
@@ -688,10 +689,9 @@ namespace ProceduralDungeonToolkit.Scripts {
                 CustomItemSpawner.SpawnItems();
 
                     if (fillAreaSpawnersOnGenerate) {
-                        do {
+                        while (AreaSpawner3D.idleSceneSpawners.Count > 0) {
                             AreaSpawner3D.idleSceneSpawners[0].Begin();
                         }
-                        while (AreaSpawner3D.idleSceneSpawners.Count > 0);
                     }
                 
                 if (player==null) {
@@ -2298,6 +2298,7 @@ namespace ProceduralDungeonToolkit.Scripts {
             node1 = Instantiate(genobj);
              } catch {
             Debug.LogError("Error trying to generate custom object! " + customObjInfo.prefabName);
+            return null;
              }
 
             //Disable spawnable mob until we are ready to spawn it or the coroutines will go berserk.
@@ -3333,6 +3334,7 @@ namespace ProceduralDungeonToolkit.Scripts {
                     }
                 }
             }
+            reader.Close();
             omapwidth = tw;
             omapheight = th;
             oseed = seed;
@@ -3405,7 +3407,8 @@ namespace ProceduralDungeonToolkit.Scripts {
         }
         /// <summary>
         /// Replaces CustomObjects.asset with the file at path. The previous asset is kept as
-        /// CustomObjectsOLD.asset by way of a temporary OLDTEMP copy.
+        /// CustomObjectsOLD.asset by way of a temporary OLDTEMP copy, which is put back if the copy
+        /// from path fails.
         /// </summary>
         public void LoadCustomObjectsFrom(String path) {
             if (String.IsNullOrEmpty(path)) return;
@@ -3425,6 +3428,9 @@ namespace ProceduralDungeonToolkit.Scripts {
                 }
                 catch (Exception e) {
                     //revert and show error
+                    if (!File.Exists(Application.dataPath + "/Procedural Dungeon Toolkit/Resources/PDTFiles/Saved Data/CustomObjects.asset") && File.Exists(Application.dataPath + "/Procedural Dungeon Toolkit/Resources/PDTFiles/Saved Data/CustomObjectsOLDTEMP.asset")) {
+                        File.Copy(Application.dataPath + "/Procedural Dungeon Toolkit/Resources/PDTFiles/Saved Data/CustomObjectsOLDTEMP.asset", Application.dataPath + "/Procedural Dungeon Toolkit/Resources/PDTFiles/Saved Data/CustomObjects.asset");
+                    }
                     customObjectContainer = tempcoll;
                     Debug.LogError("PDT ERROR : Could not load the selected file.\n" + e.StackTrace);
                 }
@@ -3539,34 +3545,40 @@ namespace ProceduralDungeonToolkit.Scripts {
                 StreamReader r = new StreamReader(path);
                 r.ReadLine();
                 #region Parsing Intensive Region
-                // These first lines have no try block, so a missing line or a bad number throws
-                // and aborts the load.
-                if ((temp = r.ReadLine()).Contains("Branch =")) {
-                    v2Branch = float.Parse(temp.Replace("Branch =", ""), System.Globalization.CultureInfo.InvariantCulture);
+                // These first lines have no default, so a missing line or a bad number closes the
+                // file and throws, which aborts the load.
+                try {
+                    if ((temp = r.ReadLine()).Contains("Branch =")) {
+                        v2Branch = float.Parse(temp.Replace("Branch =", ""), System.Globalization.CultureInfo.InvariantCulture);
+                    }
+                    if ((temp = r.ReadLine()).Contains("End =")) {
+                        v2End = float.Parse(temp.Replace("End =", ""), System.Globalization.CultureInfo.InvariantCulture);
+                    }
+                    if ((temp = r.ReadLine()).Contains("Turn =")) {
+                        v2Turn = float.Parse(temp.Replace("Turn =", ""), System.Globalization.CultureInfo.InvariantCulture);
+                    }
+                    if ((temp = r.ReadLine()).Contains("Room =")) {
+                        v2Room = float.Parse(temp.Replace("Room =", ""), System.Globalization.CultureInfo.InvariantCulture);
+                    }
+                    if ((temp = r.ReadLine()).Contains("Stairs =")) {
+                        v2Stairs = float.Parse(temp.Replace("Stairs =", ""), System.Globalization.CultureInfo.InvariantCulture);
+                    }
+                    if ((temp = r.ReadLine()).Contains("Model =")) {
+                        v2Model = float.Parse(temp.Replace("Model =", ""), System.Globalization.CultureInfo.InvariantCulture);
+                    }
+                    if ((temp = r.ReadLine()).Contains("Priority =")) {
+                        v2Priority = (temp.Replace("Priority =", "") == "TRUE") ? true : (temp.Replace("Priority =", "") == "FALSE") ? false : false;
+                    }
+                    if ((temp = r.ReadLine()).Contains("RemoveDeadends =")) {
+                        v2CleanDeadends = (temp.Replace("RemoveDeadends =", "") == "TRUE") ? true : (temp.Replace("RemoveDeadends =", "") == "FALSE") ? false : false;
+                    }
+                    if ((temp = r.ReadLine()).Contains("NoModels =")) {
+                        v2noModelMode = (temp.Replace("NoModels =", "") == "TRUE") ? true : (temp.Replace("NoModels =", "") == "FALSE") ? false : false;
+                    }
                 }
-                if ((temp = r.ReadLine()).Contains("End =")) {
-                    v2End = float.Parse(temp.Replace("End =", ""), System.Globalization.CultureInfo.InvariantCulture);
-                }
-                if ((temp = r.ReadLine()).Contains("Turn =")) {
-                    v2Turn = float.Parse(temp.Replace("Turn =", ""), System.Globalization.CultureInfo.InvariantCulture);
-                }
-                if ((temp = r.ReadLine()).Contains("Room =")) {
-                    v2Room = float.Parse(temp.Replace("Room =", ""), System.Globalization.CultureInfo.InvariantCulture);
-                }
-                if ((temp = r.ReadLine()).Contains("Stairs =")) {
-                    v2Stairs = float.Parse(temp.Replace("Stairs =", ""), System.Globalization.CultureInfo.InvariantCulture);
-                }
-                if ((temp = r.ReadLine()).Contains("Model =")) {
-                    v2Model = float.Parse(temp.Replace("Model =", ""), System.Globalization.CultureInfo.InvariantCulture);
-                }
-                if ((temp = r.ReadLine()).Contains("Priority =")) {
-                    v2Priority = (temp.Replace("Priority =", "") == "TRUE") ? true : (temp.Replace("Priority =", "") == "FALSE") ? false : false;
-                }
-                if ((temp = r.ReadLine()).Contains("RemoveDeadends =")) {
-                    v2CleanDeadends = (temp.Replace("RemoveDeadends =", "") == "TRUE") ? true : (temp.Replace("RemoveDeadends =", "") == "FALSE") ? false : false;
-                }
-                if ((temp = r.ReadLine()).Contains("NoModels =")) {
-                    v2noModelMode = (temp.Replace("NoModels =", "") == "TRUE") ? true : (temp.Replace("NoModels =", "") == "FALSE") ? false : false;
+                catch {
+                    r.Close();
+                    throw;
                 }
                 // From here each value is guarded. A missing line or a parse failure sets the
                 // listed default.
