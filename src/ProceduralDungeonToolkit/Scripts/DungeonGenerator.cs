@@ -3542,43 +3542,37 @@ namespace ProceduralDungeonToolkit.Scripts {
             int maxCount = 0;
             int minCount = 0;
             if (Application.isEditor&&!loadFromRes) {
-                StreamReader r = new StreamReader(path);
+                using StreamReader r = new StreamReader(path);
                 r.ReadLine();
                 #region Parsing Intensive Region
-                // These first lines have no default, so a missing line or a bad number closes the
-                // file and throws, which aborts the load.
-                try {
-                    if ((temp = r.ReadLine()).Contains("Branch =")) {
-                        v2Branch = float.Parse(temp.Replace("Branch =", ""), System.Globalization.CultureInfo.InvariantCulture);
-                    }
-                    if ((temp = r.ReadLine()).Contains("End =")) {
-                        v2End = float.Parse(temp.Replace("End =", ""), System.Globalization.CultureInfo.InvariantCulture);
-                    }
-                    if ((temp = r.ReadLine()).Contains("Turn =")) {
-                        v2Turn = float.Parse(temp.Replace("Turn =", ""), System.Globalization.CultureInfo.InvariantCulture);
-                    }
-                    if ((temp = r.ReadLine()).Contains("Room =")) {
-                        v2Room = float.Parse(temp.Replace("Room =", ""), System.Globalization.CultureInfo.InvariantCulture);
-                    }
-                    if ((temp = r.ReadLine()).Contains("Stairs =")) {
-                        v2Stairs = float.Parse(temp.Replace("Stairs =", ""), System.Globalization.CultureInfo.InvariantCulture);
-                    }
-                    if ((temp = r.ReadLine()).Contains("Model =")) {
-                        v2Model = float.Parse(temp.Replace("Model =", ""), System.Globalization.CultureInfo.InvariantCulture);
-                    }
-                    if ((temp = r.ReadLine()).Contains("Priority =")) {
-                        v2Priority = (temp.Replace("Priority =", "") == "TRUE") ? true : (temp.Replace("Priority =", "") == "FALSE") ? false : false;
-                    }
-                    if ((temp = r.ReadLine()).Contains("RemoveDeadends =")) {
-                        v2CleanDeadends = (temp.Replace("RemoveDeadends =", "") == "TRUE") ? true : (temp.Replace("RemoveDeadends =", "") == "FALSE") ? false : false;
-                    }
-                    if ((temp = r.ReadLine()).Contains("NoModels =")) {
-                        v2noModelMode = (temp.Replace("NoModels =", "") == "TRUE") ? true : (temp.Replace("NoModels =", "") == "FALSE") ? false : false;
-                    }
+                // These first lines have no try block, so a missing line or a bad number throws
+                // and aborts the load; the using closes the file.
+                if ((temp = r.ReadLine()).Contains("Branch =")) {
+                    v2Branch = float.Parse(temp.Replace("Branch =", ""), System.Globalization.CultureInfo.InvariantCulture);
                 }
-                catch {
-                    r.Close();
-                    throw;
+                if ((temp = r.ReadLine()).Contains("End =")) {
+                    v2End = float.Parse(temp.Replace("End =", ""), System.Globalization.CultureInfo.InvariantCulture);
+                }
+                if ((temp = r.ReadLine()).Contains("Turn =")) {
+                    v2Turn = float.Parse(temp.Replace("Turn =", ""), System.Globalization.CultureInfo.InvariantCulture);
+                }
+                if ((temp = r.ReadLine()).Contains("Room =")) {
+                    v2Room = float.Parse(temp.Replace("Room =", ""), System.Globalization.CultureInfo.InvariantCulture);
+                }
+                if ((temp = r.ReadLine()).Contains("Stairs =")) {
+                    v2Stairs = float.Parse(temp.Replace("Stairs =", ""), System.Globalization.CultureInfo.InvariantCulture);
+                }
+                if ((temp = r.ReadLine()).Contains("Model =")) {
+                    v2Model = float.Parse(temp.Replace("Model =", ""), System.Globalization.CultureInfo.InvariantCulture);
+                }
+                if ((temp = r.ReadLine()).Contains("Priority =")) {
+                    v2Priority = (temp.Replace("Priority =", "") == "TRUE") ? true : (temp.Replace("Priority =", "") == "FALSE") ? false : false;
+                }
+                if ((temp = r.ReadLine()).Contains("RemoveDeadends =")) {
+                    v2CleanDeadends = (temp.Replace("RemoveDeadends =", "") == "TRUE") ? true : (temp.Replace("RemoveDeadends =", "") == "FALSE") ? false : false;
+                }
+                if ((temp = r.ReadLine()).Contains("NoModels =")) {
+                    v2noModelMode = (temp.Replace("NoModels =", "") == "TRUE") ? true : (temp.Replace("NoModels =", "") == "FALSE") ? false : false;
                 }
                 // From here each value is guarded. A missing line or a parse failure sets the
                 // listed default.
