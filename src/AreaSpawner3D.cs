@@ -72,7 +72,9 @@ public class AreaSpawner3D : MonoBehaviour
         else
         {
             idleSceneSpawners.Remove(this);
-            activeSceneSpawners.Add(this);
+            if (!activeSceneSpawners.Contains(this))
+                activeSceneSpawners.Add(this);
+            otc = 0;
             keepTrying = true;
         }
     }
@@ -417,17 +419,14 @@ public class AreaSpawner3D : MonoBehaviour
             thrower.transform.localRotation = Quaternion.Euler(rotation);
             nb = thrower.GetComponent<BoxCollider>().bounds;
             nb.center = new Vector3(axisA, axisB, axisC);
-            // Passes the full bounds size as half extents, so the tested box is twice the object's
-            // size.
-            if (Physics.OverlapBox(thrower.transform.position, boundsSize, thrower.transform.rotation, avoidanceLayer).Length == 0)
+            // The tested box is the object's own size, given as half extents.
+            if (Physics.OverlapBox(thrower.transform.position, boundsSize * 0.5f, thrower.transform.rotation, avoidanceLayer).Length == 0)
             {
                 cond = true;
             }
             else
             {
                 cond = false;
-                GameObject.Destroy(thrower);
-                break;
             }
             GameObject.Destroy(thrower);
         } while (++tries < positionMaximumTries && !cond);
@@ -438,9 +437,8 @@ public class AreaSpawner3D : MonoBehaviour
             tmp = GameObject.Instantiate(targetObject.gameObject);
             tmp.transform.parent = transform;
             tmp.transform.localPosition = new Vector3(axisA, axisB, axisC);
-            // Sets world rotation from the parent's local angles, so this requires the spawner to
-            // have a parent.
-            tmp.transform.rotation = Quaternion.Euler((rotation) + transform.parent.localEulerAngles);
+            // Turned as the tested copy was, relative to the spawner.
+            tmp.transform.localRotation = Quaternion.Euler(rotation);
             addedObjects.Add(tmp);
             return true;
         }
@@ -466,7 +464,7 @@ public class AreaSpawner3D : MonoBehaviour
     public Vector3 PerformSlideTowards(SOPAnchor anchor, Vector3 opos, Vector3 range, Bounds bounds, List<GameObject> addedObjects, float stepSize)
     {
         bool cond = false;
-        Vector3 origin = opos;
+        Vector3 origin = opos, free = opos;
         // Steps from the start point in the anchor direction until the bounds hit an added object
         // or pass the area's edge.
         do
@@ -500,6 +498,7 @@ public class AreaSpawner3D : MonoBehaviour
 
             if (!cond)
             {
+                free = origin;
                 switch (anchor)
                 {
                     case SOPAnchor.XNegative:
@@ -530,9 +529,9 @@ public class AreaSpawner3D : MonoBehaviour
             }
         } while (!cond);
 
-        // The returned point is the first that intersects or lies past the edge, one step beyond
-        // the last free position.
-        return origin;
+        // The returned point is the last free position, one step before the first that intersects
+        // or lies past the edge.
+        return free;
     }
 
     public void CleanTransform()

@@ -400,37 +400,55 @@ namespace Tests
         }
 
         // Job 23: O begins the spawners: the AABB one fills its box in one pass, the physics one
-        // over fixed steps; props stand inside the box and apart (the AABB slide stops at the first
-        // touch, within its 0.01 step), the same for the same seed.
+        // (here at the scene's root, with no script error) over fixed steps, each prop trying its
+        // positions until one is free; props stand inside the box and apart (the AABB slide stops
+        // before the first touch) and cover over 40% of its floor, the same for the same seed. O
+        // pressed again during a run leaves no spawner active once it ends; O after a run ended
+        // starts one that keeps trying.
         [Fact]
         public void AreaSpawnersScatterPropsApartBySeed()
         {
             Game();
+            int errors = 0;
+            Application.logMessageReceived += (text, trace, type) => errors += type == LogType.Exception ? 1 : 0;
+            Find("Physics Area Spawner").transform.parent = null;
             StandIn.Tap(KeyCode.O);
             StandIn.Frames(200);
+            Assert.Equal(0, errors);
+            Assert.Empty(AreaSpawner3D.activeSceneSpawners);
             foreach (string name in new[] { "Area Spawner", "Physics Area Spawner" })
             {
                 Transform spawner = Find(name).transform;
                 Vector3 area = spawner.GetComponent<BoxCollider>().size;
                 Transform[] props = spawner.Cast<Transform>().ToArray();
-                Assert.True(props.Length > 1, name);
+                float covered = 0f;
                 for (int i = 0; i < props.Length; i++)
                 {
                     Vector3 p = props[i].localPosition, half = props[i].GetComponent<BoxCollider>().size * 0.5f;
-                    Assert.True(Math.Abs(p.x) + half.x <= area.x / 2 + 0.011f && Math.Abs(p.z) + half.z <= area.z / 2 + 0.011f, name);
+                    covered += 4f * half.x * half.z;
+                    Assert.True(Math.Abs(p.x) + half.x <= area.x / 2 + 0.001f && Math.Abs(p.z) + half.z <= area.z / 2 + 0.001f, name);
                     for (int j = i + 1; j < props.Length; j++)
                     {
                         Vector3 q = props[j].localPosition, other = props[j].GetComponent<BoxCollider>().size * 0.5f;
-                        Assert.True(Math.Abs(p.x - q.x) >= half.x + other.x - 0.011f || Math.Abs(p.z - q.z) >= half.z + other.z - 0.011f
-                            || Math.Abs(p.y - q.y) >= half.y + other.y - 0.011f, name);
+                        Assert.True(Math.Abs(p.x - q.x) >= half.x + other.x - 0.001f || Math.Abs(p.z - q.z) >= half.z + other.z - 0.001f
+                            || Math.Abs(p.y - q.y) >= half.y + other.y - 0.001f, name);
                     }
                 }
+                Assert.True(covered > 0.4f * area.x * area.z, name + " covers " + covered);
             }
             Vector3[] first = Find("Area Spawner").transform.Cast<Transform>().Select(p => p.localPosition).ToArray();
             Game();
             StandIn.Tap(KeyCode.O);
             StandIn.Frames(2);
             Assert.Equal(first, Find("Area Spawner").transform.Cast<Transform>().Select(p => p.localPosition).ToArray());
+
+            AreaSpawner3D physics = Find<AreaSpawner3D>("Physics Area Spawner");
+            StandIn.Tap(KeyCode.O);
+            StandIn.Frames(200);
+            Assert.Empty(AreaSpawner3D.activeSceneSpawners);
+            StandIn.Tap(KeyCode.O);
+            StandIn.Frames(5);
+            Assert.Contains(physics, AreaSpawner3D.activeSceneSpawners);
         }
     }
 }
