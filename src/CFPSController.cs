@@ -85,9 +85,9 @@ public class CFPSController : MonoBehaviour
     private void Awake()
     {
         // The look angles start from the camera's current rotation, so the first frame does not
-        // snap.
-        INPUT_XROTATION = PlayerCamera.rotation.eulerAngles.x;
-        INPUT_YROTATION = PlayerCamera.rotation.eulerAngles.y;
+        // snap; the pitch is wrapped to -180 to 180, so looking up is not clamped to straight down.
+        INPUT_XROTATION = PlayerCamera.rotation.eulerAngles.y;
+        INPUT_YROTATION = WrapAngle(PlayerCamera.rotation.eulerAngles.x);
 
         body = transform.GetComponent<Rigidbody>();
 

@@ -448,11 +448,16 @@ namespace Tests
         public void Job10_WalkTurnJumpCrouchLeanHolsterDraw()
         {
             DungeonGenerator gen = Scene();
+            Do("set Player/LeanPivot/Camera Transform.localEulerAngles -20,0,0");
             Generate(gen, "8");
             Transform body = Player.transform, pivot = body.Find("LeanPivot"), hand = pivot.Find("Hand");
             Frames(() => Player.GetComponent<CFPSController>().CANJUMP);
             Vector3 start = body.position;
             Vector3 pivotStart = pivot.localPosition;
+
+            // The camera keeps the pitch it starts with (looking up here), and the body its yaw.
+            Assert.Equal(340f, pivot.Find("Camera").eulerAngles.x, 2);
+            Assert.Equal(0f, body.eulerAngles.y, 2);
 
             Do("mouse 45 0");
             Do("frames 1");
