@@ -211,14 +211,14 @@ public class InteractiveLamp : MonoBehaviour, INetworkObject // IObject implemen
     // Applies the network state of this object
     public void ApplyNetworkState(InteractiveObjectState state)
     {
+        // Oil is written before toggling, so a lamp lit remotely lights with the remote count and
+        // spends no local oil tank.
+        oilCount = state.LAMP_OILCOUNT;
+
         // Toggles through ToggleLamp so lights and particles follow the remote state.
         if (state.LAMP_TOGGLED != toggled
             )
             ToggleLamp();
-
-        // Oil is written after toggling so the remote count overrides any refill ToggleLamp
-        // applied locally.
-        oilCount = state.LAMP_OILCOUNT;
     }
 
     // returns the network ID

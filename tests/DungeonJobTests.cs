@@ -353,6 +353,7 @@ namespace Tests
             spawner.scaledChance = 0.2f;
             UseObjects(spawner, Custom(1, "Chest", TileType.Chest));
             gen.customItems = new[] { new CustomItem { type = "Gold Key", pickupable = true } };
+            GameObject lampTemplate = GameObject.Find("PrefabCollection").transform.Find("Lamp").gameObject;
             Generate(gen, "2024");
             PlayerInventory inventory = Player.GetComponent<PlayerInventory>();
             Text hud = GameObject.Find("ItemCount").GetComponent<Text>();
@@ -394,6 +395,20 @@ namespace Tests
             CellOpener cell = lever.transform.parent.Find("Cell").GetComponent<CellOpener>();
             Press("F");
             Assert.True(cell.open);
+
+            // A dry lamp lit on the other side of the network lights with that side's oil and
+            // spends none of this player's oil tanks.
+            InteractiveLamp lit = UnityEngine.Object.Instantiate(lampTemplate).GetComponent<InteractiveLamp>();
+            InteractiveLamp dry = UnityEngine.Object.Instantiate(lampTemplate).GetComponent<InteractiveLamp>();
+            lit.gameObject.SetActive(true);
+            dry.gameObject.SetActive(true);
+            dry.oilCount = 0;
+            dry.ToggleLamp();
+            int tanks = inventory.oiltanks;
+            dry.ApplyNetworkState(lit.GetNetworkState());
+            Assert.True(dry.toggled);
+            Assert.Equal(100, dry.oilCount);
+            Assert.Equal(tanks, inventory.oiltanks);
 
             // The lamp burns a unit of oil every two seconds while it is on; L, H, M and Escape
             // toggle the lamp, the HUD, the map and the pause menu; G builds a new dungeon.
