@@ -172,12 +172,12 @@ public class VRController : MonoBehaviour
         // wins.
         if (m_RotateLeftPress.GetStateDown(SteamVR_Input_Sources.RightHand))
         {
-            snapValue = Mathf.Abs(m_RotateIncrement);
+            snapValue = -Mathf.Abs(m_RotateIncrement);
         }
 
         if (m_RotateRightPress.GetStateDown(SteamVR_Input_Sources.RightHand))
         {
-            snapValue = -Mathf.Abs(m_RotateIncrement);
+            snapValue = Mathf.Abs(m_RotateIncrement);
         }
 
         // Rotating about the head keeps the player's view position fixed during a snap turn.

@@ -246,7 +246,7 @@ namespace Tests
         }
 
         // Job 18: the stick moves the play area the way the head looks, turned by the stick's
-        // angle; snap turns go 90 degrees about the head.
+        // angle; snap turns go 90 degrees about the head, right turns clockwise seen from above.
         [Fact]
         public void StickMovesAlongTheHeadAndSnapTurnsTurn()
         {
@@ -266,7 +266,7 @@ namespace Tests
             Assert.True(player.position.x > 0.2f);
 
             Click("TurnRight", SteamVR_Input_Sources.RightHand);
-            Assert.Equal(270f, player.eulerAngles.y, 2);
+            Assert.Equal(90f, player.eulerAngles.y, 2);
             Click("TurnLeft", SteamVR_Input_Sources.RightHand);
             Assert.Equal(0f, player.eulerAngles.y % 360f, 2);
             Click("TurnLeft", SteamVR_Input_Sources.LeftHand);
