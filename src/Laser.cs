@@ -36,6 +36,7 @@ public class Laser : MonoBehaviour
             ShootLaserFromTargetPosition(transform.position, transform.forward, laserMaxLength);
             laserLineRenderer.enabled = true;
             laserLineRenderer.material = Red;
+            hitInteractable = false;
             
             //draw a ray that goes from the controller, looking for objects within the laser's length
             RaycastHit hit;

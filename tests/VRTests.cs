@@ -349,6 +349,7 @@ namespace Tests
             hand.position = new Vector3(20f, 1f, 0f);
             StandIn.Frames(2);
             Assert.Equal(5f, line.GetPosition(1).z, 4);
+            Assert.False(laser.hitInteractable);
             Set("Pointer", SteamVR_Input_Sources.RightHand, false);
             Assert.False(line.enabled);
             Assert.False(laser.hitInteractable);
