@@ -193,9 +193,8 @@ public class AreaSpawner3D : MonoBehaviour
             tries = 0;
             do
             {
-                // Clamping rather than scaling means any limit under 360 yields that exact limit
-                // often, e.g. a limit of 90 gives 90 about three quarters of the time.
-                rand = Mathf.Clamp((float)random.NextDouble() * 360f, 0.0f, targetObject.randomRotationLimit);
+                // Scaled to the limit, so the angle spreads evenly from 0 up to it.
+                rand = (float)random.NextDouble() * targetObject.randomRotationLimit;
                 switch (targetObject.anchorPoint)
                 {
                     case SOPAnchor.XPositive:
@@ -382,7 +381,7 @@ public class AreaSpawner3D : MonoBehaviour
         tries = 0;
         do
         {
-            rand = Mathf.Clamp((float)random.NextDouble() * 360f, 0.0f, targetObject.randomRotationLimit);
+            rand = (float)random.NextDouble() * targetObject.randomRotationLimit;
             switch (targetObject.anchorPoint)
             {
                 case SOPAnchor.XPositive:
@@ -582,9 +581,8 @@ public class AreaSpawner3D : MonoBehaviour
             Begin();
         }
 
-        // Set every Update, so a press only persists until the next frame; FixedUpdate may miss it
-        // if no physics step runs in that frame.
-        nextStep = Input.GetKeyDown(KeyCode.N);
+        // A press is kept until a physics step uses it, even when no step runs in its frame.
+        nextStep |= Input.GetKeyDown(KeyCode.N);
 
     }
 
