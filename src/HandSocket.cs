@@ -73,7 +73,8 @@ public class HandSocket : MonoBehaviour
     }
 
     /// <summary>
-    /// Same as above, except a joint error here is not caught.
+    /// Same as above, but tied through the given joint, which becomes the one Detach unlinks; a
+    /// joint error here is not caught.
     /// </summary>
     public void Attach(Moveable newObject, FixedJoint m_joint, Vector3 slotMove)
     {
@@ -91,6 +92,7 @@ public class HandSocket : MonoBehaviour
         Rigidbody otherBody = storedObject.gameObject.GetComponent<Rigidbody>();
         otherBody.isKinematic = false;
         otherBody.useGravity = false;
+        joint = m_joint;
         joint.connectedBody = otherBody;
     }
 
