@@ -72,7 +72,9 @@ public class AreaSpawner3D : MonoBehaviour
         else
         {
             idleSceneSpawners.Remove(this);
-            activeSceneSpawners.Add(this);
+            if (!activeSceneSpawners.Contains(this))
+                activeSceneSpawners.Add(this);
+            otc = 0;
             keepTrying = true;
         }
     }
@@ -191,9 +193,8 @@ public class AreaSpawner3D : MonoBehaviour
             tries = 0;
             do
             {
-                // Clamping rather than scaling means any limit under 360 yields that exact limit
-                // often, e.g. a limit of 90 gives 90 about three quarters of the time.
-                rand = Mathf.Clamp((float)random.NextDouble() * 360f, 0.0f, targetObject.randomRotationLimit);
+                // Scaled to the limit, so the angle spreads evenly from 0 up to it.
+                rand = (float)random.NextDouble() * targetObject.randomRotationLimit;
                 switch (targetObject.anchorPoint)
                 {
                     case SOPAnchor.XPositive:
@@ -380,7 +381,7 @@ public class AreaSpawner3D : MonoBehaviour
         tries = 0;
         do
         {
-            rand = Mathf.Clamp((float)random.NextDouble() * 360f, 0.0f, targetObject.randomRotationLimit);
+            rand = (float)random.NextDouble() * targetObject.randomRotationLimit;
             switch (targetObject.anchorPoint)
             {
                 case SOPAnchor.XPositive:
@@ -417,17 +418,14 @@ public class AreaSpawner3D : MonoBehaviour
             thrower.transform.localRotation = Quaternion.Euler(rotation);
             nb = thrower.GetComponent<BoxCollider>().bounds;
             nb.center = new Vector3(axisA, axisB, axisC);
-            // Passes the full bounds size as half extents, so the tested box is twice the object's
-            // size.
-            if (Physics.OverlapBox(thrower.transform.position, boundsSize, thrower.transform.rotation, avoidanceLayer).Length == 0)
+            // The tested box is the object's own size, given as half extents.
+            if (Physics.OverlapBox(thrower.transform.position, boundsSize * 0.5f, thrower.transform.rotation, avoidanceLayer).Length == 0)
             {
                 cond = true;
             }
             else
             {
                 cond = false;
-                GameObject.Destroy(thrower);
-                break;
             }
             GameObject.Destroy(thrower);
         } while (++tries < positionMaximumTries && !cond);
@@ -438,9 +436,8 @@ public class AreaSpawner3D : MonoBehaviour
             tmp = GameObject.Instantiate(targetObject.gameObject);
             tmp.transform.parent = transform;
             tmp.transform.localPosition = new Vector3(axisA, axisB, axisC);
-            // Sets world rotation from the parent's local angles, so this requires the spawner to
-            // have a parent.
-            tmp.transform.rotation = Quaternion.Euler((rotation) + transform.parent.localEulerAngles);
+            // Turned as the tested copy was, relative to the spawner.
+            tmp.transform.localRotation = Quaternion.Euler(rotation);
             addedObjects.Add(tmp);
             return true;
         }
@@ -466,7 +463,7 @@ public class AreaSpawner3D : MonoBehaviour
     public Vector3 PerformSlideTowards(SOPAnchor anchor, Vector3 opos, Vector3 range, Bounds bounds, List<GameObject> addedObjects, float stepSize)
     {
         bool cond = false;
-        Vector3 origin = opos;
+        Vector3 origin = opos, free = opos;
         // Steps from the start point in the anchor direction until the bounds hit an added object
         // or pass the area's edge.
         do
@@ -500,6 +497,7 @@ public class AreaSpawner3D : MonoBehaviour
 
             if (!cond)
             {
+                free = origin;
                 switch (anchor)
                 {
                     case SOPAnchor.XNegative:
@@ -530,9 +528,9 @@ public class AreaSpawner3D : MonoBehaviour
             }
         } while (!cond);
 
-        // The returned point is the first that intersects or lies past the edge, one step beyond
-        // the last free position.
-        return origin;
+        // The returned point is the last free position, one step before the first that intersects
+        // or lies past the edge.
+        return free;
     }
 
     public void CleanTransform()
@@ -583,9 +581,8 @@ public class AreaSpawner3D : MonoBehaviour
             Begin();
         }
 
-        // Set every Update, so a press only persists until the next frame; FixedUpdate may miss it
-        // if no physics step runs in that frame.
-        nextStep = Input.GetKeyDown(KeyCode.N);
+        // A press is kept until a physics step uses it, even when no step runs in its frame.
+        nextStep |= Input.GetKeyDown(KeyCode.N);
 
     }
 
