@@ -111,9 +111,10 @@ namespace Tests
             }
         }
 
-        // A client whose connection closes without /disconnect: its last packet is handled once.
+        // A client whose connection closes without /disconnect: its last packet is handled once,
+        // and its slot is freed.
         [Fact]
-        public void ClosedConnectionsLastChatMessageArrivesOnce()
+        public void ClosedConnectionsLastChatMessageArrivesOnceAndItsSlotIsFreed()
         {
             int port = FreePort();
             Server server = Host(port);
@@ -122,14 +123,15 @@ namespace Tests
             {
                 client.SendChatMessage("bye", 1);
                 WaitFor(() => server.chatMessages.Count > 0);
+                client.tcpInThread.IsBackground = true;
                 client.ptcp.Client.Shutdown(SocketShutdown.Send);
                 Thread.Sleep(200);
                 Assert.Single(server.chatMessages, "1 : bye");
+                WaitFor(() => !server.connectedClients[1].slotFilled);
             }
             finally
             {
                 Off(client);
-                client.tcpInThread.IsBackground = true;
                 Stop(server);
             }
         }

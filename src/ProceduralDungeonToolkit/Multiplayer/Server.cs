@@ -233,8 +233,13 @@ namespace ProceduralDungeonToolkit.Multiplayer
             while(running && cc.slotFilled)
             {
                 // A closed connection reads nothing, and the buffer still holds the last packet.
+                // While the server runs, its slot is freed as /disconnect frees it.
                 if (cc.tcpsocket.Receive(buffer) == 0)
                 {
+                    if (running)
+                    {
+                        OnCommandReceived(cc.connectionid, hostID, "/disconnect");
+                    }
                     break;
                 }
                 if (PacketManager.GetCompiledConnectionID(buffer) == cc.connectionid)
