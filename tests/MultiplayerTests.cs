@@ -136,6 +136,35 @@ namespace Tests
             }
         }
 
+        // A packet the server sends in two parts is read whole; once the server closes the
+        // connection, the client's receive thread ends.
+        [Fact]
+        public void ClientReadsASplitPacketWholeAndStopsOnAClosedConnection()
+        {
+            int port = FreePort();
+            TcpListener server = new TcpListener(IPAddress.Loopback, port);
+            server.Start();
+            Client client = new Client();
+            client.ConnectToServer("127.0.0.1", port);
+            try
+            {
+                using (Socket s = server.AcceptSocket())
+                {
+                    byte[] name = PacketManager.GetStringPacket(0, NetVar.STRING_SLOT2NAME, "Alice").rawdata;
+                    s.Send(name, 0, 8, SocketFlags.None);
+                    Thread.Sleep(200);
+                    s.Send(name, 8, name.Length - 8, SocketFlags.None);
+                    WaitFor(() => client.netvars.NVAR_STRING[NetVar.STRING_SLOT2NAME] == "Alice");
+                }
+                Assert.True(client.tcpInThread.Join(TimeSpan.FromSeconds(20)));
+            }
+            finally
+            {
+                Off(client);
+                server.Stop();
+            }
+        }
+
         [Fact]
         public void PlayerListStillReachesSlot2AfterSlot1Leaves()
         {

@@ -150,7 +150,12 @@ namespace ProceduralDungeonToolkit.Multiplayer
 		{
 				byte[] buffer = new byte[256];
 				Stream stream = ptcp.GetStream ();
-				stream.Read (buffer, 0, buffer.Length);
+				//a packet may arrive over several reads; a read of nothing means the server closed the connection, which ends this thread
+				for (int read = 0, n; read < buffer.Length; read += n) {
+						if ((n = stream.Read (buffer, read, buffer.Length - read)) == 0) {
+								tcpInThread.Abort ();
+						}
+				}
 				OnDataReceived (buffer);
 		}
 
