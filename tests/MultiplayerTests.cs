@@ -165,6 +165,32 @@ namespace Tests
             }
         }
 
+        // Datagrams the server sends in bursts each reach the client, none overwritten by the next.
+        [Fact]
+        public void ClientGetsEachDatagramOfABurst()
+        {
+            int port = FreePort();
+            Server server = Host(port);
+            Client client = Join(port, 1);
+            try
+            {
+                WaitFor(() => server.connectedClients[1].udphandshake);
+                for (int round = 1; round <= 20; round++)
+                {
+                    for (int k = 1; k < 100; k++)
+                    {
+                        server.udpSendQueue.Enqueue(PacketManager.GetIntPacket(1, (byte)k, round * 1000 + k));
+                    }
+                    WaitFor(() => Enumerable.Range(1, 99).All(k => client.netvars.NVAR_INT[k] == round * 1000 + k));
+                }
+            }
+            finally
+            {
+                Leave(client);
+                Stop(server);
+            }
+        }
+
         [Fact]
         public void PlayerListStillReachesSlot2AfterSlot1Leaves()
         {

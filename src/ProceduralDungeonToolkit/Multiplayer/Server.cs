@@ -864,14 +864,14 @@ namespace ProceduralDungeonToolkit.Multiplayer
             byte[] received;
             epFrom = new IPEndPoint(IPAddress.Any, 0);
 
-            // Each completion posts the next receive, so a single call keeps receiving until the
-            // socket is closed. Datagrams are read into a 256-byte buffer.
+            // Each completion posts the next receive once it has handed its datagram on, so a
+            // single call keeps receiving until the socket is closed, and the next datagram cannot
+            // overwrite the buffer or epFrom first. Datagrams are read into a 256-byte buffer.
             socket.BeginReceiveFrom(state.buffer, 0, 256, SocketFlags.None, ref epFrom, recv = (ar) =>
             {
                 State so = (State)ar.AsyncState;
                 int bytes = socket.EndReceiveFrom(ar, ref epFrom);
                 received = new byte[bytes];
-                socket.BeginReceiveFrom(so.buffer, 0, 256, SocketFlags.None, ref epFrom, recv, so);
                 Array.ConstrainedCopy(so.buffer, 0, received, 0, bytes);
                 if (serverMode)
                 {
@@ -883,6 +883,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
                 {
                     client.OnDataReceived(received);
                 }
+                socket.BeginReceiveFrom(so.buffer, 0, 256, SocketFlags.None, ref epFrom, recv, so);
             }, state);
         }
     }
