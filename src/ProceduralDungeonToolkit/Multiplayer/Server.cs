@@ -779,6 +779,14 @@ namespace ProceduralDungeonToolkit.Multiplayer
             tcpOutThread.Abort();
             udpInThread.Abort();
             connectionListenerThread.Abort();
+            // A shut connection ends its client's blocked receive, which then closes the socket.
+            for (int i = 1; i < MAX_USERS; ++i)
+            {
+                if (connectedClients[i].slotFilled)
+                {
+                    connectedClients[i].tcpsocket.Shutdown(SocketShutdown.Both);
+                }
+            }
         }
 
         public void SetSeed(int seed)
