@@ -286,6 +286,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
                     lock (connectedClients.SyncRoot)
                     {
                         c = PlayerConnected(s);
+                        ++currentPlayerCount;
                     }
                     // Each client gets its own blocking receive loop on the thread pool.
                     ThreadPool.QueueUserWorkItem(PureTCPReceive, c);
@@ -294,7 +295,6 @@ namespace ProceduralDungeonToolkit.Multiplayer
                     // carry that id, which binds its endpoint.
                     tcpSendQueue.Enqueue(PacketManager.BuildCMDPacket(c.connectionid, "/setconnectionid " + c.connectionid));
                     tcpSendQueue.Enqueue(PacketManager.BuildCMDPacket(c.connectionid, "/udpinit"));
-                    ++currentPlayerCount;
                     // Resends the player list and lobby settings to every filled slot, including
                     // the new one.
                     LobbyUpdate();
@@ -703,7 +703,10 @@ namespace ProceduralDungeonToolkit.Multiplayer
                 // Clearing slotFilled also ends that client's receive loop in PureTCPReceive.
                 connectedClients[cid].slotFilled = false;
                 connectedClients[cid].tcpsocket.Close();
-                --currentPlayerCount;
+                lock (connectedClients.SyncRoot)
+                {
+                    --currentPlayerCount;
+                }
                 CommunicatePlayerList();
             }
         }
