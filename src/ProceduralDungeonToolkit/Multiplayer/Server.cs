@@ -306,8 +306,8 @@ namespace ProceduralDungeonToolkit.Multiplayer
 
         public void PureServerInit()
         {
-            PureNetworkInit();
             InitClientInfo();
+            PureNetworkInit();
         }
 
         public void UDPSendStep()
