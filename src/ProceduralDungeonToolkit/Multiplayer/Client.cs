@@ -102,7 +102,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
 		void OnApplicationQuit ()
 		{
 				if (running) { //disconnect from the server if application is quit with an active connection
-						tcpSendQueue.Enqueue (PacketManager.BuildCMDPacket (connectionID, "/disconnect"));
+						PureSend (PacketManager.BuildCMDPacket (connectionID, "/disconnect").rawdata);
 						StopClient ();
 				}
 		}
