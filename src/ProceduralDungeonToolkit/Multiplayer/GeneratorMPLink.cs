@@ -271,6 +271,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
 
 				client.playerName = "Player";
 
+				generationComplete = false;
 				running = true;
 		}
 
@@ -292,6 +293,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
 				gen.mplink = this;
 				DungeonGenerator.SpawnPositionOffsetID = 0;
 				serverChatInput.characterLimit = 200;
+				generationComplete = false;
 				running = true;
 		}
 
