@@ -256,8 +256,9 @@ namespace ProceduralDungeonToolkit.Multiplayer
 		{
 				serverMode = false;
 				InitLink ();
-				if (!string.IsNullOrEmpty (ClientIPField.text) && !string.IsNullOrEmpty (ClientPortField.text)) {
-						client.ConnectToServer (ClientIPField.text, int.Parse (ClientPortField.text));
+				int port;
+				if (!string.IsNullOrEmpty (ClientIPField.text) && int.TryParse (ClientPortField.text, out port)) {
+						client.ConnectToServer (ClientIPField.text, port);
 				} else {
 						return;
 				}
@@ -279,8 +280,9 @@ namespace ProceduralDungeonToolkit.Multiplayer
 		{
 				serverMode = true;
 				InitLink ();
-				if (!string.IsNullOrEmpty (ServerPortField.text)) {
-						server.SERVER_PORT = int.Parse (ServerPortField.text);
+				int port;
+				if (int.TryParse (ServerPortField.text, out port)) {
+						server.SERVER_PORT = port;
 				} else {
 						return;
 				}
