@@ -67,9 +67,9 @@ namespace Tests
             Packet strings = Receive(PacketManager.GetArrayPacket(1, 2, PacketManager.TYPE_STRING, new object[] { "Host", "", "Player" }));
             Assert.Equal(new object[] { "Host", "", "Player" }, strings.ARRAY_Value);
 
-            // 61 ints fill 244 of the 248 bytes after the array header; 62 do not fit.
-            Assert.Equal(61, Receive(PacketManager.GetArrayPacket(1, 0, PacketManager.TYPE_INT, Enumerable.Repeat<object>(0, 61).ToArray())).ARRAY_Value.Length);
-            Assert.Throws<PacketSizeTooLarge>(() => PacketManager.GetArrayPacket(1, 0, PacketManager.TYPE_INT, new object[62]));
+            // 62 ints fill the 248 bytes after the array header exactly; 63 do not fit.
+            Assert.Equal(62, Receive(PacketManager.GetArrayPacket(1, 0, PacketManager.TYPE_INT, Enumerable.Repeat<object>(0, 62).ToArray())).ARRAY_Value.Length);
+            Assert.Throws<PacketSizeTooLarge>(() => PacketManager.GetArrayPacket(1, 0, PacketManager.TYPE_INT, new object[63]));
             Assert.Throws<PacketSizeTooLarge>(() => PacketManager.GetArrayPacket(1, 0, PacketManager.TYPE_STRING, new object[] { new string('a', 248) }));
         }
 

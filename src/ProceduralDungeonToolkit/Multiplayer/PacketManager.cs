@@ -899,7 +899,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
 				
 				case TYPE_BOOL :
 					itemsize = sizeof(bool);
-					if(itemsize * vals.Length >= (BUFFERSIZE - OPDATASIZE) - x) {
+					if(itemsize * vals.Length > (BUFFERSIZE - OPDATASIZE) - x) {
 						throw new PacketSizeTooLarge("Requested Packet Size Too Large. Increase Server Buffer Size or Split Packets.");
 					}
 					foreach(bool value in vals) {
@@ -910,7 +910,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
 					
 				case TYPE_INT :
 					itemsize = sizeof(int);
-					if(itemsize * vals.Length >= (BUFFERSIZE - OPDATASIZE) - x) {
+					if(itemsize * vals.Length > (BUFFERSIZE - OPDATASIZE) - x) {
 						throw new PacketSizeTooLarge("Requested Packet Size Too Large. Increase Server Buffer Size or Split Packets.");
 					}
 					foreach(int value in vals) {
@@ -924,7 +924,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
 					
 				case TYPE_FLOAT :
 					itemsize = sizeof(float);
-					if(itemsize * vals.Length >= (BUFFERSIZE - OPDATASIZE) - x) {
+					if(itemsize * vals.Length > (BUFFERSIZE - OPDATASIZE) - x) {
 						throw new PacketSizeTooLarge("Requested Packet Size Too Large. Increase Server Buffer Size or Split Packets.");
 					}
 					foreach(float value in vals) {
@@ -938,7 +938,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
 					
 				case TYPE_SHORT :
 					itemsize = sizeof(short);
-					if(itemsize * vals.Length >= (BUFFERSIZE - OPDATASIZE) - x) {
+					if(itemsize * vals.Length > (BUFFERSIZE - OPDATASIZE) - x) {
 						throw new PacketSizeTooLarge("Requested Packet Size Too Large. Increase Server Buffer Size or Split Packets.");
 					}
 					foreach(short value in vals) {
@@ -950,7 +950,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
 					
 				case TYPE_LONG :
 					itemsize = sizeof(long);
-					if(itemsize * vals.Length >= (BUFFERSIZE - OPDATASIZE) - x) {
+					if(itemsize * vals.Length > (BUFFERSIZE - OPDATASIZE) - x) {
 						throw new PacketSizeTooLarge("Requested Packet Size Too Large. Increase Server Buffer Size or Split Packets.");
 					}
 					foreach(long value in vals) {
@@ -968,7 +968,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
 					
 				case TYPE_VECTOR :
 					itemsize = sizeof(float) * 3;
-					if(itemsize * vals.Length >= (BUFFERSIZE - OPDATASIZE) - x) {
+					if(itemsize * vals.Length > (BUFFERSIZE - OPDATASIZE) - x) {
 						throw new PacketSizeTooLarge("Requested Packet Size Too Large. Increase Server Buffer Size or Split Packets.");
 					}
 					for(i = 0;i < vals.Length;i ++) {
@@ -993,7 +993,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
 					
 				case TYPE_TRANSFORM :
 					itemsize = (sizeof(float) * 9);
-					if(itemsize * vals.Length >= (BUFFERSIZE - OPDATASIZE) - x) {
+					if(itemsize * vals.Length > (BUFFERSIZE - OPDATASIZE) - x) {
 						throw new PacketSizeTooLarge("Requested Packet Size Too Large. Increase Server Buffer Size or Split Packets.");
 					}
 					NetTransform nettrans;
