@@ -111,9 +111,10 @@ namespace Tests
             }
         }
 
-        // A client whose connection closes without /disconnect: its last packet is handled once.
+        // A client whose connection closes without /disconnect: its last packet is handled once,
+        // and its slot is freed.
         [Fact]
-        public void ClosedConnectionsLastChatMessageArrivesOnce()
+        public void ClosedConnectionsLastChatMessageArrivesOnceAndItsSlotIsFreed()
         {
             int port = FreePort();
             Server server = Host(port);
@@ -122,14 +123,70 @@ namespace Tests
             {
                 client.SendChatMessage("bye", 1);
                 WaitFor(() => server.chatMessages.Count > 0);
+                client.tcpInThread.IsBackground = true;
                 client.ptcp.Client.Shutdown(SocketShutdown.Send);
                 Thread.Sleep(200);
                 Assert.Single(server.chatMessages, "1 : bye");
+                WaitFor(() => !server.connectedClients[1].slotFilled);
             }
             finally
             {
                 Off(client);
-                client.tcpInThread.IsBackground = true;
+                Stop(server);
+            }
+        }
+
+        // A packet the server sends in two parts is read whole; once the server closes the
+        // connection, the client's receive thread ends.
+        [Fact]
+        public void ClientReadsASplitPacketWholeAndStopsOnAClosedConnection()
+        {
+            int port = FreePort();
+            TcpListener server = new TcpListener(IPAddress.Loopback, port);
+            server.Start();
+            Client client = new Client();
+            client.ConnectToServer("127.0.0.1", port);
+            try
+            {
+                using (Socket s = server.AcceptSocket())
+                {
+                    byte[] name = PacketManager.GetStringPacket(0, NetVar.STRING_SLOT2NAME, "Alice").rawdata;
+                    s.Send(name, 0, 8, SocketFlags.None);
+                    Thread.Sleep(200);
+                    s.Send(name, 8, name.Length - 8, SocketFlags.None);
+                    WaitFor(() => client.netvars.NVAR_STRING[NetVar.STRING_SLOT2NAME] == "Alice");
+                }
+                Assert.True(client.tcpInThread.Join(TimeSpan.FromSeconds(20)));
+            }
+            finally
+            {
+                Off(client);
+                server.Stop();
+            }
+        }
+
+        // Datagrams the server sends in bursts each reach the client, none overwritten by the next.
+        [Fact]
+        public void ClientGetsEachDatagramOfABurst()
+        {
+            int port = FreePort();
+            Server server = Host(port);
+            Client client = Join(port, 1);
+            try
+            {
+                WaitFor(() => server.connectedClients[1].udphandshake);
+                for (int round = 1; round <= 20; round++)
+                {
+                    for (int k = 1; k < 100; k++)
+                    {
+                        server.udpSendQueue.Enqueue(PacketManager.GetIntPacket(1, (byte)k, round * 1000 + k));
+                    }
+                    WaitFor(() => Enumerable.Range(1, 99).All(k => client.netvars.NVAR_INT[k] == round * 1000 + k));
+                }
+            }
+            finally
+            {
+                Leave(client);
                 Stop(server);
             }
         }

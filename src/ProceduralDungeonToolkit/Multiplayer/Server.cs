@@ -233,8 +233,13 @@ namespace ProceduralDungeonToolkit.Multiplayer
             while(running && cc.slotFilled)
             {
                 // A closed connection reads nothing, and the buffer still holds the last packet.
+                // While the server runs, its slot is freed as /disconnect frees it.
                 if (cc.tcpsocket.Receive(buffer) == 0)
                 {
+                    if (running)
+                    {
+                        OnCommandReceived(cc.connectionid, hostID, "/disconnect");
+                    }
                     break;
                 }
                 if (PacketManager.GetCompiledConnectionID(buffer) == cc.connectionid)
@@ -281,6 +286,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
                     lock (connectedClients.SyncRoot)
                     {
                         c = PlayerConnected(s);
+                        ++currentPlayerCount;
                     }
                     // Each client gets its own blocking receive loop on the thread pool.
                     ThreadPool.QueueUserWorkItem(PureTCPReceive, c);
@@ -289,7 +295,6 @@ namespace ProceduralDungeonToolkit.Multiplayer
                     // carry that id, which binds its endpoint.
                     tcpSendQueue.Enqueue(PacketManager.BuildCMDPacket(c.connectionid, "/setconnectionid " + c.connectionid));
                     tcpSendQueue.Enqueue(PacketManager.BuildCMDPacket(c.connectionid, "/udpinit"));
-                    ++currentPlayerCount;
                     // Resends the player list and lobby settings to every filled slot, including
                     // the new one.
                     LobbyUpdate();
@@ -301,8 +306,8 @@ namespace ProceduralDungeonToolkit.Multiplayer
 
         public void PureServerInit()
         {
-            PureNetworkInit();
             InitClientInfo();
+            PureNetworkInit();
         }
 
         public void UDPSendStep()
@@ -698,7 +703,10 @@ namespace ProceduralDungeonToolkit.Multiplayer
                 // Clearing slotFilled also ends that client's receive loop in PureTCPReceive.
                 connectedClients[cid].slotFilled = false;
                 connectedClients[cid].tcpsocket.Close();
-                --currentPlayerCount;
+                lock (connectedClients.SyncRoot)
+                {
+                    --currentPlayerCount;
+                }
                 CommunicatePlayerList();
             }
         }
@@ -774,6 +782,14 @@ namespace ProceduralDungeonToolkit.Multiplayer
             tcpOutThread.Abort();
             udpInThread.Abort();
             connectionListenerThread.Abort();
+            // A shut connection ends its client's blocked receive, which then closes the socket.
+            for (int i = 1; i < MAX_USERS; ++i)
+            {
+                if (connectedClients[i].slotFilled)
+                {
+                    connectedClients[i].tcpsocket.Shutdown(SocketShutdown.Both);
+                }
+            }
         }
 
         public void SetSeed(int seed)
@@ -859,14 +875,14 @@ namespace ProceduralDungeonToolkit.Multiplayer
             byte[] received;
             epFrom = new IPEndPoint(IPAddress.Any, 0);
 
-            // Each completion posts the next receive, so a single call keeps receiving until the
-            // socket is closed. Datagrams are read into a 256-byte buffer.
+            // Each completion posts the next receive once it has handed its datagram on, so a
+            // single call keeps receiving until the socket is closed, and the next datagram cannot
+            // overwrite the buffer or epFrom first. Datagrams are read into a 256-byte buffer.
             socket.BeginReceiveFrom(state.buffer, 0, 256, SocketFlags.None, ref epFrom, recv = (ar) =>
             {
                 State so = (State)ar.AsyncState;
                 int bytes = socket.EndReceiveFrom(ar, ref epFrom);
                 received = new byte[bytes];
-                socket.BeginReceiveFrom(so.buffer, 0, 256, SocketFlags.None, ref epFrom, recv, so);
                 Array.ConstrainedCopy(so.buffer, 0, received, 0, bytes);
                 if (serverMode)
                 {
@@ -878,6 +894,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
                 {
                     client.OnDataReceived(received);
                 }
+                socket.BeginReceiveFrom(so.buffer, 0, 256, SocketFlags.None, ref epFrom, recv, so);
             }, state);
         }
     }
