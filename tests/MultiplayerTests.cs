@@ -165,6 +165,30 @@ namespace Tests
             }
         }
 
+        // A packet a client sends in two parts is read whole by the server.
+        [Fact]
+        public void ServerReadsASplitPacketWhole()
+        {
+            int port = FreePort();
+            Server server = Host(port);
+            using (TcpClient raw = new TcpClient("127.0.0.1", port))
+            {
+                try
+                {
+                    WaitFor(() => server.connectedClients[1].slotFilled);
+                    byte[] name = PacketManager.BuildCMDPacket(1, "/setname Alice").rawdata;
+                    raw.Client.Send(name, 0, 8, SocketFlags.None);
+                    Thread.Sleep(200);
+                    raw.Client.Send(name, 8, name.Length - 8, SocketFlags.None);
+                    WaitFor(() => server.connectedClients[1].username == "Alice");
+                }
+                finally
+                {
+                    Stop(server);
+                }
+            }
+        }
+
         // Datagrams the server sends in bursts each reach the client, none overwritten by the next.
         [Fact]
         public void ClientGetsEachDatagramOfABurst()

@@ -232,9 +232,15 @@ namespace ProceduralDungeonToolkit.Multiplayer
             // The loop ends when running is cleared or when /disconnect marks the slot empty.
             while(running && cc.slotFilled)
             {
-                // A closed connection reads nothing, and the buffer still holds the last packet.
-                // While the server runs, its slot is freed as /disconnect frees it.
-                if (cc.tcpsocket.Receive(buffer) == 0)
+                // A packet may arrive over several reads. A closed connection reads nothing, and
+                // the buffer still holds the last packet; while the server runs, its slot is freed
+                // as /disconnect frees it.
+                int read = 0, n;
+                while (read < buffer.Length && (n = cc.tcpsocket.Receive(buffer, read, buffer.Length - read, SocketFlags.None)) > 0)
+                {
+                    read += n;
+                }
+                if (read < buffer.Length)
                 {
                     if (running)
                     {
