@@ -39,7 +39,7 @@ public class AreaSpawner3D : MonoBehaviour
 
     private List<GameObject> addedObjects;
     bool keepTrying;
-    int otc;
+    int failedTries;
     bool nextStep;
 
     /// <summary>
@@ -74,7 +74,7 @@ public class AreaSpawner3D : MonoBehaviour
             idleSceneSpawners.Remove(this);
             if (!activeSceneSpawners.Contains(this))
                 activeSceneSpawners.Add(this);
-            otc = 0;
+            failedTries = 0;
             keepTrying = true;
         }
     }
@@ -596,7 +596,7 @@ public class AreaSpawner3D : MonoBehaviour
                 {
                     // Gives up after more than objectMaximumTries consecutive failures; each
                     // success resets the counter.
-                    keepTrying = (++otc > objectMaximumTries) ? false : true;
+                    keepTrying = (++failedTries > objectMaximumTries) ? false : true;
                     if (!keepTrying)
                     {
                         AreaSpawner3D.activeSceneSpawners.Remove(this);
@@ -610,7 +610,7 @@ public class AreaSpawner3D : MonoBehaviour
                     // In single step mode, only a success consumes the key press, so a failure
                     // retries on the next physics step.
                     nextStep = false;
-                    otc = 0;
+                    failedTries = 0;
                 }
             }
         }
