@@ -112,13 +112,11 @@ public class AreaSpawner3D : MonoBehaviour
 
         float direction = 0.0f;
         float axisA = 0.0f, axisB = 0.0f, axisC = 0.0f;
-        Vector3 pos = Vector3.zero;
         Vector3 rotation = Vector3.zero;
 
         List<GameObject> addedObjects = new List<GameObject>();
         float rand;
         Vector3 boundsSize = Vector3.zero;
-        float ang;
         Bounds nb, tb;
         bool cond = false;
         GameObject tmp2;
@@ -311,12 +309,10 @@ public class AreaSpawner3D : MonoBehaviour
 
         float direction = 0.0f;
         float axisA = 0.0f, axisB = 0.0f, axisC = 0.0f;
-        Vector3 pos = Vector3.zero;
         Vector3 rotation = Vector3.zero;
 
         float rand;
         Vector3 boundsSize = Vector3.zero;
-        float ang;
         Bounds nb;
         GameObject tmp;
         bool cond = false;
