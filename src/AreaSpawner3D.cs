@@ -115,11 +115,11 @@ public class AreaSpawner3D : MonoBehaviour
         Vector3 rotation = Vector3.zero;
 
         List<GameObject> addedObjects = new List<GameObject>();
-        float rand;
+        float angle;
         Vector3 boundsSize = Vector3.zero;
-        Bounds nb, tb;
-        bool cond = false;
-        GameObject tmp2;
+        Bounds newBounds, placedBounds;
+        bool fits = false;
+        GameObject spawned;
         // One slide direction, left or right along X, is chosen per run and used for every object.
         SOPAnchor RandAnchor = random.Next() % 2 == 0 ? SOPAnchor.XNegative : SOPAnchor.XPositive;
 
@@ -192,7 +192,7 @@ public class AreaSpawner3D : MonoBehaviour
             do
             {
                 // Scaled to the limit, so the angle spreads evenly from 0 up to it.
-                rand = (float)random.NextDouble() * targetObject.randomRotationLimit;
+                angle = (float)random.NextDouble() * targetObject.randomRotationLimit;
                 switch (targetObject.anchorPoint)
                 {
                     case SOPAnchor.XPositive:
@@ -203,7 +203,7 @@ public class AreaSpawner3D : MonoBehaviour
                             axisB = (((float)random.NextDouble() - 0.5f) * 2) * (range.y / 2);
                             axisC = (((float)random.NextDouble() - 0.5f) * 2) * (range.z / 2);
                             axisA = direction;
-                            rotation = new Vector3(rand, 0.0f, 0.0f);
+                            rotation = new Vector3(angle, 0.0f, 0.0f);
                         }
                         break;
                     case SOPAnchor.YPositive:
@@ -212,7 +212,7 @@ public class AreaSpawner3D : MonoBehaviour
                             axisA = (((float)random.NextDouble() - 0.5f) * 2) * (range.x / 2);
                             axisC = (((float)random.NextDouble() - 0.5f) * 2) * (range.z / 2);
                             axisB = direction;
-                            rotation = new Vector3(0.0f, rand, 0.0f);
+                            rotation = new Vector3(0.0f, angle, 0.0f);
                         }
                         break;
                     case SOPAnchor.ZNegative:
@@ -221,58 +221,58 @@ public class AreaSpawner3D : MonoBehaviour
                             axisA = (((float)random.NextDouble() - 0.5f) * 2) * (range.x / 2);
                             axisB = (((float)random.NextDouble() - 0.5f) * 2) * (range.y / 2);
                             axisC = direction;
-                            rotation = new Vector3(0.0f, 0.0f, rand);
+                            rotation = new Vector3(0.0f, 0.0f, angle);
                         }
                         break;
                 }
                 // A temporary copy is placed only to read its world bounds, then destroyed.
-                GameObject thrower = GameObject.Instantiate(targetObject.gameObject);
-                thrower.transform.parent = transform;
-                thrower.transform.localPosition = new Vector3(axisA, axisB, axisC);
-                thrower.transform.localRotation = Quaternion.Euler(rotation + new Vector3(0, -90f, 0));
-                nb = thrower.GetComponent<BoxCollider>().bounds;
+                GameObject probe = GameObject.Instantiate(targetObject.gameObject);
+                probe.transform.parent = transform;
+                probe.transform.localPosition = new Vector3(axisA, axisB, axisC);
+                probe.transform.localRotation = Quaternion.Euler(rotation + new Vector3(0, -90f, 0));
+                newBounds = probe.GetComponent<BoxCollider>().bounds;
                 // Bounds are moved to local coordinates so they compare with stored local
                 // positions.
-                nb.center = new Vector3(axisA, axisB, axisC);
+                newBounds.center = new Vector3(axisA, axisB, axisC);
 
-                GameObject.Destroy(thrower);
+                GameObject.Destroy(probe);
 
                 // The first object always fits.
                 if (addedObjects.Count == 0)
                 {
-                    cond = true;
+                    fits = true;
                 }
                 else
                 {
                     
                     foreach (GameObject pobj in addedObjects)
                     {
-                        tb = pobj.GetComponent<BoxCollider>().bounds;
-                        tb.center = pobj.transform.localPosition;
-                        if (nb.Intersects(tb))
+                        placedBounds = pobj.GetComponent<BoxCollider>().bounds;
+                        placedBounds.center = pobj.transform.localPosition;
+                        if (newBounds.Intersects(placedBounds))
                         {
-                            cond = false;
+                            fits = false;
                             break;
                         }
                         else
                         {
-                            cond = true;
+                            fits = true;
                         }
                     }
                 }
-            } while (++tries < positionMaximumTries && !cond);
+            } while (++tries < positionMaximumTries && !fits);
 
             // If no position fitted within positionMaximumTries the object is skipped and counted
             // as a failure.
-            if (cond)
+            if (fits)
             {
-                tmp2 = GameObject.Instantiate(targetObject.gameObject);
-                tmp2.transform.parent = transform;
+                spawned = GameObject.Instantiate(targetObject.gameObject);
+                spawned.transform.parent = transform;
                 // Slides the new object along the chosen X direction until it touches another
                 // object or leaves the area, packing props together.
-                tmp2.transform.localPosition = PerformSlideTowards(RandAnchor, new Vector3(axisA, axisB, axisC), range, nb, addedObjects, 0.01f);
-                tmp2.transform.localRotation = Quaternion.Euler(rotation + new Vector3(0, -90f, 0));
-                addedObjects.Add(tmp2);
+                spawned.transform.localPosition = PerformSlideTowards(RandAnchor, new Vector3(axisA, axisB, axisC), range, newBounds, addedObjects, 0.01f);
+                spawned.transform.localRotation = Quaternion.Euler(rotation + new Vector3(0, -90f, 0));
+                addedObjects.Add(spawned);
             }
             else
                 overallTries++;
@@ -311,11 +311,11 @@ public class AreaSpawner3D : MonoBehaviour
         float axisA = 0.0f, axisB = 0.0f, axisC = 0.0f;
         Vector3 rotation = Vector3.zero;
 
-        float rand;
+        float angle;
         Vector3 boundsSize = Vector3.zero;
-        Bounds nb;
-        GameObject tmp;
-        bool cond = false;
+        Bounds newBounds;
+        GameObject spawned;
+        bool fits = false;
 
 
 
@@ -377,7 +377,7 @@ public class AreaSpawner3D : MonoBehaviour
         tries = 0;
         do
         {
-            rand = (float)random.NextDouble() * targetObject.randomRotationLimit;
+            angle = (float)random.NextDouble() * targetObject.randomRotationLimit;
             switch (targetObject.anchorPoint)
             {
                 case SOPAnchor.XPositive:
@@ -386,7 +386,7 @@ public class AreaSpawner3D : MonoBehaviour
                         axisB = (((float)random.NextDouble() - 0.5f) * 2) * (range.y / 2);
                         axisC = (((float)random.NextDouble() - 0.5f) * 2) * (range.z / 2);
                         axisA = direction;
-                        rotation = new Vector3(rand, 0.0f, 0.0f);
+                        rotation = new Vector3(angle, 0.0f, 0.0f);
                     }
                     break;
                 case SOPAnchor.YPositive:
@@ -395,7 +395,7 @@ public class AreaSpawner3D : MonoBehaviour
                         axisA = (((float)random.NextDouble() - 0.5f) * 2) * (range.x / 2);
                         axisC = (((float)random.NextDouble() - 0.5f) * 2) * (range.z / 2);
                         axisB = direction;
-                        rotation = new Vector3(0.0f, rand, 0.0f);
+                        rotation = new Vector3(0.0f, angle, 0.0f);
                     }
                     break;
                 case SOPAnchor.ZNegative:
@@ -404,37 +404,37 @@ public class AreaSpawner3D : MonoBehaviour
                         axisA = (((float)random.NextDouble() - 0.5f) * 2) * (range.x / 2);
                         axisB = (((float)random.NextDouble() - 0.5f) * 2) * (range.y / 2);
                         axisC = direction;
-                        rotation = new Vector3(0.0f, 0.0f, rand);
+                        rotation = new Vector3(0.0f, 0.0f, angle);
                     }
                     break;
             }
-            GameObject thrower = GameObject.Instantiate(targetObject.gameObject);
-            thrower.transform.parent = transform;
-            thrower.transform.localPosition = new Vector3(axisA, axisB, axisC);
-            thrower.transform.localRotation = Quaternion.Euler(rotation);
-            nb = thrower.GetComponent<BoxCollider>().bounds;
-            nb.center = new Vector3(axisA, axisB, axisC);
+            GameObject probe = GameObject.Instantiate(targetObject.gameObject);
+            probe.transform.parent = transform;
+            probe.transform.localPosition = new Vector3(axisA, axisB, axisC);
+            probe.transform.localRotation = Quaternion.Euler(rotation);
+            newBounds = probe.GetComponent<BoxCollider>().bounds;
+            newBounds.center = new Vector3(axisA, axisB, axisC);
             // The tested box is the object's own size, given as half extents.
-            if (Physics.OverlapBox(thrower.transform.position, boundsSize * 0.5f, thrower.transform.rotation, avoidanceLayer).Length == 0)
+            if (Physics.OverlapBox(probe.transform.position, boundsSize * 0.5f, probe.transform.rotation, avoidanceLayer).Length == 0)
             {
-                cond = true;
+                fits = true;
             }
             else
             {
-                cond = false;
+                fits = false;
             }
-            GameObject.Destroy(thrower);
-        } while (++tries < positionMaximumTries && !cond);
+            GameObject.Destroy(probe);
+        } while (++tries < positionMaximumTries && !fits);
 
 
-        if (cond)
+        if (fits)
         {
-            tmp = GameObject.Instantiate(targetObject.gameObject);
-            tmp.transform.parent = transform;
-            tmp.transform.localPosition = new Vector3(axisA, axisB, axisC);
+            spawned = GameObject.Instantiate(targetObject.gameObject);
+            spawned.transform.parent = transform;
+            spawned.transform.localPosition = new Vector3(axisA, axisB, axisC);
             // Turned as the tested copy was, relative to the spawner.
-            tmp.transform.localRotation = Quaternion.Euler(rotation);
-            addedObjects.Add(tmp);
+            spawned.transform.localRotation = Quaternion.Euler(rotation);
+            addedObjects.Add(spawned);
             return true;
         }
         return false;
@@ -458,7 +458,7 @@ public class AreaSpawner3D : MonoBehaviour
     |*-----------------------------------------------------------*/
     public Vector3 PerformSlideTowards(SOPAnchor anchor, Vector3 opos, Vector3 range, Bounds bounds, List<GameObject> addedObjects, float stepSize)
     {
-        bool cond = false;
+        bool blocked = false;
         Vector3 origin = opos, free = opos;
         // Steps from the start point in the anchor direction until the bounds hit an added object
         // or pass the area's edge.
@@ -468,7 +468,7 @@ public class AreaSpawner3D : MonoBehaviour
             if (addedObjects.Count == 0)
             {
                 // With no other objects only the edge test can end the slide.
-                cond = false;
+                blocked = false;
             }
             else
             {
@@ -479,50 +479,50 @@ public class AreaSpawner3D : MonoBehaviour
                     b.center = obj.transform.localPosition;
                     if (bounds.Intersects(b))
                     {
-                        cond = true;
+                        blocked = true;
                         break;
                     }
                     else
                     {
-                        cond = false;
+                        blocked = false;
                     }
 
 
                 }
             }
 
-            if (!cond)
+            if (!blocked)
             {
                 free = origin;
                 switch (anchor)
                 {
                     case SOPAnchor.XNegative:
                         origin.x -= stepSize;
-                        cond = origin.x < -range.x / 2;
+                        blocked = origin.x < -range.x / 2;
                         break;
                     case SOPAnchor.XPositive:
                         origin.x += stepSize;
-                        cond = origin.x > range.x / 2;
+                        blocked = origin.x > range.x / 2;
                         break;
                     case SOPAnchor.YNegative:
                         origin.y -= stepSize;
-                        cond = origin.y < -range.y / 2;
+                        blocked = origin.y < -range.y / 2;
                         break;
                     case SOPAnchor.YPositive:
                         origin.y += stepSize;
-                        cond = origin.y > range.y / 2;
+                        blocked = origin.y > range.y / 2;
                         break;
                     case SOPAnchor.ZNegative:
                         origin.z -= stepSize;
-                        cond = origin.z < -range.z / 2;
+                        blocked = origin.z < -range.z / 2;
                         break;
                     case SOPAnchor.ZPositive:
                         origin.z += stepSize;
-                        cond = origin.z > range.z / 2;
+                        blocked = origin.z > range.z / 2;
                         break;
                 }
             }
-        } while (!cond);
+        } while (!blocked);
 
         // The returned point is the last free position, one step before the first that intersects
         // or lies past the edge.
