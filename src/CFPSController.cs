@@ -98,8 +98,8 @@ public class CFPSController : MonoBehaviour
     AudioSource source;
     public AudioClip[] footsteps;
 
-    int lclip;
-    int cclip;
+    int lastClipIndex;
+    int clipIndex;
     public float stepDistance = 1f;
     Vector3 lastStepPos;
 
@@ -378,15 +378,15 @@ public class CFPSController : MonoBehaviour
                 {
                     do
                     {
-                        cclip = Random.Range(0, footsteps.Length);
-                    } while (lclip == cclip);
-                    lclip = cclip;
+                        clipIndex = Random.Range(0, footsteps.Length);
+                    } while (lastClipIndex == clipIndex);
+                    lastClipIndex = clipIndex;
                 }
                 else
                 {
-                    cclip = Random.Range(0, footsteps.Length);
+                    clipIndex = Random.Range(0, footsteps.Length);
                 }
-                source.clip = footsteps[cclip];
+                source.clip = footsteps[clipIndex];
 
                 source.Play();
                 lastStepPos = transform.position;

@@ -19,9 +19,9 @@ public class IObjectAudioControl : MonoBehaviour
     Dictionary<int, int> modeBoundLastClipUsed;
     System.Random rand;
 
-    AudioClip[] tarray;
-    int cclip;
-    int lclip;
+    AudioClip[] categoryClips;
+    int clipIndex;
+    int lastClipIndex;
 
     /// <summary>
     /// Must be called before PlayNextClip; builds one clip list per category, keyed by category
@@ -44,29 +44,29 @@ public class IObjectAudioControl : MonoBehaviour
 
     public void PlayNextClip(int mode)
     {
-        tarray = modeBoundClips[mode];
-        lclip = modeBoundLastClipUsed[mode];
+        categoryClips = modeBoundClips[mode];
+        lastClipIndex = modeBoundLastClipUsed[mode];
         Source.Stop();
 
         // With three or more clips the same clip never plays twice in a row; with fewer, repeats
         // are allowed and the last clip is not updated.
-        if (tarray.Length >= 3)
+        if (categoryClips.Length >= 3)
         {
             // Terminates because at least two other indices exist to draw.
             do
             {
-                cclip = rand.Next(0, tarray.Length);
-            } while (lclip == cclip);
-            lclip = cclip;
+                clipIndex = rand.Next(0, categoryClips.Length);
+            } while (lastClipIndex == clipIndex);
+            lastClipIndex = clipIndex;
         }
         else
         {
             // Throws on an empty category, since Range(0, 0) returns 0 and indexes an empty array.
-            cclip = UnityEngine.Random.Range(0, tarray.Length);
+            clipIndex = UnityEngine.Random.Range(0, categoryClips.Length);
         }
 
-        modeBoundLastClipUsed[mode] = lclip;
-        Source.clip = tarray[cclip];
+        modeBoundLastClipUsed[mode] = lastClipIndex;
+        Source.clip = categoryClips[clipIndex];
         Source.Play();
         return;
     }
