@@ -14,8 +14,8 @@ public class ChestLoot : MonoBehaviour
         print("RandNum: " + (randomNumber(0, items.lootItems.Length)));
         // Loot spawns at the chest's third child.
         Vector3 pos = transform.GetChild(2).position;
-        GameObject Bullet_Handler = Instantiate(chestLoot, pos, Quaternion.identity);
-        Bullet_Handler.SetActive(true);
+        GameObject spawnedLoot = Instantiate(chestLoot, pos, Quaternion.identity);
+        spawnedLoot.SetActive(true);
     }
 
     int randomNumber(int min, int max)

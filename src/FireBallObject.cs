@@ -20,11 +20,10 @@ public class FireBallObject : Moveable
 
     public override void Interaction(Hand hand)
     {
-        Vector3 pos = transform.position;
-        GameObject Bullet_Handler = Instantiate(fireBall, pos, transform.rotation);
+        GameObject spawnedFireBall = Instantiate(fireBall, transform.position, transform.rotation);
         // The name matters because BadGuyCol recognises fireball hits by the name "FireBall".
-        Bullet_Handler.name = "FireBall";
-        Bullet_Handler.SetActive(true);
+        spawnedFireBall.name = "FireBall";
+        spawnedFireBall.SetActive(true);
 
     }
     public override void EndInteraction(Hand hand)

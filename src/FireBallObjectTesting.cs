@@ -22,9 +22,9 @@ public class FireBallObjectTesting : MonoBehaviour
             pos.y -= goDown;
             pos.x += goLeftRight;
             pos.z += goForward;
-            GameObject Bullet_Handler = Instantiate(fireBall, pos, transform.rotation);
-            Bullet_Handler.name = "FireBall";
-            Bullet_Handler.SetActive(true);
+            GameObject spawnedFireBall = Instantiate(fireBall, pos, transform.rotation);
+            spawnedFireBall.name = "FireBall";
+            spawnedFireBall.SetActive(true);
         }
         
     }
