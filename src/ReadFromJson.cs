@@ -4,7 +4,7 @@ using UnityEngine.SceneManagement;
 using System.IO;
 
 /// <summary>
-/// Loads the saved movement choice into dirMovment and teleMovment when getStuff is called.
+/// Loads the saved movement choice into dirMovment and teleMovment when loadSettings is called.
 /// </summary>
 public class ReadFromJson : MonoBehaviour
 {
@@ -25,7 +25,7 @@ public class ReadFromJson : MonoBehaviour
         public bool teleportingMovement;
     }
 
-    public void getStuff()
+    public void loadSettings()
     {
         // The path depends on MovementButton.build, which is set in MovementButton.Start.
         if (MovementButton.build)
@@ -39,10 +39,10 @@ public class ReadFromJson : MonoBehaviour
 
         jsonString = File.ReadAllText(path);
 
-        playerSettings Movement = JsonUtility.FromJson<playerSettings>(jsonString);
+        playerSettings settings = JsonUtility.FromJson<playerSettings>(jsonString);
 
-        dirMovment = Movement.directMovment;
-        teleMovment = Movement.teleportingMovement;
+        dirMovment = settings.directMovment;
+        teleMovment = settings.teleportingMovement;
     }
 
 }

@@ -43,7 +43,7 @@ public class VRController : MonoBehaviour
     private void Start()
     {
         info = gameObject.AddComponent<ReadFromJson>() as ReadFromJson;
-        info.getStuff();
+        info.loadSettings();
         m_CameraRig = SteamVR_Render.Top().origin;
         m_Head = SteamVR_Render.Top().head;
         
@@ -61,7 +61,7 @@ public class VRController : MonoBehaviour
         
         // Settings are re-read every frame so a change of movement mode takes effect while
         // playing.
-        info.getStuff();
+        info.loadSettings();
         if (info.dirMovment == true)
         {
             HandleHeight();
