@@ -18,8 +18,8 @@ public class MovementButton : Interactable {
     public GameObject textObject;
     bool teleportActive;
     public GameObject teleportHand;
-    string newMovement;
-    playerSettings Movement;
+    string settingsJson;
+    playerSettings settings;
     public VRController playerController;
     string path;
     string jsonString;
@@ -43,17 +43,17 @@ public class MovementButton : Interactable {
         }
 
         jsonString = System.IO.File.ReadAllText(path);
-        Movement = JsonUtility.FromJson<playerSettings>(jsonString);
+        settings = JsonUtility.FromJson<playerSettings>(jsonString);
 
         // If both flags are false, neither branch runs, so teleportActive stays false and the
         // label is left unchanged.
-        if (Movement.directMovment == true)
+        if (settings.directMovment == true)
         {
             GetComponent<MeshRenderer>().material = GetComponent<ColorToggle>().GreyMaterial;
             textObject.GetComponent<Text>().text = "Direct Movment ";
             teleportActive = false;
         }
-        else if (Movement.teleportingMovement == true)
+        else if (settings.teleportingMovement == true)
         {
             GetComponent<MeshRenderer>().material = GetComponent<ColorToggle>().PinkMaterial;
             textObject.GetComponent<Text>().text = "Teleporting";
@@ -69,23 +69,23 @@ public class MovementButton : Interactable {
 
         if (teleportActive == true)
         {
-            Movement.directMovment = false;
-            Movement.teleportingMovement = true;
+            settings.directMovment = false;
+            settings.teleportingMovement = true;
             textObject.GetComponent<Text>().text = "Teleporting";
             GetComponent<MeshRenderer>().material = GetComponent<ColorToggle>().PinkMaterial;
-            newMovement = JsonUtility.ToJson(Movement);
-            saveTo.saveSettings(newMovement);
+            settingsJson = JsonUtility.ToJson(settings);
+            saveTo.saveSettings(settingsJson);
         }
         else if (teleportActive == false)
         {
-            Movement.directMovment = true;
-            Movement.teleportingMovement = false;
+            settings.directMovment = true;
+            settings.teleportingMovement = false;
             playerController.enabled = true;
 
             textObject.GetComponent<Text>().text = "Direct Movment";
             GetComponent<MeshRenderer>().material = GetComponent<ColorToggle>().GreyMaterial;
-            newMovement = JsonUtility.ToJson(Movement);
-            saveTo.saveSettings(newMovement);
+            settingsJson = JsonUtility.ToJson(settings);
+            saveTo.saveSettings(settingsJson);
         }
     }
 
