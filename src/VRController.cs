@@ -42,7 +42,7 @@ public class VRController : MonoBehaviour
 
     private void Start()
     {
-        info = gameObject.AddComponent<ReadFromJson>() as ReadFromJson;
+        info = gameObject.AddComponent<ReadFromJson>();
         info.loadSettings();
         m_CameraRig = SteamVR_Render.Top().origin;
         m_Head = SteamVR_Render.Top().head;
