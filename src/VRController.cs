@@ -28,7 +28,7 @@ public class VRController : MonoBehaviour
     private CharacterController m_CharacterController = null;
     private Transform m_CameraRig = null;
     private Transform m_Head = null;
-    private bool done = false;
+    private bool teleporterDisabled = false;
 
     // Light Detection
     private float playerLightLevel;
@@ -68,10 +68,10 @@ public class VRController : MonoBehaviour
             CalculateMovement();
             SnapRotation();
             // Teleporting is turned off only once, on the first frame of direct movement.
-            if (done == false)
+            if (teleporterDisabled == false)
             {
                 teleportHand.GetComponent<Teleporter>().enabled = false;
-                done = true;
+                teleporterDisabled = true;
             }
 
             // Calculate the player's current light level every 100 milli-seconds...
@@ -115,7 +115,7 @@ public class VRController : MonoBehaviour
     private void CalculateMovement()
     {
         //Figure out move direction
-        Quaternion orientation = CalculateOrintation();
+        Quaternion orientation = CalculateOrientation();
         Vector3 movement = Vector3.zero;
 
         // Speed resets when the stick is released; otherwise it grows by magnitude times
@@ -133,7 +133,7 @@ public class VRController : MonoBehaviour
         m_CharacterController.Move(movement * Time.deltaTime);
     }
 
-    private Quaternion CalculateOrintation()
+    private Quaternion CalculateOrientation()
     {
         // Atan2(x, y) gives the stick angle from forward, clockwise positive, e.g. full right
         // gives 90 degrees added to head yaw.
