@@ -7,7 +7,7 @@ public class StartingItem : MonoBehaviour
     public HandSocket socket = null;
 
     Moveable item = null;
-    HandSocket hand = null;
+    HandSocket slotSocket = null;
     Slot jointSlot;
 
     /// <summary>
@@ -16,13 +16,13 @@ public class StartingItem : MonoBehaviour
     /// </summary>
     public void Start()
     {
-        hand = socket.GetComponent<HandSocket>();
+        slotSocket = socket.GetComponent<HandSocket>();
         item = GetComponent<Moveable>();
         item.GetComponent<Collider>().isTrigger = true;
         jointSlot = m_joint.transform.gameObject.GetComponent<Slot>();
         jointSlot.oldScale = transform.localScale;
         transform.localScale = item.slotScale;
-        item.AttachNewSocket(hand, m_joint, item.beltObject);
-        transform.position = hand.transform.position;
+        item.AttachNewSocket(slotSocket, m_joint, item.beltObject);
+        transform.position = slotSocket.transform.position;
     }
 }
