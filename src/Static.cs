@@ -6,8 +6,7 @@ public class Static : Interactable
 
     public override void StartInteraction(Hand hand)
     {
-        HandSocket socket = hand.GetSocket();        
-        CreateObject(socket);
+        CreateObject(hand.GetSocket());
     }
 
     /// <summary>
