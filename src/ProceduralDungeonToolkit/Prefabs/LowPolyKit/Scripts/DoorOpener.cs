@@ -69,7 +69,7 @@ namespace ProceduralDungeonToolkit.Prefabs.LowPolyKit.Scripts
             iobject = GetComponent<InteractiveObject>();
             iobject.triggerA = opentrig;
             iobject.triggerB = locktrig;
-            iobject.NetworkType = 0;
+            iobject.NetworkType = ObjectTypeFlags.Door;
             iobject.obj = transform;
             audioControl = GetComponent<IObjectAudioControl>();
             if(audioControl != null){
@@ -240,7 +240,7 @@ namespace ProceduralDungeonToolkit.Prefabs.LowPolyKit.Scripts
         {
             return new InteractiveObjectState
             {
-                type = 0,
+                type = InteractiveObjectState.STATE_DOOR,
                 DOOR_LOCKED = isLocked,
                 DOOR_LOCKSIDE = openLockside,
                 DOOR_OPEN = isOpen

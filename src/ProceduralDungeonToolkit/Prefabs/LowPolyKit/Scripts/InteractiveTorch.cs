@@ -49,7 +49,7 @@ namespace ProceduralDungeonToolkit.Prefabs.LowPolyKit.Scripts {
             iobject = GetComponent<InteractiveObject>();
             iobject.triggerA = trigger;
             iobject.obj = transform;
-            iobject.NetworkType = 1;
+            iobject.NetworkType = ObjectTypeFlags.Torch;
         }
 
         public void ToggleTorch()
@@ -75,7 +75,7 @@ namespace ProceduralDungeonToolkit.Prefabs.LowPolyKit.Scripts {
         {
             return new InteractiveObjectState
             {
-                type = 1,
+                type = InteractiveObjectState.STATE_TORCH,
                 TORCH_LIT = toggled
             };
         }

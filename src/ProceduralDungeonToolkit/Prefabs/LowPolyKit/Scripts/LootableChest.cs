@@ -42,7 +42,7 @@ namespace ProceduralDungeonToolkit.Prefabs.LowPolyKit.Scripts {
             iobject = GetComponent<InteractiveObject>();
             iobject.obj = transform;
             iobject.triggerA = trigger;
-            iobject.NetworkType = 4;
+            iobject.NetworkType = ObjectTypeFlags.LootChest;
             locked = true;
             SpawnItems();
         }
@@ -156,7 +156,7 @@ namespace ProceduralDungeonToolkit.Prefabs.LowPolyKit.Scripts {
         {
             return new InteractiveObjectState
             {
-                type = 4,
+                type = InteractiveObjectState.STATE_CHEST,
                 CHEST_LOCKED = locked,
                 CHEST_LOOTED = looted,
                 CHEST_OPEN = open

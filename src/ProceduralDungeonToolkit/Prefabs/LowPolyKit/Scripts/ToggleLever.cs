@@ -26,7 +26,7 @@ namespace ProceduralDungeonToolkit.Prefabs.LowPolyKit.Scripts {
         private void Awake()
         {
             iobject = GetComponent<InteractiveObject>();
-            iobject.NetworkType = 3;
+            iobject.NetworkType = ObjectTypeFlags.Switch;
             iobject.triggerA = trigger;
             iobject.obj = transform;
             audioControl = GetComponent<IObjectAudioControl>();
@@ -92,7 +92,7 @@ namespace ProceduralDungeonToolkit.Prefabs.LowPolyKit.Scripts {
         {
             return new InteractiveObjectState
             {
-                type = 3,
+                type = InteractiveObjectState.STATE_LEVER,
                 LEVER_TOGGLED = toggled
             };
         }
