@@ -213,11 +213,11 @@ namespace ProceduralDungeonToolkit.Prefabs.LowPolyKit.Scripts {
         {
             // An item pickup prompt overrides every object prompt.
             if (currentSpawner != null) return;
-            if (currentDoor != null) {currentPrompt.text = promptCollection[0];}
-            else if (currentTorch != null) {currentPrompt.text = promptCollection[1];}
-            else if (currentLever != null) {currentPrompt.text = promptCollection[3];}
-            else if (currentChest != null) {currentPrompt.text = promptCollection[4];}
-            else if (currentLamp != null) {currentPrompt.text = promptCollection[5];}
+            if (currentDoor != null) {currentPrompt.text = promptCollection[ObjectTypeFlags.Door];}
+            else if (currentTorch != null) {currentPrompt.text = promptCollection[ObjectTypeFlags.Torch];}
+            else if (currentLever != null) {currentPrompt.text = promptCollection[ObjectTypeFlags.Switch];}
+            else if (currentChest != null) {currentPrompt.text = promptCollection[ObjectTypeFlags.LootChest];}
+            else if (currentLamp != null) {currentPrompt.text = promptCollection[ObjectTypeFlags.Lamp];}
             else{currentPrompt.text = "";}
         }
     }
