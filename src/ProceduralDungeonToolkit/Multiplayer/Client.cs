@@ -204,44 +204,44 @@ namespace ProceduralDungeonToolkit.Multiplayer
 		public void ProcessPacketNetVars (Packet latestPacket)
 		{
 				switch (latestPacket.type) {
-				case 1: //command
+				case PacketManager.TYPE_CMD: //command
 						OnCommandReceived (latestPacket.connectionID, hostID, latestPacket.CMD_String);
 						break;
-				case 2: //string
+				case PacketManager.TYPE_STRING: //string
 						netvars.NVAR_STRING [latestPacket.STRING_ValueID] = latestPacket.STRING_Value;
 						break;
-				case 5: //float
+				case PacketManager.TYPE_FLOAT: //float
 						netvars.NVAR_FLOAT [latestPacket.FLOAT_ValueID] = latestPacket.FLOAT_Value;
 						break;
-				case 4: //integer
+				case PacketManager.TYPE_INT: //integer
 						netvars.NVAR_INT [latestPacket.INT_ValueID] = latestPacket.INT_Value;
 						break;
-				case 6: //long
+				case PacketManager.TYPE_LONG: //long
 						netvars.NVAR_LONG [latestPacket.LONG_ValueID] = latestPacket.LONG_Value;
 						break;
-				case 7: //short
+				case PacketManager.TYPE_SHORT: //short
 						netvars.NVAR_SHORT [latestPacket.SHORT_ValueID] = latestPacket.SHORT_Value;
 						break;
-				case 9: //vector3
+				case PacketManager.TYPE_VECTOR: //vector3
 						netvars.NVAR_VECTOR [latestPacket.VEC3_ValueID] = latestPacket.VEC3_Value;
 						break;
-				case 3: //boolean
+				case PacketManager.TYPE_BOOL: //boolean
 						netvars.NVAR_BOOL [latestPacket.BOOL_ValueID] = latestPacket.BOOL_Value;
 						break;
-				case 8: //transform
+				case PacketManager.TYPE_TRANSFORM: //transform
 						netvars.NVAR_TRANSFORM [latestPacket.TRANSFORM_ValueID] = latestPacket.TRANSFORM_Value;
 						receivedPosition = latestPacket.TRANSFORM_Value.position;
 						break;
-				case 10: //interactive object state
+				case PacketManager.TYPE_IOBJECTSTATE: //interactive object state
 						OnIObjectStateReceived (latestPacket.IOBJSTATE_ID, latestPacket.IOBJSTATE_STATE);
 						break;
-				case 12: //custom packet
+				case PacketManager.TYPE_IPACKETABLE: //custom packet
 						OnCustomPacketReceived (latestPacket);
 						break;
-				case 11:
-				case 0:
+				case PacketManager.TYPE_VARPACK:
+				case PacketManager.TYPE_NULL:
 						break;
-				case 13: //array
+				case PacketManager.TYPE_ARRAY: //array
 						OnArrayReceived (latestPacket);
 						break;
 				}
@@ -275,7 +275,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
 		public void OnDataReceived (byte[] rawData)
 		{
 				int conid = PacketManager.GetCompiledConnectionID (rawData);
-				if (rawData [0] == 11) { //packed packet
+				if (rawData [0] == PacketManager.TYPE_VARPACK) { //packed packet
 						ProcessVARPACK (PacketManager.DecompileVARPACK (new Packet (rawData)));
 				} else {
 						ProcessPacketNetVars (PacketManager.DecompilePacket (new Packet (rawData)));

@@ -513,59 +513,59 @@ namespace ProceduralDungeonToolkit.Multiplayer
             {
                 // Type 11 (varpack) never reaches this switch. OnDataReceived and ProcessVARPACK
                 // unpack it first.
-                case 1:
+                case PacketManager.TYPE_CMD:
                     /*CommandPacket*/
                     OnCommandReceived(latestPacket.connectionID, hostID, latestPacket.CMD_String);
                     break;
-                case 3:
+                case PacketManager.TYPE_BOOL:
                     /*BoolVarPacket*/
                     if (IsIndexInRange(vars.NVAR_BOOL, latestPacket.BOOL_ValueID))
                         vars.NVAR_BOOL[latestPacket.BOOL_ValueID] = latestPacket.BOOL_Value;
                     break;
-                case 5:
+                case PacketManager.TYPE_FLOAT:
                     /*FloatVarPacket*/
                     if (IsIndexInRange(vars.NVAR_FLOAT, latestPacket.FLOAT_ValueID))
                         vars.NVAR_FLOAT[latestPacket.FLOAT_ValueID] = latestPacket.FLOAT_Value;
                     break;
-                case 4:
+                case PacketManager.TYPE_INT:
                     /*IntVarPacket*/
                     if (IsIndexInRange(vars.NVAR_INT, latestPacket.INT_ValueID))
                         vars.NVAR_INT[latestPacket.INT_ValueID] = latestPacket.INT_Value;
                     break;
-                case 6:
+                case PacketManager.TYPE_LONG:
                     /*LongVarPacket*/
                     if (IsIndexInRange(vars.NVAR_LONG, latestPacket.LONG_ValueID))
                         vars.NVAR_LONG[latestPacket.LONG_ValueID] = latestPacket.LONG_Value;
                     break;
-                case 7:
+                case PacketManager.TYPE_SHORT:
                     /*ShortVarPacket*/
                     if (IsIndexInRange(vars.NVAR_SHORT, latestPacket.SHORT_ValueID))
                         vars.NVAR_SHORT[latestPacket.SHORT_ValueID] = latestPacket.SHORT_Value;
                     break;
-                case 9:
+                case PacketManager.TYPE_VECTOR:
                     /*V3VarPacket*/
                     if (IsIndexInRange(vars.NVAR_VECTOR, latestPacket.VEC3_ValueID))
                         vars.NVAR_VECTOR[latestPacket.VEC3_ValueID] = latestPacket.VEC3_Value;
                     break;
-                case 8:
+                case PacketManager.TYPE_TRANSFORM:
                     /*TransformPacket*/
                     if (IsIndexInRange(vars.NVAR_TRANSFORM, latestPacket.TRANSFORM_ValueID))
                         vars.NVAR_TRANSFORM[latestPacket.TRANSFORM_ValueID] = latestPacket.TRANSFORM_Value;
                     break;
-                case 2:
+                case PacketManager.TYPE_STRING:
                     /*StringVarPacket*/
                     if (IsIndexInRange(vars.NVAR_STRING, latestPacket.STRING_ValueID))
                         vars.NVAR_STRING[latestPacket.STRING_ValueID] = latestPacket.STRING_Value;
                     break;
-                case 10:
+                case PacketManager.TYPE_IOBJECTSTATE:
                     /*InteractiveObjectStatePacket*/
                     OnIObjectStateReceived(latestPacket.connectionID, latestPacket.IOBJSTATE_ID, latestPacket.IOBJSTATE_STATE);
                     break;
-                case 12:
+                case PacketManager.TYPE_IPACKETABLE:
                     /*CustomPacket*/
                     OnCustomPacketReceived(latestPacket);
                     break;
-                case 13:
+                case PacketManager.TYPE_ARRAY:
                     /*ArrayPacket*/
                     OnArrayReceived(latestPacket);
                     break;
@@ -613,7 +613,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
             }
             // A leading byte of 11 marks a varpack. Any inner packet whose id differs from the
             // outer one is dropped.
-            if(rawData[0] == 11)
+            if(rawData[0] == PacketManager.TYPE_VARPACK)
             {
                 foreach (Packet p in PacketManager.DecompileVARPACK(new Packet(rawData)))
                 {
