@@ -64,7 +64,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
 
         public byte GetPacketType()
         {
-            return 0;
+            return PacketManager.CUSTOMTYPE_CHATMESSAGE;
         }
 
         public int GetSize()

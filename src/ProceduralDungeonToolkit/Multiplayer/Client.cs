@@ -254,9 +254,8 @@ namespace ProceduralDungeonToolkit.Multiplayer
 
 		public void OnCustomPacketReceived (Packet packet)
 		{
-				byte ptype = packet.CUSTOM_TYPE;
-				switch (ptype) {
-				case 0: //chat message
+				switch (packet.CUSTOM_TYPE) {
+				case PacketManager.CUSTOMTYPE_CHATMESSAGE: //chat message
 						chatMessages.Add(((ChatMessage)packet.CUSTOM_VALUE).message);
 						newMessages = true;
 						break;

@@ -450,8 +450,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
 
 		public static Packet ProcessCustomTypeData(Packet packet) {
 			
-			byte customtype = packet.CUSTOM_TYPE;
-			switch(customtype) {
+			switch(packet.CUSTOM_TYPE) {
 				case CUSTOMTYPE_CHATMESSAGE :
 					ChatMessage msg = new ChatMessage();
 					msg.ProcessCustomPacket(packet);

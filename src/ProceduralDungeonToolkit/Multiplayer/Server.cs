@@ -637,7 +637,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
         {
             switch(packet.CUSTOM_TYPE)
             {
-                case 0:
+                case PacketManager.CUSTOMTYPE_CHATMESSAGE:
                     //ChatMessage
                     chatMessages.Add(((ChatMessage)packet.CUSTOM_VALUE).message);
                     RelayChatMessage(((ChatMessage)packet.CUSTOM_VALUE));
