@@ -397,8 +397,8 @@ namespace ProceduralDungeonToolkit.Multiplayer
                     // A separate packet is built for each client because the connection id is
                     // compiled into it. The seed goes as int var 0 and the random flag as bool var
                     // 0, bundled into one varpack so both arrive together.
-                    iseed = PacketManager.DecompilePacket(PacketManager.GetIntPacket(connectedClients[i].connectionid, 0, seed));
-                    randommode = PacketManager.DecompilePacket(PacketManager.GetBoolPacket(connectedClients[i].connectionid, 0, randomSeedMode));
+                    iseed = PacketManager.DecompilePacket(PacketManager.GetIntPacket(connectedClients[i].connectionid, NetVar.INT_GAMESEED, seed));
+                    randommode = PacketManager.DecompilePacket(PacketManager.GetBoolPacket(connectedClients[i].connectionid, NetVar.BOOL_RANDOMSEEDMODE, randomSeedMode));
                     tcpSendQueue.Enqueue(PacketManager.GetVarpackPacket(connectedClients[i].connectionid, new Packet[] { iseed, randommode }));
                 }
             }
@@ -428,9 +428,9 @@ namespace ProceduralDungeonToolkit.Multiplayer
                     {
                         // Slots whose transform has not arrived yet are skipped and do not use up
                         // an index.
-                        if (connectedClients[playerToSync].slotFilled && currentClient != playerToSync && connectedClients[playerToSync].netvars.NVAR_TRANSFORM[0] != null)
+                        if (connectedClients[playerToSync].slotFilled && currentClient != playerToSync && connectedClients[playerToSync].netvars.NVAR_TRANSFORM[NetVar.TRANSFORM_SELFPOSITION] != null)
                         {
-                            udpSendQueue.Enqueue(PacketManager.GetTransformPacket(connectedClients[currentClient].connectionid, ++otherPlayerSynced, connectedClients[playerToSync].netvars.NVAR_TRANSFORM[0]));
+                            udpSendQueue.Enqueue(PacketManager.GetTransformPacket(connectedClients[currentClient].connectionid, ++otherPlayerSynced, connectedClients[playerToSync].netvars.NVAR_TRANSFORM[NetVar.TRANSFORM_SELFPOSITION]));
                         }
                     }
                 }
@@ -441,7 +441,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
         {
             // The host's own transform is refreshed into slot 0 every frame so that SyncPlayers
             // can send it to clients.
-            connectedClients[0].netvars.NVAR_TRANSFORM[0] = new NetTransform(player1.transform);
+            connectedClients[0].netvars.NVAR_TRANSFORM[NetVar.TRANSFORM_SELFPOSITION] = new NetTransform(player1.transform);
         }
 
         public void UpdateClientTransforms()
@@ -456,22 +456,22 @@ namespace ProceduralDungeonToolkit.Multiplayer
                     ++clientsUpdated;
                     if(clientsUpdated == 1)
                     {
-                        player2.transform.position = connectedClients[i].netvars.NVAR_TRANSFORM[0].position;
+                        player2.transform.position = connectedClients[i].netvars.NVAR_TRANSFORM[NetVar.TRANSFORM_SELFPOSITION].position;
                         // Only the yaw is applied, so remote avatars stay upright.
-                        player2.transform.rotation = Quaternion.Euler(0, connectedClients[i].netvars.NVAR_TRANSFORM[0].localEulerAngles.y, 0);
-                        player2.transform.localScale = connectedClients[i].netvars.NVAR_TRANSFORM[0].localScale;
+                        player2.transform.rotation = Quaternion.Euler(0, connectedClients[i].netvars.NVAR_TRANSFORM[NetVar.TRANSFORM_SELFPOSITION].localEulerAngles.y, 0);
+                        player2.transform.localScale = connectedClients[i].netvars.NVAR_TRANSFORM[NetVar.TRANSFORM_SELFPOSITION].localScale;
                     }
                     if (clientsUpdated == 2)
                     {
-                        player3.transform.position = connectedClients[i].netvars.NVAR_TRANSFORM[0].position;
-                        player3.transform.rotation = Quaternion.Euler(0, connectedClients[i].netvars.NVAR_TRANSFORM[0].localEulerAngles.y, 0);
-                        player3.transform.localScale = connectedClients[i].netvars.NVAR_TRANSFORM[0].localScale;
+                        player3.transform.position = connectedClients[i].netvars.NVAR_TRANSFORM[NetVar.TRANSFORM_SELFPOSITION].position;
+                        player3.transform.rotation = Quaternion.Euler(0, connectedClients[i].netvars.NVAR_TRANSFORM[NetVar.TRANSFORM_SELFPOSITION].localEulerAngles.y, 0);
+                        player3.transform.localScale = connectedClients[i].netvars.NVAR_TRANSFORM[NetVar.TRANSFORM_SELFPOSITION].localScale;
                     }
                     if (clientsUpdated == 3)
                     {
-                        player4.transform.position = connectedClients[i].netvars.NVAR_TRANSFORM[0].position;
-                        player4.transform.rotation = Quaternion.Euler(0, connectedClients[i].netvars.NVAR_TRANSFORM[0].localEulerAngles.y, 0);
-                        player4.transform.localScale = connectedClients[i].netvars.NVAR_TRANSFORM[0].localScale;
+                        player4.transform.position = connectedClients[i].netvars.NVAR_TRANSFORM[NetVar.TRANSFORM_SELFPOSITION].position;
+                        player4.transform.rotation = Quaternion.Euler(0, connectedClients[i].netvars.NVAR_TRANSFORM[NetVar.TRANSFORM_SELFPOSITION].localEulerAngles.y, 0);
+                        player4.transform.localScale = connectedClients[i].netvars.NVAR_TRANSFORM[NetVar.TRANSFORM_SELFPOSITION].localScale;
                     }
                 }
             }
@@ -760,19 +760,19 @@ namespace ProceduralDungeonToolkit.Multiplayer
                 // slot number, followed by /lobbyRefresh.
                 if (connectedClients[0].slotFilled)
                 {
-                    tcpSendQueue.Enqueue(PacketManager.GetStringPacket(player.connectionid, 0, connectedClients[0].username));
+                    tcpSendQueue.Enqueue(PacketManager.GetStringPacket(player.connectionid, NetVar.STRING_SLOT1NAME, connectedClients[0].username));
                 }
                 if (connectedClients[1].slotFilled)
                 {
-                    tcpSendQueue.Enqueue(PacketManager.GetStringPacket(player.connectionid, 1, connectedClients[1].username));
+                    tcpSendQueue.Enqueue(PacketManager.GetStringPacket(player.connectionid, NetVar.STRING_SLOT2NAME, connectedClients[1].username));
                 }
                 if (connectedClients[2].slotFilled)
                 {
-                    tcpSendQueue.Enqueue(PacketManager.GetStringPacket(player.connectionid, 2, connectedClients[2].username));
+                    tcpSendQueue.Enqueue(PacketManager.GetStringPacket(player.connectionid, NetVar.STRING_SLOT3NAME, connectedClients[2].username));
                 }
                 if (connectedClients[3].slotFilled)
                 {
-                    tcpSendQueue.Enqueue(PacketManager.GetStringPacket(player.connectionid, 3, connectedClients[3].username));
+                    tcpSendQueue.Enqueue(PacketManager.GetStringPacket(player.connectionid, NetVar.STRING_SLOT4NAME, connectedClients[3].username));
                 }
                 tcpSendQueue.Enqueue(PacketManager.BuildCMDPacket(player.connectionid, "/lobbyRefresh"));
                 lobbyRefresh = true;
