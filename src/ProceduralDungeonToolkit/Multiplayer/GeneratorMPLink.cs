@@ -164,7 +164,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
 				readbackstring += "Map Seed : " + (client.netvars.NVAR_BOOL [NetVar.BOOL_RANDOMSEEDMODE] ? "Random Seed" : "" + client.netvars.NVAR_INT [NetVar.INT_GAMESEED]) + "\n";
 
 				clientGameParams.text = readbackstring;
-				clientCharCount.text = clientChatInput.text.Length + " / " + 200;
+				clientCharCount.text = clientChatInput.text.Length + " / " + Server.CHAT_CHARACTERLIMIT;
 
 				if (clientChatBar.value != 0 && scrollReset) {
 						Canvas.ForceUpdateCanvases ();
@@ -198,7 +198,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
 				hostPlayerList.text = pstring;
 
 				hostGameParams.text = "Map Seed : " + (server.randomSeedMode ? "Random Seed" : "" + server.seed) + "\n";
-				serverCharCount.text = serverChatInput.text.Length + " / " + 200;
+				serverCharCount.text = serverChatInput.text.Length + " / " + Server.CHAT_CHARACTERLIMIT;
 
 				if (serverChatBar.value != 0 && scrollReset) {
 						Canvas.ForceUpdateCanvases ();
@@ -268,7 +268,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
 				gen.generatorClientMode = true;
 				gen.mplink = this;
 
-				clientChatInput.characterLimit = 200;
+				clientChatInput.characterLimit = Server.CHAT_CHARACTERLIMIT;
 
 				client.playerName = "Player";
 
@@ -294,7 +294,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
 				gen.generatorServerMode = true;
 				gen.mplink = this;
 				DungeonGenerator.SpawnPositionOffsetID = 0;
-				serverChatInput.characterLimit = 200;
+				serverChatInput.characterLimit = Server.CHAT_CHARACTERLIMIT;
 				generationComplete = false;
 				running = true;
 		}
