@@ -118,7 +118,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
 		}
 
 		int updateid;
-		private string[] ctemp;
+		private string[] messageParts;
 
 		public void ClientUpdate ()
 		{
@@ -175,8 +175,8 @@ namespace ProceduralDungeonToolkit.Multiplayer
 				if (client.newMessages || client.lobbyRefresh) {
 						clientChatBox.text = "";
 						foreach (string s in client.chatMessages) {
-								ctemp = s.Split (new char[] { ':' }, 2);
-								clientChatBox.text += client.netvars.NVAR_STRING [int.Parse (ctemp [0])] + " : " + ctemp [1] + "\n\n";
+								messageParts = s.Split (new char[] { ':' }, 2);
+								clientChatBox.text += client.netvars.NVAR_STRING [int.Parse (messageParts [0])] + " : " + messageParts [1] + "\n\n";
 						}
 						if (clientChatBox.cachedTextGenerator.lineCount > 22) {
 								scrollReset = clientAutoScroll.isOn;
@@ -209,8 +209,8 @@ namespace ProceduralDungeonToolkit.Multiplayer
 				if (server.newMessages || server.lobbyRefresh) {
 						serverChatBox.text = "";
 						foreach (string s in server.chatMessages) {
-								ctemp = s.Split (new char[] { ':' }, 2);
-								serverChatBox.text += server.connectedClients [int.Parse (ctemp [0])].username + " : " + ctemp [1] + "\n\n";
+								messageParts = s.Split (new char[] { ':' }, 2);
+								serverChatBox.text += server.connectedClients [int.Parse (messageParts [0])].username + " : " + messageParts [1] + "\n\n";
 						}
 						if (serverChatBox.cachedTextGenerator.lineCount > 22) {
 								scrollReset = serverAutoScroll.isOn;
