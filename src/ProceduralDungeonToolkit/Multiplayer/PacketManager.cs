@@ -74,7 +74,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
 
 		public static byte[] ExtractArgs (Packet raw) {
 			byte[] temp;
-			byte offset = raw.rawdata [0] == TYPE_IPACKETABLE ? (byte)IPACKOPDATASIZE : (byte)OPDATASIZE;
+			byte offset = raw.rawdata [0] == TYPE_IPACKETABLE ? IPACKOPDATASIZE : OPDATASIZE;
 			temp = new byte[BUFFERSIZE - offset];
 			Array.ConstrainedCopy (raw.rawdata, offset, temp, 0, BUFFERSIZE - offset);
 			return temp;
@@ -489,7 +489,6 @@ namespace ProceduralDungeonToolkit.Multiplayer
 		public static Packet GetStringPacket(int id, byte valueid, string txt) {
 			
 			byte[] newpack = new byte[BUFFERSIZE];
-			byte[] temp = new byte[OPDATASIZE];
 			byte[] arguments = new byte[BUFFERSIZE - OPDATASIZE];
 			
 			byte[] opdata = CreateOPData(TYPE_STRING,id);
@@ -508,7 +507,6 @@ namespace ProceduralDungeonToolkit.Multiplayer
 		public static Packet GetFloatPacket (int id, byte valueid, float val) {
 			
 			byte[] newpack = new byte[BUFFERSIZE];
-			byte[] temp = new byte[OPDATASIZE];
 			byte[] arguments = new byte[BUFFERSIZE - OPDATASIZE];
 			
 			//Some Byte Converting Logic <<<<<<<<(+++++)>>>>>>>>
@@ -528,7 +526,6 @@ namespace ProceduralDungeonToolkit.Multiplayer
 		public static Packet GetLongPacket (int id, byte valueid, long val) {
 			
 			byte[] newpack = new byte[BUFFERSIZE];
-			byte[] temp = new byte[OPDATASIZE];
 			byte[] arguments = new byte[BUFFERSIZE - OPDATASIZE];
 			
 			//Some Byte Converting Logic <<<<<<<<(+++++)>>>>>>>>
@@ -548,7 +545,6 @@ namespace ProceduralDungeonToolkit.Multiplayer
 		public static Packet GetShortPacket (int id, byte valueid, short val) {
 			
 			byte[] newpack = new byte[BUFFERSIZE];
-			byte[] temp = new byte[OPDATASIZE];
 			byte[] arguments = new byte[BUFFERSIZE - OPDATASIZE];
 			
 			//Some Byte Converting Logic <<<<<<<<(+++++)>>>>>>>>
@@ -588,7 +584,6 @@ namespace ProceduralDungeonToolkit.Multiplayer
 		public static Packet GetIntPacket (int id, byte valueid, int val) {
 			
 			byte[] newpack = new byte[BUFFERSIZE];
-			byte[] temp = new byte[OPDATASIZE];
 			byte[] arguments = new byte[BUFFERSIZE - OPDATASIZE];
 			
 			//Some Byte Converting Logic <<<<<<<<(+++++)>>>>>>>>
@@ -608,7 +603,6 @@ namespace ProceduralDungeonToolkit.Multiplayer
 		public static Packet GetVectorPacket (int id, byte valueid,Vector3 val) {
 			
 			byte[] newpack = new byte[BUFFERSIZE];
-			byte[] temp = new byte[OPDATASIZE];
 			byte[] arguments = new byte[BUFFERSIZE - OPDATASIZE];
 			
 			//Some Byte Converting Logic <<<<<<<<(++++++++++++++++++++++++++++)>>>>>>>>
@@ -634,7 +628,6 @@ namespace ProceduralDungeonToolkit.Multiplayer
 		public static Packet GetTransformPacket (int id, byte valueid, NetTransform val) {
 			
 			byte[] newpack = new byte[BUFFERSIZE];
-			byte[] temp = new byte[OPDATASIZE];
 			byte[] arguments = new byte[BUFFERSIZE - OPDATASIZE];
 			
 			byte[] opdata = CreateOPData(TYPE_TRANSFORM,id);
@@ -1051,8 +1044,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
 					
 				case TYPE_STRING :
 					for(i = 0;i < vals.Length;i ++) {
-						string thestring = (string)vals[i];
-						temp = Encoding.ASCII.GetBytes(thestring);
+						temp = Encoding.ASCII.GetBytes((string)vals[i]);
 						temp = RemoveStringTerminators(temp);
 						itemsize = temp.Length;
 						if(itemsize + 1 > (BUFFERSIZE - OPDATASIZE) - x) { //Can't fit.
