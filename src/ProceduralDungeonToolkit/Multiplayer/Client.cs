@@ -134,7 +134,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
 
 		public void PureSend (byte[] data)
 		{
-				Stream stream = (Stream)ptcp.GetStream ();
+				Stream stream = ptcp.GetStream ();
 				stream.Write (data, 0, data.Length);
 		}
 		public void PureSendFast (byte[] data)
