@@ -66,7 +66,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
 		public TcpClient ptcp;
 		[HideInInspector]
 		public AsyncCallback recv;
-		UDPManager udpoutsock;
+		UDPManager udpManager;
 
 		[HideInInspector]
 		public Vector3 receivedPosition;
@@ -116,9 +116,9 @@ namespace ProceduralDungeonToolkit.Multiplayer
 				//pureTCP section
 				ptcp = new TcpClient ();
 				ptcp.Connect (IPAddress.Parse (SERVER_IP), SERVER_PORT);
-				udpoutsock = new UDPManager ();
-				udpoutsock.Client (SERVER_IP, SERVER_PORT);
-				udpoutsock.client = this;
+				udpManager = new UDPManager ();
+				udpManager.Client (SERVER_IP, SERVER_PORT);
+				udpManager.client = this;
 
 				tcpInThread = new Thread (TCPReceiveStep);
 				tcpInThread.Start ();
@@ -139,12 +139,12 @@ namespace ProceduralDungeonToolkit.Multiplayer
 		}
 		public void PureSendFast (byte[] data)
 		{
-				udpoutsock.Send (data);
+				udpManager.Send (data);
 		}
 
 		public void PureUDPReceive ()
 		{
-				udpoutsock.Receive ();
+				udpManager.Receive ();
 		}
 		public void PureTCPReceive ()
 		{
@@ -385,7 +385,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
 				running = false;
 				isConnected = false;
 				ptcp.Close ();
-				udpoutsock.socket.Close ();
+				udpManager.socket.Close ();
 				tcpInThread.Abort ();
 				udpInThread.Abort ();
 				outThread.Abort ();

@@ -90,7 +90,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
         [HideInInspector]
         public Thread connectionListenerThread;
 
-        UDPManager udpInSock;
+        UDPManager udpManager;
         TcpListener ptcp;
 
         [HideInInspector]
@@ -128,7 +128,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
             {
                 running = false;
                 ptcp.Stop();
-                udpInSock.socket.Close();
+                udpManager.socket.Close();
                 udpOutThread.Abort();
                 tcpOutThread.Abort();
                 udpInThread.Abort();
@@ -180,9 +180,9 @@ namespace ProceduralDungeonToolkit.Multiplayer
 
             chatMessages = new List<string>();
 
-            udpInSock = new UDPManager();
-            udpInSock.Server(SERVER_PORT);
-            udpInSock.server = this;
+            udpManager = new UDPManager();
+            udpManager.Server(SERVER_PORT);
+            udpManager.server = this;
             // The TCP listener uses the same port number as the UDP socket. This works because
             // they are different protocols.
             ptcp = new TcpListener(IPAddress.Any, SERVER_PORT);
@@ -219,7 +219,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
 
         void PureUDPReceive()
         {
-            udpInSock.Receive();
+            udpManager.Receive();
         }
 
         void PureTCPReceive(object c)
@@ -265,7 +265,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
             // message is queued instead.
             if (connectedClients[cid].udphandshake)
             {
-                udpInSock.SendTo(data, connectedClients[cid].udpep);
+                udpManager.SendTo(data, connectedClients[cid].udpep);
             }
             else
             {
@@ -783,7 +783,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
         {
             running = false;
             ptcp.Stop();
-            udpInSock.socket.Close();
+            udpManager.socket.Close();
             udpOutThread.Abort();
             tcpOutThread.Abort();
             udpInThread.Abort();
