@@ -91,7 +91,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
         public Thread connectionListenerThread;
 
         UDPManager udpManager;
-        TcpListener ptcp;
+        TcpListener tcpListener;
 
         [HideInInspector]
         public ClientConnectionInfo[] connectedClients;
@@ -127,7 +127,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
             if (running)
             {
                 running = false;
-                ptcp.Stop();
+                tcpListener.Stop();
                 udpManager.socket.Close();
                 udpOutThread.Abort();
                 tcpOutThread.Abort();
@@ -185,7 +185,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
             udpManager.server = this;
             // The TCP listener uses the same port number as the UDP socket. This works because
             // they are different protocols.
-            ptcp = new TcpListener(IPAddress.Any, SERVER_PORT);
+            tcpListener = new TcpListener(IPAddress.Any, SERVER_PORT);
             udpInThread = new Thread(PureUDPReceive);
             udpInThread.Start();
             udpOutThread = new Thread(UDPSendStep);
@@ -280,14 +280,14 @@ namespace ProceduralDungeonToolkit.Multiplayer
 
         void PureListenForConnections()
         {
-            ptcp.Start();
+            tcpListener.Start();
             while (running)
             {
                 // The host counts toward currentPlayerCount, so at most three remote clients are
                 // accepted.
                 if (currentPlayerCount < MAX_USERS)
                 {
-                    Socket s = ptcp.AcceptSocket();
+                    Socket s = tcpListener.AcceptSocket();
                     ClientConnectionInfo c;
                     lock (connectedClients.SyncRoot)
                     {
@@ -307,7 +307,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
                 }
             }
             connectionListenerThread.Abort();
-            ptcp.Stop();
+            tcpListener.Stop();
         }
 
         public void PureServerInit()
@@ -782,7 +782,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
         void StopServer()
         {
             running = false;
-            ptcp.Stop();
+            tcpListener.Stop();
             udpManager.socket.Close();
             udpOutThread.Abort();
             tcpOutThread.Abort();
