@@ -148,7 +148,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
 		}
 		public void PureTCPReceive ()
 		{
-				byte[] buffer = new byte[256];
+				byte[] buffer = new byte[PacketManager.BUFFERSIZE];
 				Stream stream = ptcp.GetStream ();
 				//a packet may arrive over several reads; a read of nothing means the server closed the connection, which ends this thread
 				for (int read = 0, n; read < buffer.Length; read += n) {

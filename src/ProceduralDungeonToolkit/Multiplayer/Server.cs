@@ -227,7 +227,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
             // The buffer is reused for every read on this connection. Data is dispatched only when
             // the id encoded in it matches this client's slot, so one connection cannot write
             // another slot's variables.
-            byte[] buffer = new byte[256];
+            byte[] buffer = new byte[PacketManager.BUFFERSIZE];
             ClientConnectionInfo cc = (ClientConnectionInfo)c;
             // The loop ends when running is cleared or when /disconnect marks the slot empty.
             while(running && cc.slotFilled)
@@ -834,7 +834,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
 
         public class State
         {
-            public byte[] buffer = new byte[256];
+            public byte[] buffer = new byte[PacketManager.BUFFERSIZE];
         }
 
         State state = new State();
@@ -884,7 +884,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
             // Each completion posts the next receive once it has handed its datagram on, so a
             // single call keeps receiving until the socket is closed, and the next datagram cannot
             // overwrite the buffer or epFrom first. Datagrams are read into a 256-byte buffer.
-            socket.BeginReceiveFrom(state.buffer, 0, 256, SocketFlags.None, ref epFrom, recv = (ar) =>
+            socket.BeginReceiveFrom(state.buffer, 0, PacketManager.BUFFERSIZE, SocketFlags.None, ref epFrom, recv = (ar) =>
             {
                 State so = (State)ar.AsyncState;
                 int bytes = socket.EndReceiveFrom(ar, ref epFrom);
@@ -900,7 +900,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
                 {
                     client.OnDataReceived(received);
                 }
-                socket.BeginReceiveFrom(so.buffer, 0, 256, SocketFlags.None, ref epFrom, recv, so);
+                socket.BeginReceiveFrom(so.buffer, 0, PacketManager.BUFFERSIZE, SocketFlags.None, ref epFrom, recv, so);
             }, state);
         }
     }
