@@ -66,7 +66,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
 		public TcpClient ptcp;
 		[HideInInspector]
 		public AsyncCallback recv;
-		UDPManager udpoutsock;
+		UDPManager udpManager;
 
 		[HideInInspector]
 		public Vector3 receivedPosition;
@@ -116,9 +116,9 @@ namespace ProceduralDungeonToolkit.Multiplayer
 				//pureTCP section
 				ptcp = new TcpClient ();
 				ptcp.Connect (IPAddress.Parse (SERVER_IP), SERVER_PORT);
-				udpoutsock = new UDPManager ();
-				udpoutsock.Client (SERVER_IP, SERVER_PORT);
-				udpoutsock.client = this;
+				udpManager = new UDPManager ();
+				udpManager.Client (SERVER_IP, SERVER_PORT);
+				udpManager.client = this;
 
 				tcpInThread = new Thread (TCPReceiveStep);
 				tcpInThread.Start ();
@@ -134,21 +134,21 @@ namespace ProceduralDungeonToolkit.Multiplayer
 
 		public void PureSend (byte[] data)
 		{
-				Stream stream = (Stream)ptcp.GetStream ();
+				Stream stream = ptcp.GetStream ();
 				stream.Write (data, 0, data.Length);
 		}
 		public void PureSendFast (byte[] data)
 		{
-				udpoutsock.Send (data);
+				udpManager.Send (data);
 		}
 
 		public void PureUDPReceive ()
 		{
-				udpoutsock.Receive ();
+				udpManager.Receive ();
 		}
 		public void PureTCPReceive ()
 		{
-				byte[] buffer = new byte[256];
+				byte[] buffer = new byte[PacketManager.BUFFERSIZE];
 				Stream stream = ptcp.GetStream ();
 				//a packet may arrive over several reads; a read of nothing means the server closed the connection, which ends this thread
 				for (int read = 0, n; read < buffer.Length; read += n) {
@@ -204,44 +204,44 @@ namespace ProceduralDungeonToolkit.Multiplayer
 		public void ProcessPacketNetVars (Packet latestPacket)
 		{
 				switch (latestPacket.type) {
-				case 1: //command
+				case PacketManager.TYPE_CMD: //command
 						OnCommandReceived (latestPacket.connectionID, hostID, latestPacket.CMD_String);
 						break;
-				case 2: //string
+				case PacketManager.TYPE_STRING: //string
 						netvars.NVAR_STRING [latestPacket.STRING_ValueID] = latestPacket.STRING_Value;
 						break;
-				case 5: //float
+				case PacketManager.TYPE_FLOAT: //float
 						netvars.NVAR_FLOAT [latestPacket.FLOAT_ValueID] = latestPacket.FLOAT_Value;
 						break;
-				case 4: //integer
+				case PacketManager.TYPE_INT: //integer
 						netvars.NVAR_INT [latestPacket.INT_ValueID] = latestPacket.INT_Value;
 						break;
-				case 6: //long
+				case PacketManager.TYPE_LONG: //long
 						netvars.NVAR_LONG [latestPacket.LONG_ValueID] = latestPacket.LONG_Value;
 						break;
-				case 7: //short
+				case PacketManager.TYPE_SHORT: //short
 						netvars.NVAR_SHORT [latestPacket.SHORT_ValueID] = latestPacket.SHORT_Value;
 						break;
-				case 9: //vector3
+				case PacketManager.TYPE_VECTOR: //vector3
 						netvars.NVAR_VECTOR [latestPacket.VEC3_ValueID] = latestPacket.VEC3_Value;
 						break;
-				case 3: //boolean
+				case PacketManager.TYPE_BOOL: //boolean
 						netvars.NVAR_BOOL [latestPacket.BOOL_ValueID] = latestPacket.BOOL_Value;
 						break;
-				case 8: //transform
+				case PacketManager.TYPE_TRANSFORM: //transform
 						netvars.NVAR_TRANSFORM [latestPacket.TRANSFORM_ValueID] = latestPacket.TRANSFORM_Value;
 						receivedPosition = latestPacket.TRANSFORM_Value.position;
 						break;
-				case 10: //interactive object state
+				case PacketManager.TYPE_IOBJECTSTATE: //interactive object state
 						OnIObjectStateReceived (latestPacket.IOBJSTATE_ID, latestPacket.IOBJSTATE_STATE);
 						break;
-				case 12: //custom packet
+				case PacketManager.TYPE_IPACKETABLE: //custom packet
 						OnCustomPacketReceived (latestPacket);
 						break;
-				case 11:
-				case 0:
+				case PacketManager.TYPE_VARPACK:
+				case PacketManager.TYPE_NULL:
 						break;
-				case 13: //array
+				case PacketManager.TYPE_ARRAY: //array
 						OnArrayReceived (latestPacket);
 						break;
 				}
@@ -254,9 +254,8 @@ namespace ProceduralDungeonToolkit.Multiplayer
 
 		public void OnCustomPacketReceived (Packet packet)
 		{
-				byte ptype = packet.CUSTOM_TYPE;
-				switch (ptype) {
-				case 0: //chat message
+				switch (packet.CUSTOM_TYPE) {
+				case PacketManager.CUSTOMTYPE_CHATMESSAGE: //chat message
 						chatMessages.Add(((ChatMessage)packet.CUSTOM_VALUE).message);
 						newMessages = true;
 						break;
@@ -275,7 +274,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
 		public void OnDataReceived (byte[] rawData)
 		{
 				int conid = PacketManager.GetCompiledConnectionID (rawData);
-				if (rawData [0] == 11) { //packed packet
+				if (rawData [0] == PacketManager.TYPE_VARPACK) { //packed packet
 						ProcessVARPACK (PacketManager.DecompileVARPACK (new Packet (rawData)));
 				} else {
 						ProcessPacketNetVars (PacketManager.DecompilePacket (new Packet (rawData)));
@@ -386,7 +385,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
 				running = false;
 				isConnected = false;
 				ptcp.Close ();
-				udpoutsock.socket.Close ();
+				udpManager.socket.Close ();
 				tcpInThread.Abort ();
 				udpInThread.Abort ();
 				outThread.Abort ();

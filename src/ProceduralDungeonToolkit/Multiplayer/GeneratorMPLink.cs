@@ -118,7 +118,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
 		}
 
 		int updateid;
-		private string[] ctemp;
+		private string[] messageParts;
 
 		public void ClientUpdate ()
 		{
@@ -164,7 +164,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
 				readbackstring += "Map Seed : " + (client.netvars.NVAR_BOOL [NetVar.BOOL_RANDOMSEEDMODE] ? "Random Seed" : "" + client.netvars.NVAR_INT [NetVar.INT_GAMESEED]) + "\n";
 
 				clientGameParams.text = readbackstring;
-				clientCharCount.text = clientChatInput.text.Length + " / " + 200;
+				clientCharCount.text = clientChatInput.text.Length + " / " + Server.CHAT_CHARACTERLIMIT;
 
 				if (clientChatBar.value != 0 && scrollReset) {
 						Canvas.ForceUpdateCanvases ();
@@ -175,8 +175,8 @@ namespace ProceduralDungeonToolkit.Multiplayer
 				if (client.newMessages || client.lobbyRefresh) {
 						clientChatBox.text = "";
 						foreach (string s in client.chatMessages) {
-								ctemp = s.Split (new char[] { ':' }, 2);
-								clientChatBox.text += client.netvars.NVAR_STRING [int.Parse (ctemp [0])] + " : " + ctemp [1] + "\n\n";
+								messageParts = s.Split (new char[] { ':' }, 2);
+								clientChatBox.text += client.netvars.NVAR_STRING [int.Parse (messageParts [0])] + " : " + messageParts [1] + "\n\n";
 						}
 						if (clientChatBox.cachedTextGenerator.lineCount > 22) {
 								scrollReset = clientAutoScroll.isOn;
@@ -198,7 +198,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
 				hostPlayerList.text = pstring;
 
 				hostGameParams.text = "Map Seed : " + (server.randomSeedMode ? "Random Seed" : "" + server.seed) + "\n";
-				serverCharCount.text = serverChatInput.text.Length + " / " + 200;
+				serverCharCount.text = serverChatInput.text.Length + " / " + Server.CHAT_CHARACTERLIMIT;
 
 				if (serverChatBar.value != 0 && scrollReset) {
 						Canvas.ForceUpdateCanvases ();
@@ -209,8 +209,8 @@ namespace ProceduralDungeonToolkit.Multiplayer
 				if (server.newMessages || server.lobbyRefresh) {
 						serverChatBox.text = "";
 						foreach (string s in server.chatMessages) {
-								ctemp = s.Split (new char[] { ':' }, 2);
-								serverChatBox.text += server.connectedClients [int.Parse (ctemp [0])].username + " : " + ctemp [1] + "\n\n";
+								messageParts = s.Split (new char[] { ':' }, 2);
+								serverChatBox.text += server.connectedClients [int.Parse (messageParts [0])].username + " : " + messageParts [1] + "\n\n";
 						}
 						if (serverChatBox.cachedTextGenerator.lineCount > 22) {
 								scrollReset = serverAutoScroll.isOn;
@@ -268,7 +268,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
 				gen.generatorClientMode = true;
 				gen.mplink = this;
 
-				clientChatInput.characterLimit = 200;
+				clientChatInput.characterLimit = Server.CHAT_CHARACTERLIMIT;
 
 				client.playerName = "Player";
 
@@ -294,7 +294,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
 				gen.generatorServerMode = true;
 				gen.mplink = this;
 				DungeonGenerator.SpawnPositionOffsetID = 0;
-				serverChatInput.characterLimit = 200;
+				serverChatInput.characterLimit = Server.CHAT_CHARACTERLIMIT;
 				generationComplete = false;
 				running = true;
 		}

@@ -74,7 +74,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
 
 		public static byte[] ExtractArgs (Packet raw) {
 			byte[] temp;
-			byte offset = raw.rawdata [0] == TYPE_IPACKETABLE ? (byte)IPACKOPDATASIZE : (byte)OPDATASIZE;
+			byte offset = raw.rawdata [0] == TYPE_IPACKETABLE ? IPACKOPDATASIZE : OPDATASIZE;
 			temp = new byte[BUFFERSIZE - offset];
 			Array.ConstrainedCopy (raw.rawdata, offset, temp, 0, BUFFERSIZE - offset);
 			return temp;
@@ -450,8 +450,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
 
 		public static Packet ProcessCustomTypeData(Packet packet) {
 			
-			byte customtype = packet.CUSTOM_TYPE;
-			switch(customtype) {
+			switch(packet.CUSTOM_TYPE) {
 				case CUSTOMTYPE_CHATMESSAGE :
 					ChatMessage msg = new ChatMessage();
 					msg.ProcessCustomPacket(packet);
@@ -490,7 +489,6 @@ namespace ProceduralDungeonToolkit.Multiplayer
 		public static Packet GetStringPacket(int id, byte valueid, string txt) {
 			
 			byte[] newpack = new byte[BUFFERSIZE];
-			byte[] temp = new byte[OPDATASIZE];
 			byte[] arguments = new byte[BUFFERSIZE - OPDATASIZE];
 			
 			byte[] opdata = CreateOPData(TYPE_STRING,id);
@@ -509,7 +507,6 @@ namespace ProceduralDungeonToolkit.Multiplayer
 		public static Packet GetFloatPacket (int id, byte valueid, float val) {
 			
 			byte[] newpack = new byte[BUFFERSIZE];
-			byte[] temp = new byte[OPDATASIZE];
 			byte[] arguments = new byte[BUFFERSIZE - OPDATASIZE];
 			
 			//Some Byte Converting Logic <<<<<<<<(+++++)>>>>>>>>
@@ -529,7 +526,6 @@ namespace ProceduralDungeonToolkit.Multiplayer
 		public static Packet GetLongPacket (int id, byte valueid, long val) {
 			
 			byte[] newpack = new byte[BUFFERSIZE];
-			byte[] temp = new byte[OPDATASIZE];
 			byte[] arguments = new byte[BUFFERSIZE - OPDATASIZE];
 			
 			//Some Byte Converting Logic <<<<<<<<(+++++)>>>>>>>>
@@ -549,7 +545,6 @@ namespace ProceduralDungeonToolkit.Multiplayer
 		public static Packet GetShortPacket (int id, byte valueid, short val) {
 			
 			byte[] newpack = new byte[BUFFERSIZE];
-			byte[] temp = new byte[OPDATASIZE];
 			byte[] arguments = new byte[BUFFERSIZE - OPDATASIZE];
 			
 			//Some Byte Converting Logic <<<<<<<<(+++++)>>>>>>>>
@@ -589,7 +584,6 @@ namespace ProceduralDungeonToolkit.Multiplayer
 		public static Packet GetIntPacket (int id, byte valueid, int val) {
 			
 			byte[] newpack = new byte[BUFFERSIZE];
-			byte[] temp = new byte[OPDATASIZE];
 			byte[] arguments = new byte[BUFFERSIZE - OPDATASIZE];
 			
 			//Some Byte Converting Logic <<<<<<<<(+++++)>>>>>>>>
@@ -609,7 +603,6 @@ namespace ProceduralDungeonToolkit.Multiplayer
 		public static Packet GetVectorPacket (int id, byte valueid,Vector3 val) {
 			
 			byte[] newpack = new byte[BUFFERSIZE];
-			byte[] temp = new byte[OPDATASIZE];
 			byte[] arguments = new byte[BUFFERSIZE - OPDATASIZE];
 			
 			//Some Byte Converting Logic <<<<<<<<(++++++++++++++++++++++++++++)>>>>>>>>
@@ -635,7 +628,6 @@ namespace ProceduralDungeonToolkit.Multiplayer
 		public static Packet GetTransformPacket (int id, byte valueid, NetTransform val) {
 			
 			byte[] newpack = new byte[BUFFERSIZE];
-			byte[] temp = new byte[OPDATASIZE];
 			byte[] arguments = new byte[BUFFERSIZE - OPDATASIZE];
 			
 			byte[] opdata = CreateOPData(TYPE_TRANSFORM,id);
@@ -889,7 +881,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
 			//Now we these values to specify the size of sub arrays.
 			arraydata[2] = (byte)vals.Length;
 
-			Vector3 vector2;
+			Vector3 vector;
 			int itemsize;
 			int i = 0;
 			int x = 3;
@@ -972,18 +964,18 @@ namespace ProceduralDungeonToolkit.Multiplayer
 						throw new PacketSizeTooLarge("Requested Packet Size Too Large. Increase Server Buffer Size or Split Packets.");
 					}
 					for(i = 0;i < vals.Length;i ++) {
-						vector2 = (Vector3)vals[i];
-						temp = BitConverter.GetBytes(vector2.x);
+						vector = (Vector3)vals[i];
+						temp = BitConverter.GetBytes(vector.x);
 						arraydata[x++] = temp[0];
 						arraydata[x++] = temp[1];
 						arraydata[x++] = temp[2];
 						arraydata[x++] = temp[3];
-						temp = BitConverter.GetBytes(vector2.y);
+						temp = BitConverter.GetBytes(vector.y);
 						arraydata[x++] = temp[0];
 						arraydata[x++] = temp[1];
 						arraydata[x++] = temp[2];
 						arraydata[x++] = temp[3];
-						temp = BitConverter.GetBytes(vector2.z);
+						temp = BitConverter.GetBytes(vector.z);
 						arraydata[x++] = temp[0];
 						arraydata[x++] = temp[1];
 						arraydata[x++] = temp[2];
@@ -999,50 +991,50 @@ namespace ProceduralDungeonToolkit.Multiplayer
 					NetTransform nettrans;
 					for(i = 0;i < vals.Length;i ++) {
 						nettrans = (NetTransform)vals[i];
-						vector2 = nettrans.position;
-						temp = BitConverter.GetBytes(vector2.x);
+						vector = nettrans.position;
+						temp = BitConverter.GetBytes(vector.x);
 						arraydata[x++] = temp[0];
 						arraydata[x++] = temp[1];
 						arraydata[x++] = temp[2];
 						arraydata[x++] = temp[3];
-						temp = BitConverter.GetBytes(vector2.y);
+						temp = BitConverter.GetBytes(vector.y);
 						arraydata[x++] = temp[0];
 						arraydata[x++] = temp[1];
 						arraydata[x++] = temp[2];
 						arraydata[x++] = temp[3];
-						temp = BitConverter.GetBytes(vector2.z);
+						temp = BitConverter.GetBytes(vector.z);
 						arraydata[x++] = temp[0];
 						arraydata[x++] = temp[1];
 						arraydata[x++] = temp[2];
 						arraydata[x++] = temp[3];
-						vector2 = nettrans.localEulerAngles;
-						temp = BitConverter.GetBytes(vector2.x);
+						vector = nettrans.localEulerAngles;
+						temp = BitConverter.GetBytes(vector.x);
 						arraydata[x++] = temp[0];
 						arraydata[x++] = temp[1];
 						arraydata[x++] = temp[2];
 						arraydata[x++] = temp[3];
-						temp = BitConverter.GetBytes(vector2.y);
+						temp = BitConverter.GetBytes(vector.y);
 						arraydata[x++] = temp[0];
 						arraydata[x++] = temp[1];
 						arraydata[x++] = temp[2];
 						arraydata[x++] = temp[3];
-						temp = BitConverter.GetBytes(vector2.z);
+						temp = BitConverter.GetBytes(vector.z);
 						arraydata[x++] = temp[0];
 						arraydata[x++] = temp[1];
 						arraydata[x++] = temp[2];
 						arraydata[x++] = temp[3];
-						vector2 = nettrans.localScale;
-						temp = BitConverter.GetBytes(vector2.x);
+						vector = nettrans.localScale;
+						temp = BitConverter.GetBytes(vector.x);
 						arraydata[x++] = temp[0];
 						arraydata[x++] = temp[1];
 						arraydata[x++] = temp[2];
 						arraydata[x++] = temp[3];
-						temp = BitConverter.GetBytes(vector2.y);
+						temp = BitConverter.GetBytes(vector.y);
 						arraydata[x++] = temp[0];
 						arraydata[x++] = temp[1];
 						arraydata[x++] = temp[2];
 						arraydata[x++] = temp[3];
-						temp = BitConverter.GetBytes(vector2.z);
+						temp = BitConverter.GetBytes(vector.z);
 						arraydata[x++] = temp[0];
 						arraydata[x++] = temp[1];
 						arraydata[x++] = temp[2];
@@ -1052,8 +1044,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
 					
 				case TYPE_STRING :
 					for(i = 0;i < vals.Length;i ++) {
-						string thestring = (string)vals[i];
-						temp = Encoding.ASCII.GetBytes(thestring);
+						temp = Encoding.ASCII.GetBytes((string)vals[i]);
 						temp = RemoveStringTerminators(temp);
 						itemsize = temp.Length;
 						if(itemsize + 1 > (BUFFERSIZE - OPDATASIZE) - x) { //Can't fit.

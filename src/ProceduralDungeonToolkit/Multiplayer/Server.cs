@@ -90,8 +90,8 @@ namespace ProceduralDungeonToolkit.Multiplayer
         [HideInInspector]
         public Thread connectionListenerThread;
 
-        UDPManager udpInSock;
-        TcpListener ptcp;
+        UDPManager udpManager;
+        TcpListener tcpListener;
 
         [HideInInspector]
         public ClientConnectionInfo[] connectedClients;
@@ -127,8 +127,8 @@ namespace ProceduralDungeonToolkit.Multiplayer
             if (running)
             {
                 running = false;
-                ptcp.Stop();
-                udpInSock.socket.Close();
+                tcpListener.Stop();
+                udpManager.socket.Close();
                 udpOutThread.Abort();
                 tcpOutThread.Abort();
                 udpInThread.Abort();
@@ -180,12 +180,12 @@ namespace ProceduralDungeonToolkit.Multiplayer
 
             chatMessages = new List<string>();
 
-            udpInSock = new UDPManager();
-            udpInSock.Server(SERVER_PORT);
-            udpInSock.server = this;
+            udpManager = new UDPManager();
+            udpManager.Server(SERVER_PORT);
+            udpManager.server = this;
             // The TCP listener uses the same port number as the UDP socket. This works because
             // they are different protocols.
-            ptcp = new TcpListener(IPAddress.Any, SERVER_PORT);
+            tcpListener = new TcpListener(IPAddress.Any, SERVER_PORT);
             udpInThread = new Thread(PureUDPReceive);
             udpInThread.Start();
             udpOutThread = new Thread(UDPSendStep);
@@ -219,7 +219,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
 
         void PureUDPReceive()
         {
-            udpInSock.Receive();
+            udpManager.Receive();
         }
 
         void PureTCPReceive(object c)
@@ -227,7 +227,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
             // The buffer is reused for every read on this connection. Data is dispatched only when
             // the id encoded in it matches this client's slot, so one connection cannot write
             // another slot's variables.
-            byte[] buffer = new byte[256];
+            byte[] buffer = new byte[PacketManager.BUFFERSIZE];
             ClientConnectionInfo cc = (ClientConnectionInfo)c;
             // The loop ends when running is cleared or when /disconnect marks the slot empty.
             while(running && cc.slotFilled)
@@ -265,7 +265,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
             // message is queued instead.
             if (connectedClients[cid].udphandshake)
             {
-                udpInSock.SendTo(data, connectedClients[cid].udpep);
+                udpManager.SendTo(data, connectedClients[cid].udpep);
             }
             else
             {
@@ -280,14 +280,14 @@ namespace ProceduralDungeonToolkit.Multiplayer
 
         void PureListenForConnections()
         {
-            ptcp.Start();
+            tcpListener.Start();
             while (running)
             {
                 // The host counts toward currentPlayerCount, so at most three remote clients are
                 // accepted.
                 if (currentPlayerCount < MAX_USERS)
                 {
-                    Socket s = ptcp.AcceptSocket();
+                    Socket s = tcpListener.AcceptSocket();
                     ClientConnectionInfo c;
                     lock (connectedClients.SyncRoot)
                     {
@@ -307,7 +307,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
                 }
             }
             connectionListenerThread.Abort();
-            ptcp.Stop();
+            tcpListener.Stop();
         }
 
         public void PureServerInit()
@@ -397,8 +397,8 @@ namespace ProceduralDungeonToolkit.Multiplayer
                     // A separate packet is built for each client because the connection id is
                     // compiled into it. The seed goes as int var 0 and the random flag as bool var
                     // 0, bundled into one varpack so both arrive together.
-                    iseed = PacketManager.DecompilePacket(PacketManager.GetIntPacket(connectedClients[i].connectionid, 0, seed));
-                    randommode = PacketManager.DecompilePacket(PacketManager.GetBoolPacket(connectedClients[i].connectionid, 0, randomSeedMode));
+                    iseed = PacketManager.DecompilePacket(PacketManager.GetIntPacket(connectedClients[i].connectionid, NetVar.INT_GAMESEED, seed));
+                    randommode = PacketManager.DecompilePacket(PacketManager.GetBoolPacket(connectedClients[i].connectionid, NetVar.BOOL_RANDOMSEEDMODE, randomSeedMode));
                     tcpSendQueue.Enqueue(PacketManager.GetVarpackPacket(connectedClients[i].connectionid, new Packet[] { iseed, randommode }));
                 }
             }
@@ -428,9 +428,9 @@ namespace ProceduralDungeonToolkit.Multiplayer
                     {
                         // Slots whose transform has not arrived yet are skipped and do not use up
                         // an index.
-                        if (connectedClients[playerToSync].slotFilled && currentClient != playerToSync && connectedClients[playerToSync].netvars.NVAR_TRANSFORM[0] != null)
+                        if (connectedClients[playerToSync].slotFilled && currentClient != playerToSync && connectedClients[playerToSync].netvars.NVAR_TRANSFORM[NetVar.TRANSFORM_SELFPOSITION] != null)
                         {
-                            udpSendQueue.Enqueue(PacketManager.GetTransformPacket(connectedClients[currentClient].connectionid, ++otherPlayerSynced, connectedClients[playerToSync].netvars.NVAR_TRANSFORM[0]));
+                            udpSendQueue.Enqueue(PacketManager.GetTransformPacket(connectedClients[currentClient].connectionid, ++otherPlayerSynced, connectedClients[playerToSync].netvars.NVAR_TRANSFORM[NetVar.TRANSFORM_SELFPOSITION]));
                         }
                     }
                 }
@@ -441,7 +441,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
         {
             // The host's own transform is refreshed into slot 0 every frame so that SyncPlayers
             // can send it to clients.
-            connectedClients[0].netvars.NVAR_TRANSFORM[0] = new NetTransform(player1.transform);
+            connectedClients[0].netvars.NVAR_TRANSFORM[NetVar.TRANSFORM_SELFPOSITION] = new NetTransform(player1.transform);
         }
 
         public void UpdateClientTransforms()
@@ -456,22 +456,22 @@ namespace ProceduralDungeonToolkit.Multiplayer
                     ++clientsUpdated;
                     if(clientsUpdated == 1)
                     {
-                        player2.transform.position = connectedClients[i].netvars.NVAR_TRANSFORM[0].position;
+                        player2.transform.position = connectedClients[i].netvars.NVAR_TRANSFORM[NetVar.TRANSFORM_SELFPOSITION].position;
                         // Only the yaw is applied, so remote avatars stay upright.
-                        player2.transform.rotation = Quaternion.Euler(0, connectedClients[i].netvars.NVAR_TRANSFORM[0].localEulerAngles.y, 0);
-                        player2.transform.localScale = connectedClients[i].netvars.NVAR_TRANSFORM[0].localScale;
+                        player2.transform.rotation = Quaternion.Euler(0, connectedClients[i].netvars.NVAR_TRANSFORM[NetVar.TRANSFORM_SELFPOSITION].localEulerAngles.y, 0);
+                        player2.transform.localScale = connectedClients[i].netvars.NVAR_TRANSFORM[NetVar.TRANSFORM_SELFPOSITION].localScale;
                     }
                     if (clientsUpdated == 2)
                     {
-                        player3.transform.position = connectedClients[i].netvars.NVAR_TRANSFORM[0].position;
-                        player3.transform.rotation = Quaternion.Euler(0, connectedClients[i].netvars.NVAR_TRANSFORM[0].localEulerAngles.y, 0);
-                        player3.transform.localScale = connectedClients[i].netvars.NVAR_TRANSFORM[0].localScale;
+                        player3.transform.position = connectedClients[i].netvars.NVAR_TRANSFORM[NetVar.TRANSFORM_SELFPOSITION].position;
+                        player3.transform.rotation = Quaternion.Euler(0, connectedClients[i].netvars.NVAR_TRANSFORM[NetVar.TRANSFORM_SELFPOSITION].localEulerAngles.y, 0);
+                        player3.transform.localScale = connectedClients[i].netvars.NVAR_TRANSFORM[NetVar.TRANSFORM_SELFPOSITION].localScale;
                     }
                     if (clientsUpdated == 3)
                     {
-                        player4.transform.position = connectedClients[i].netvars.NVAR_TRANSFORM[0].position;
-                        player4.transform.rotation = Quaternion.Euler(0, connectedClients[i].netvars.NVAR_TRANSFORM[0].localEulerAngles.y, 0);
-                        player4.transform.localScale = connectedClients[i].netvars.NVAR_TRANSFORM[0].localScale;
+                        player4.transform.position = connectedClients[i].netvars.NVAR_TRANSFORM[NetVar.TRANSFORM_SELFPOSITION].position;
+                        player4.transform.rotation = Quaternion.Euler(0, connectedClients[i].netvars.NVAR_TRANSFORM[NetVar.TRANSFORM_SELFPOSITION].localEulerAngles.y, 0);
+                        player4.transform.localScale = connectedClients[i].netvars.NVAR_TRANSFORM[NetVar.TRANSFORM_SELFPOSITION].localScale;
                     }
                 }
             }
@@ -513,59 +513,59 @@ namespace ProceduralDungeonToolkit.Multiplayer
             {
                 // Type 11 (varpack) never reaches this switch. OnDataReceived and ProcessVARPACK
                 // unpack it first.
-                case 1:
+                case PacketManager.TYPE_CMD:
                     /*CommandPacket*/
                     OnCommandReceived(latestPacket.connectionID, hostID, latestPacket.CMD_String);
                     break;
-                case 3:
+                case PacketManager.TYPE_BOOL:
                     /*BoolVarPacket*/
                     if (IsIndexInRange(vars.NVAR_BOOL, latestPacket.BOOL_ValueID))
                         vars.NVAR_BOOL[latestPacket.BOOL_ValueID] = latestPacket.BOOL_Value;
                     break;
-                case 5:
+                case PacketManager.TYPE_FLOAT:
                     /*FloatVarPacket*/
                     if (IsIndexInRange(vars.NVAR_FLOAT, latestPacket.FLOAT_ValueID))
                         vars.NVAR_FLOAT[latestPacket.FLOAT_ValueID] = latestPacket.FLOAT_Value;
                     break;
-                case 4:
+                case PacketManager.TYPE_INT:
                     /*IntVarPacket*/
                     if (IsIndexInRange(vars.NVAR_INT, latestPacket.INT_ValueID))
                         vars.NVAR_INT[latestPacket.INT_ValueID] = latestPacket.INT_Value;
                     break;
-                case 6:
+                case PacketManager.TYPE_LONG:
                     /*LongVarPacket*/
                     if (IsIndexInRange(vars.NVAR_LONG, latestPacket.LONG_ValueID))
                         vars.NVAR_LONG[latestPacket.LONG_ValueID] = latestPacket.LONG_Value;
                     break;
-                case 7:
+                case PacketManager.TYPE_SHORT:
                     /*ShortVarPacket*/
                     if (IsIndexInRange(vars.NVAR_SHORT, latestPacket.SHORT_ValueID))
                         vars.NVAR_SHORT[latestPacket.SHORT_ValueID] = latestPacket.SHORT_Value;
                     break;
-                case 9:
+                case PacketManager.TYPE_VECTOR:
                     /*V3VarPacket*/
                     if (IsIndexInRange(vars.NVAR_VECTOR, latestPacket.VEC3_ValueID))
                         vars.NVAR_VECTOR[latestPacket.VEC3_ValueID] = latestPacket.VEC3_Value;
                     break;
-                case 8:
+                case PacketManager.TYPE_TRANSFORM:
                     /*TransformPacket*/
                     if (IsIndexInRange(vars.NVAR_TRANSFORM, latestPacket.TRANSFORM_ValueID))
                         vars.NVAR_TRANSFORM[latestPacket.TRANSFORM_ValueID] = latestPacket.TRANSFORM_Value;
                     break;
-                case 2:
+                case PacketManager.TYPE_STRING:
                     /*StringVarPacket*/
                     if (IsIndexInRange(vars.NVAR_STRING, latestPacket.STRING_ValueID))
                         vars.NVAR_STRING[latestPacket.STRING_ValueID] = latestPacket.STRING_Value;
                     break;
-                case 10:
+                case PacketManager.TYPE_IOBJECTSTATE:
                     /*InteractiveObjectStatePacket*/
                     OnIObjectStateReceived(latestPacket.connectionID, latestPacket.IOBJSTATE_ID, latestPacket.IOBJSTATE_STATE);
                     break;
-                case 12:
+                case PacketManager.TYPE_IPACKETABLE:
                     /*CustomPacket*/
                     OnCustomPacketReceived(latestPacket);
                     break;
-                case 13:
+                case PacketManager.TYPE_ARRAY:
                     /*ArrayPacket*/
                     OnArrayReceived(latestPacket);
                     break;
@@ -613,7 +613,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
             }
             // A leading byte of 11 marks a varpack. Any inner packet whose id differs from the
             // outer one is dropped.
-            if(rawData[0] == 11)
+            if(rawData[0] == PacketManager.TYPE_VARPACK)
             {
                 foreach (Packet p in PacketManager.DecompileVARPACK(new Packet(rawData)))
                 {
@@ -637,7 +637,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
         {
             switch(packet.CUSTOM_TYPE)
             {
-                case 0:
+                case PacketManager.CUSTOMTYPE_CHATMESSAGE:
                     //ChatMessage
                     chatMessages.Add(((ChatMessage)packet.CUSTOM_VALUE).message);
                     RelayChatMessage(((ChatMessage)packet.CUSTOM_VALUE));
@@ -760,19 +760,19 @@ namespace ProceduralDungeonToolkit.Multiplayer
                 // slot number, followed by /lobbyRefresh.
                 if (connectedClients[0].slotFilled)
                 {
-                    tcpSendQueue.Enqueue(PacketManager.GetStringPacket(player.connectionid, 0, connectedClients[0].username));
+                    tcpSendQueue.Enqueue(PacketManager.GetStringPacket(player.connectionid, NetVar.STRING_SLOT1NAME, connectedClients[0].username));
                 }
                 if (connectedClients[1].slotFilled)
                 {
-                    tcpSendQueue.Enqueue(PacketManager.GetStringPacket(player.connectionid, 1, connectedClients[1].username));
+                    tcpSendQueue.Enqueue(PacketManager.GetStringPacket(player.connectionid, NetVar.STRING_SLOT2NAME, connectedClients[1].username));
                 }
                 if (connectedClients[2].slotFilled)
                 {
-                    tcpSendQueue.Enqueue(PacketManager.GetStringPacket(player.connectionid, 2, connectedClients[2].username));
+                    tcpSendQueue.Enqueue(PacketManager.GetStringPacket(player.connectionid, NetVar.STRING_SLOT3NAME, connectedClients[2].username));
                 }
                 if (connectedClients[3].slotFilled)
                 {
-                    tcpSendQueue.Enqueue(PacketManager.GetStringPacket(player.connectionid, 3, connectedClients[3].username));
+                    tcpSendQueue.Enqueue(PacketManager.GetStringPacket(player.connectionid, NetVar.STRING_SLOT4NAME, connectedClients[3].username));
                 }
                 tcpSendQueue.Enqueue(PacketManager.BuildCMDPacket(player.connectionid, "/lobbyRefresh"));
                 lobbyRefresh = true;
@@ -782,8 +782,8 @@ namespace ProceduralDungeonToolkit.Multiplayer
         void StopServer()
         {
             running = false;
-            ptcp.Stop();
-            udpInSock.socket.Close();
+            tcpListener.Stop();
+            udpManager.socket.Close();
             udpOutThread.Abort();
             tcpOutThread.Abort();
             udpInThread.Abort();
@@ -834,7 +834,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
 
         public class State
         {
-            public byte[] buffer = new byte[256];
+            public byte[] buffer = new byte[PacketManager.BUFFERSIZE];
         }
 
         State state = new State();
@@ -884,7 +884,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
             // Each completion posts the next receive once it has handed its datagram on, so a
             // single call keeps receiving until the socket is closed, and the next datagram cannot
             // overwrite the buffer or epFrom first. Datagrams are read into a 256-byte buffer.
-            socket.BeginReceiveFrom(state.buffer, 0, 256, SocketFlags.None, ref epFrom, recv = (ar) =>
+            socket.BeginReceiveFrom(state.buffer, 0, PacketManager.BUFFERSIZE, SocketFlags.None, ref epFrom, recv = (ar) =>
             {
                 State so = (State)ar.AsyncState;
                 int bytes = socket.EndReceiveFrom(ar, ref epFrom);
@@ -900,7 +900,7 @@ namespace ProceduralDungeonToolkit.Multiplayer
                 {
                     client.OnDataReceived(received);
                 }
-                socket.BeginReceiveFrom(so.buffer, 0, 256, SocketFlags.None, ref epFrom, recv, so);
+                socket.BeginReceiveFrom(so.buffer, 0, PacketManager.BUFFERSIZE, SocketFlags.None, ref epFrom, recv, so);
             }, state);
         }
     }
