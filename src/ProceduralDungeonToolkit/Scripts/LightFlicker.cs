@@ -35,8 +35,8 @@ namespace ProceduralDungeonToolkit.Scripts
                 flicktimer = 0;
                 // A random whole step in [-max, max] times 1% of intensity. With max 5 and
                 // intensity 2, steps are multiples of 0.02, up to ±0.1.
-                float pp = (float)((rand.Next(max * 2 + 1) - max) * (0.01 * intensity));
-                lightSource.intensity += pp;
+                float step = (float)((rand.Next(max * 2 + 1) - max) * (0.01 * intensity));
+                lightSource.intensity += step;
                 // Keeps the light within maxChange of the intensity it started with.
                 if (lightSource.intensity < defaultIntensity - maxChange)
                     lightSource.intensity = defaultIntensity - maxChange;
