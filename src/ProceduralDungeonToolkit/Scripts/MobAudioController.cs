@@ -14,7 +14,7 @@ namespace ProceduralDungeonToolkit.Scripts
 
 		int lastClip;
 
-		int lctemp;
+		int nextClip;
 
 
 		// Use this for initialization
@@ -45,9 +45,9 @@ namespace ProceduralDungeonToolkit.Scripts
 			if((stepTimer += Time.deltaTime) >= stepDelay) {
 				stepTimer = 0;
 				do{
-					lctemp = rand.Next(clips.Length);
-				} while(lctemp == lastClip && clips.Length > 1);
-				lastClip = lctemp;
+					nextClip = rand.Next(clips.Length);
+				} while(nextClip == lastClip && clips.Length > 1);
+				lastClip = nextClip;
 				audioSource.clip = clips[lastClip]; 
 				audioSource.Play ();
 			}
