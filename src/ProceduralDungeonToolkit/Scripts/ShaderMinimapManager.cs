@@ -11,7 +11,7 @@ namespace ProceduralDungeonToolkit.Scripts
         public UnityEngine.UI.Image rend; //Renderer on which shaders are rendered
 
         public int positionUpdateDelay = 60;
-        int puc;
+        int positionUpdateCounter;
 
         public void Start()
         {
@@ -22,12 +22,12 @@ namespace ProceduralDungeonToolkit.Scripts
         {
             if (gen.generated)
             {
-                // puc counts 0 to 60 before it resets, so at the default the position is sent once
-                // every 61 frames.
-                if (puc++ >= positionUpdateDelay)
+                // positionUpdateCounter counts 0 to 60 before it resets, so at the default the
+                // position is sent once every 61 frames.
+                if (positionUpdateCounter++ >= positionUpdateDelay)
                 {
                     SendPlayerPositionToShader();
-                    puc = 0;
+                    positionUpdateCounter = 0;
                 }
             }
         }
@@ -66,10 +66,9 @@ namespace ProceduralDungeonToolkit.Scripts
                 {
                     for (int j = 0; j < mapHeight; j++)
                     {
-                        uint tempCol = ((uint)(int)mapData[f,i,j]);
                         // The Color32 is widened to a float Color, so each channel holds its byte
                         // divided by 255.
-                        data[i + j * mapWidth] = UIntToColor32(tempCol);
+                        data[i + j * mapWidth] = UIntToColor32((uint)mapData[f,i,j]);
                     }
                 }
 
