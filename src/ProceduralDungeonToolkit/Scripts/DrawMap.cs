@@ -112,11 +112,11 @@ namespace ProceduralDungeonToolkit.Scripts{
 
             // A range r marks a square of (2r+1)² cells around the position, not a circle. With r
             // = 2, that is 25 cells.
-            for(int pppx = -range; pppx <= range; pppx ++){
-                for(int pppy = -range; pppy <= range; pppy++){
+            for(int dx = -range; dx <= range; dx ++){
+                for(int dy = -range; dy <= range; dy++){
 
-                int temp_x = x + pppx;
-                int temp_z = y + pppy;
+                int temp_x = x + dx;
+                int temp_z = y + dy;
                 if(level < levels && level >= 0 && temp_x >= 0 && temp_x <= width && temp_z >= 0 && temp_z <= height){
                 if(!explorable || explorationmap[level,temp_x,temp_z] == false){
                 explorationmap[level,temp_x,temp_z] = true;
