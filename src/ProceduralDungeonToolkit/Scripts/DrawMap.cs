@@ -229,8 +229,7 @@ namespace ProceduralDungeonToolkit.Scripts{
 
                         if(!multiFloor){    //non multifloor for overview or paper styled maps. 
                            try{ 
-                            TileType t = dungeon[py,x,z]; //represents the current floor
-                            if((int)dungeon[py,x,z] == 0 ){c = new Color(0,0,0,0); 
+                            if(dungeon[py,x,z] == TileType.Empty ){c = new Color(0,0,0,0); 
                             }else{
                                
                             c = getTypeColor(dungeon[py,x,z]);
@@ -277,11 +276,9 @@ namespace ProceduralDungeonToolkit.Scripts{
                                     // tileFound stays true for the rest of the three-floor walk.
                                     // An empty floor visited later then keeps the colour left by
                                     // an earlier one instead of clearing it.
-                                    if((int)current != (int)TileType.Empty ||  (int)currentpy != (int)TileType.Empty ){tileFound = true;}
+                                    if(current != TileType.Empty ||  currentpy != TileType.Empty ){tileFound = true;}
 
-                                    TileType t = current; 
-                                    
-                                    if((int)current == 0 ){
+                                    if(current == TileType.Empty ){
                                         if(tileFound == false){
                                             c = new Color(0,0,0, 0);// default transparent black
                                         }
@@ -299,7 +296,7 @@ namespace ProceduralDungeonToolkit.Scripts{
                                     if(!drawmap || (explorable && explorationmap[py,x,z] == false)){
                                         c = new Color(0,0,0, 0);// default transparent black
                                         colorset = true;    
-                                    }else if(i != py && (int)currentpy == (int)TileType.Empty && (int)current != (int)TileType.Empty){
+                                    }else if(i != py && currentpy == TileType.Empty && current != TileType.Empty){
                                         c = new Color(c.r*.2f,c.g*.2f,c.b*.2f);
                                         colorset = true;  
                                     }
