@@ -442,28 +442,28 @@ namespace ProceduralDungeonToolkit.Scripts{
             Color c;
             // The file is rewritten whole, with a header, a count, and then an 8-line block for
             // each type. LoadTypeColors reads back exactly this layout.
-            StreamWriter W = new StreamWriter(Application.dataPath + "/Procedural Dungeon Toolkit/Resources/PDTFiles/Saved Data/MapColors.txt");
+            StreamWriter writer = new StreamWriter(Application.dataPath + "/Procedural Dungeon Toolkit/Resources/PDTFiles/Saved Data/MapColors.txt");
 
-            W.WriteLine("- Map HUD Color Data Archive -");
+            writer.WriteLine("- Map HUD Color Data Archive -");
 
-            W.WriteLine("Count :" + typeColors.Keys.Count);
+            writer.WriteLine("Count :" + typeColors.Keys.Count);
 
             foreach(TileType t in typeColors.Keys){
             typeColors.TryGetValue(t,out c);
-            W.WriteLine("- Element Start -");
+            writer.WriteLine("- Element Start -");
             // The numeric value is what gets loaded. The name is written for readability only and
             // is skipped on read.
-            W.WriteLine("TypeValue :" + (short)t);
-            W.WriteLine("TypeName :" + Enum.GetName(typeof(TileType),t));
+            writer.WriteLine("TypeValue :" + (short)t);
+            writer.WriteLine("TypeName :" + Enum.GetName(typeof(TileType),t));
             // Components are written and parsed with the invariant culture, so the file reads back
             // on any locale.
-            W.WriteLine("R :" + c.r.ToString(System.Globalization.CultureInfo.InvariantCulture));
-            W.WriteLine("G :" + c.g.ToString(System.Globalization.CultureInfo.InvariantCulture));
-            W.WriteLine("B :" + c.b.ToString(System.Globalization.CultureInfo.InvariantCulture));
-            W.WriteLine("A :" + c.a.ToString(System.Globalization.CultureInfo.InvariantCulture));
+            writer.WriteLine("R :" + c.r.ToString(System.Globalization.CultureInfo.InvariantCulture));
+            writer.WriteLine("G :" + c.g.ToString(System.Globalization.CultureInfo.InvariantCulture));
+            writer.WriteLine("B :" + c.b.ToString(System.Globalization.CultureInfo.InvariantCulture));
+            writer.WriteLine("A :" + c.a.ToString(System.Globalization.CultureInfo.InvariantCulture));
             }
 
-            W.Close();
+            writer.Close();
         }
       
          public static void LoadTypeColors(){ //imports color data from Resources/PDTFiles/Saved Data/MapColors.txt
@@ -525,41 +525,41 @@ namespace ProceduralDungeonToolkit.Scripts{
 
             }
             // The resource path has no extension, as Resources.Load requires.
-            StringReader R_ = new StringReader(((TextAsset)Resources.Load("PDTFiles/Saved Data/MapColors", typeof(TextAsset))).text);
+            StringReader resourceReader = new StringReader(((TextAsset)Resources.Load("PDTFiles/Saved Data/MapColors", typeof(TextAsset))).text);
 
-            R_.ReadLine(); //skip header
-            if((l = R_.ReadLine()).Contains("Count :")){
+            resourceReader.ReadLine(); //skip header
+            if((l = resourceReader.ReadLine()).Contains("Count :")){
                 count = int.Parse(l.Replace("Count :",""));
             }
 
             for(int i = 0; i < count; i ++){
             
-            R_.ReadLine();
+            resourceReader.ReadLine();
 
-            if((l = R_.ReadLine()).Contains("TypeValue :")){
+            if((l = resourceReader.ReadLine()).Contains("TypeValue :")){
                 currentShort = short.Parse(l.Replace("TypeValue :",""));
             }
             currentTileType = (TileType)currentShort;
 
             
-            R_.ReadLine(); 
-            if((l = R_.ReadLine()).Contains("R :")){
+            resourceReader.ReadLine(); 
+            if((l = resourceReader.ReadLine()).Contains("R :")){
                 R = float.Parse(l.Replace("R :",""), System.Globalization.CultureInfo.InvariantCulture);
             }
-            if((l = R_.ReadLine()).Contains("G :")){
+            if((l = resourceReader.ReadLine()).Contains("G :")){
                 G = float.Parse(l.Replace("G :",""), System.Globalization.CultureInfo.InvariantCulture);
             }
-            if((l = R_.ReadLine()).Contains("B :")){
+            if((l = resourceReader.ReadLine()).Contains("B :")){
                 B = float.Parse(l.Replace("B :",""), System.Globalization.CultureInfo.InvariantCulture);
             }
-            if((l = R_.ReadLine()).Contains("A :")){
+            if((l = resourceReader.ReadLine()).Contains("A :")){
                 A = float.Parse(l.Replace("A :",""), System.Globalization.CultureInfo.InvariantCulture);
             }
 
             typeColors.Add(currentTileType,new Color(R, G, B, A));
             }
 
-            R_.Close();
+            resourceReader.Close();
             
          }
 
