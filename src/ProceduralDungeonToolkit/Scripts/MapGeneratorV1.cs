@@ -421,14 +421,14 @@ namespace ProceduralDungeonToolkit.Scripts
         //Loop through the entire map , look for Entrance tiles , if found , randomly grow the size and shape of the entrance tile area
         public void growRooms(int roomsize, int roomrand)
         {
-            bool con;
+            bool blocked;
             for (int y = 0; y <= mapsize; y++)
             {
                 for (int x = 0; x <= mapsize; x++)
                 {
                     for (int h = levels; h >= 0; h--)
                     {
-                        con = false;
+                        blocked = false;
                         if (x >= (roomsize + roomrand) && x <= (mapsize - (roomsize + roomrand)) &&
                             y >= (roomsize + roomrand) && y <= (mapsize - (roomsize + roomrand)) && 
                             h >= 0 && h <= (levels - 1))
@@ -460,7 +460,7 @@ namespace ProceduralDungeonToolkit.Scripts
                                         {
                                             for (int i = -(r.Next(roomrand) + roomsize); i <= (r.Next(roomrand) + roomsize); i++) // same , but y direction
                                             {
-                                                con = false; //con = false
+                                                blocked = false; //blocked = false
                                                 for (int k = -1; k <= 1; k++)
                                                 {
                                                     for (int c = -1; c <= 1; c++)
@@ -475,11 +475,11 @@ namespace ProceduralDungeonToolkit.Scripts
                                                             map[h, x + j + k, y + i + c] == TileType.Entrance2 ||
                                                             map[h, x + j + k, y + i + c] == TileType.Staircase)
                                                         {
-                                                            con = true;                                               // So that rooms dont EAT other stuff
+                                                            blocked = true;                                           // So that rooms dont EAT other stuff
                                                         }
                                                     }
                                                 }
-                                                if (!con)
+                                                if (!blocked)
                                                     map[h, x + j, y + i] = (r.Next(1000)) % 20 == 0 ? TileType.Chest : TileType.Room; // type = room , except for 1/20 chance to make chest
                                             }
                                         }
@@ -491,7 +491,7 @@ namespace ProceduralDungeonToolkit.Scripts
                                         {
                                             for (int i = -(r.Next(roomrand) + roomsize); i <= (r.Next(roomrand) + roomsize); i++)
                                             {
-                                                con = false;
+                                                blocked = false;
                                                 for (int k = -1; k <= 1; k++)
                                                 {
                                                     for (int c = -1; c <= 1; c++)
@@ -501,11 +501,11 @@ namespace ProceduralDungeonToolkit.Scripts
                                                             map[h, x + j + k, y + i + c] == TileType.Entrance ||
                                                             map[h, x + j + k, y + i + c] == TileType.Staircase)
                                                         {
-                                                            con = true;                                               // So that Rooms Don't EAT other stuff
+                                                            blocked = true;                                           // So that Rooms Don't EAT other stuff
                                                         }
                                                     }
                                                 }
-                                                if (!con)
+                                                if (!blocked)
                                                     map[h, x + j, y + i] = (r.Next(1000)) % 20 == 0 ? TileType.Chest : TileType.Room2; // type = room2 , except for 1/20 chance to make chest
                                             }
                                         }
