@@ -41,7 +41,7 @@ namespace ProceduralDungeonToolkit.Scripts
         private Vector3 handStart = Vector3.zero;
         private Vector3 pivotStart = Vector3.zero;
 
-        private float startTime;
+        private float leanStartTime;
         private float equipStartTime;
         private float crouchStartTime;
 
@@ -132,14 +132,14 @@ namespace ProceduralDungeonToolkit.Scripts
 
             if (Input.GetKeyDown(leanLeft))
             {
-                startTime = Time.time;
+                leanStartTime = Time.time;
                 leaningLeft = true;
             }
             if (leaningLeft)
             {
                 // Roll grows with elapsed time times leanSpeed, e.g. the default 0.1 reaches
                 // maxAngle after 10 s.
-                pivot.localRotation = Quaternion.Lerp(Quaternion.identity, Quaternion.Euler(0, 0, maxAngle), (Time.time - startTime) * leanSpeed);
+                pivot.localRotation = Quaternion.Lerp(Quaternion.identity, Quaternion.Euler(0, 0, maxAngle), (Time.time - leanStartTime) * leanSpeed);
             }
             if (Input.GetKeyUp(leanLeft))
             {
@@ -147,23 +147,23 @@ namespace ProceduralDungeonToolkit.Scripts
                 // stopped.
                 currentRot = pivot.localRotation;
                 leaningLeft = false;
-                startTime = Time.time;
+                leanStartTime = Time.time;
             }
 
             if (Input.GetKeyDown(leanRight))
             {
-                startTime = Time.time;
+                leanStartTime = Time.time;
                 leaningRight = true;
             }
             if (leaningRight)
             {
-                pivot.localRotation = Quaternion.Lerp(Quaternion.identity, Quaternion.Euler(0, 0, -maxAngle), (Time.time - startTime) * leanSpeed);
+                pivot.localRotation = Quaternion.Lerp(Quaternion.identity, Quaternion.Euler(0, 0, -maxAngle), (Time.time - leanStartTime) * leanSpeed);
             }
             if (Input.GetKeyUp(leanRight))
             {
                 leaningRight = false;
                 currentRot = pivot.localRotation;
-                startTime = Time.time;
+                leanStartTime = Time.time;
             }
 
             // With neither lean key held, the pivot eases back to upright at the same rate.
@@ -171,7 +171,7 @@ namespace ProceduralDungeonToolkit.Scripts
             {
                 try
                 {
-                    pivot.localRotation = Quaternion.Lerp(currentRot, Quaternion.identity, (Time.time - startTime) * leanSpeed);
+                    pivot.localRotation = Quaternion.Lerp(currentRot, Quaternion.identity, (Time.time - leanStartTime) * leanSpeed);
                 }
                 catch { }
             }
