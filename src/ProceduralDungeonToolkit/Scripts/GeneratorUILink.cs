@@ -35,11 +35,11 @@ namespace ProceduralDungeonToolkit.Scripts
                 // Parsing as double reads out-of-range input without int overflow, and holds the
                 // int limits exactly, so "2147483648" is rewritten to 2147483647.
                 double inp = double.Parse(seedField.text);
-                if(inp > 2147483647)
+                if(inp > Int32.MaxValue)
                 {
                     seedField.text = Int32.MaxValue.ToString();
                 }
-                else if(inp < -2147483648)
+                else if(inp < Int32.MinValue)
                 {
                     seedField.text = Int32.MinValue.ToString();
                 }
