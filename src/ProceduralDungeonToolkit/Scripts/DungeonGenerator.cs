@@ -1436,7 +1436,7 @@ namespace ProceduralDungeonToolkit.Scripts {
         /// at the end if nothing was placed.
         /// </summary>
         private void PlaceObjectsOnTile(int i, int j, int l) {
-            int n, b = l, c = i, d = j;
+            int n, nodeL = l, nodeI = i, nodeJ = j;
             TileType center = TileType.NOTLOADED,
                     north = TileType.NOTLOADED,
                     east = TileType.NOTLOADED,
@@ -1461,9 +1461,9 @@ namespace ProceduralDungeonToolkit.Scripts {
 
             //Init Game obj
             nodes[l, i, j] = new GameObject();
-            GameObject tempgameobj = new GameObject();
-            tempgameobj.transform.parent = nodes[l, i, j].transform; ;
-            tempgameobj.name = "NodeObjects";
+            GameObject nodeObjects = new GameObject();
+            nodeObjects.transform.parent = nodes[l, i, j].transform; ;
+            nodeObjects.name = "NodeObjects";
             nodes[l, i, j].name = "Node ( " + i + " , " + j + " )";
             nodes[l, i, j].transform.parent = this.gameObject.transform;
             nodes[l, i, j].SetActive(true);
@@ -1756,9 +1756,9 @@ namespace ProceduralDungeonToolkit.Scripts {
                         for (int patterni = 0; patterni < n1.extraPatterns.Count; patterni++) {
                             // Pattern offsets and the direction variants below move i, j and l.
                             // They are reset to the node's own tile before each pattern.
-                            l = b;
-                            i = c;
-                            j = d;
+                            l = nodeL;
+                            i = nodeI;
+                            j = nodeJ;
 
                             // A pattern with an offset is tested against the tile at that offset.
                             // useStoredEntrance records that the neighbour values are now for a
@@ -1808,8 +1808,8 @@ namespace ProceduralDungeonToolkit.Scripts {
                                     // -1) eastbound and (-2, +1) westbound, relative to the node's
                                     // tile.
                                     if (n1.genRequirements.xOffset != 0 || n1.genRequirements.yOffset != 0) {
-                                        j = d;
-                                        i = c;
+                                        j = nodeJ;
+                                        i = nodeI;
                                         switch (directionOfPattern) {
                                             case OrientationEnum.Southbound:
                                                 j -= n1.genRequirements.yOffset;
@@ -1830,8 +1830,8 @@ namespace ProceduralDungeonToolkit.Scripts {
                                         // i and j go back to the node's tile right after the
                                         // neighbour read, because objects are always placed on the
                                         // node itself, not on the offset tile.
-                                        j = d;
-                                        i = c;
+                                        j = nodeJ;
+                                        i = nodeI;
                                     }
                                     n1.genRequirements = (NeighborRequirements)originalRequirements.Clone();
                                     switch (directionOfPattern) {
@@ -1945,9 +1945,9 @@ namespace ProceduralDungeonToolkit.Scripts {
 
                         // Restore the node's own tile before placing, since pattern offsets may
                         // have moved i, j and l.
-                        l = b;
-                        i = c;
-                        j = d;
+                        l = nodeL;
+                        i = nodeI;
+                        j = nodeJ;
 
                         //EXAMPLE on how to correctly make use of the new patterns.
                         if (currentObjectMatchedPatterns.Keys.Count > 0) {
