@@ -1735,15 +1735,15 @@ namespace ProceduralDungeonToolkit.Scripts {
             }
 
             // Custom objects each draw a fresh roll, after all built-in pieces have drawn theirs.
-            foreach (CustomObject n1 in customObjectContainer.list.customObjects) {
+            foreach (CustomObject customObj in customObjectContainer.list.customObjects) {
                 n = rand.Next(200);
 
                 //Basic patterns still need to be checked, but they will be converted into an extended pattern in memory.
-                if (n1.toggle) {
+                if (customObj.toggle) {
                     // scaledChance is compared against n / 200, a value in [0, 0.995]. For
                     // example, scaledChance 0.25 accepts n from 0 to 50, which is 51 of 200 rolls.
                     // Objects with useChance off skip the roll but still consume it.
-                    if ((((float)n / 200f) <= n1.scaledChance) || !n1.useChance) {
+                    if ((((float)n / 200f) <= customObj.scaledChance) || !customObj.useChance) {
                         currentObjectMatchedPatterns = new Dictionary<int, List<MatchedPatternInfo>>();
                         // Keys 1 to 4 count how many patterns matched northbound, southbound,
                         // eastbound and westbound. They are indexed by dirIndex + 1.
@@ -1753,7 +1753,7 @@ namespace ProceduralDungeonToolkit.Scripts {
                         matchStates.Add(3,0);
                         matchStates.Add(4,0);
                         var orientation = OrientationEnum.Automatic;
-                        for (int patterni = 0; patterni < n1.extraPatterns.Count; patterni++) {
+                        for (int patterni = 0; patterni < customObj.extraPatterns.Count; patterni++) {
                             // Pattern offsets and the direction variants below move i, j and l.
                             // They are reset to the node's own tile before each pattern.
                             l = nodeL;
@@ -1764,11 +1764,11 @@ namespace ProceduralDungeonToolkit.Scripts {
                             // useStoredEntrance records that the neighbour values are now for a
                             // shifted tile, so the next pattern without an offset reloads the
                             // node's own neighbours.
-                            if ((n1.extraPatterns[patterni].levelOffset) != 0 || (n1.extraPatterns[patterni].xOffset) != 0 ||
-                                (n1.extraPatterns[patterni].yOffset) != 0) {
-                                l += n1.extraPatterns[patterni].levelOffset;
-                                i += n1.extraPatterns[patterni].xOffset;
-                                j += n1.extraPatterns[patterni].yOffset;
+                            if ((customObj.extraPatterns[patterni].levelOffset) != 0 || (customObj.extraPatterns[patterni].xOffset) != 0 ||
+                                (customObj.extraPatterns[patterni].yOffset) != 0) {
+                                l += customObj.extraPatterns[patterni].levelOffset;
+                                i += customObj.extraPatterns[patterni].xOffset;
+                                j += customObj.extraPatterns[patterni].yOffset;
                                 TryGetNeighbors(i, j, l, ref center, ref north, ref northeast, ref northwest,
                                     ref east, ref west, ref south, ref southeast, ref southwest,
                                     ref above, ref below);
@@ -1790,12 +1790,12 @@ namespace ProceduralDungeonToolkit.Scripts {
                             // genRequirements is overwritten with a clone of the current pattern.
                             // The stored extraPatterns entries are never mutated by the direction
                             // variants.
-                            n1.genRequirements = (NeighborRequirements)n1.extraPatterns[patterni].Clone();
-                            NeighborRequirements originalRequirements = (NeighborRequirements)n1.genRequirements.Clone();
+                            customObj.genRequirements = (NeighborRequirements)customObj.extraPatterns[patterni].Clone();
+                            NeighborRequirements originalRequirements = (NeighborRequirements)customObj.genRequirements.Clone();
                             // A fixed Northbound, Southbound, Eastbound or Westbound orientation
                             // overrides the direction the pattern matched in. Automatic and Random
                             // take the direction from the match.
-                            var orientationSet = (n1.orientation != OrientationEnum.Automatic && n1.orientation != OrientationEnum.Random) ? true : false;
+                            var orientationSet = (customObj.orientation != OrientationEnum.Automatic && customObj.orientation != OrientationEnum.Random) ? true : false;
 
                             //The pattern is checked northbound first. Auto directional objects then also check the
                             //southbound, eastbound and westbound variants of the pattern.
@@ -1807,21 +1807,21 @@ namespace ProceduralDungeonToolkit.Scripts {
                                     // example, offset (x 1, y 2) becomes (-1, -2) southbound, (+2,
                                     // -1) eastbound and (-2, +1) westbound, relative to the node's
                                     // tile.
-                                    if (n1.genRequirements.xOffset != 0 || n1.genRequirements.yOffset != 0) {
+                                    if (customObj.genRequirements.xOffset != 0 || customObj.genRequirements.yOffset != 0) {
                                         j = nodeJ;
                                         i = nodeI;
                                         switch (directionOfPattern) {
                                             case OrientationEnum.Southbound:
-                                                j -= n1.genRequirements.yOffset;
-                                                i -= n1.genRequirements.xOffset;
+                                                j -= customObj.genRequirements.yOffset;
+                                                i -= customObj.genRequirements.xOffset;
                                                 break;
                                             case OrientationEnum.Eastbound:
-                                                i += n1.genRequirements.yOffset;
-                                                j -= n1.genRequirements.xOffset;
+                                                i += customObj.genRequirements.yOffset;
+                                                j -= customObj.genRequirements.xOffset;
                                                 break;
                                             case OrientationEnum.Westbound:
-                                                i -= n1.genRequirements.yOffset;
-                                                j += n1.genRequirements.xOffset;
+                                                i -= customObj.genRequirements.yOffset;
+                                                j += customObj.genRequirements.xOffset;
                                                 break;
                                         }
                                         TryGetNeighbors(i, j, l, ref center, ref north, ref northeast, ref northwest,
@@ -1833,16 +1833,16 @@ namespace ProceduralDungeonToolkit.Scripts {
                                         j = nodeJ;
                                         i = nodeI;
                                     }
-                                    n1.genRequirements = (NeighborRequirements)originalRequirements.Clone();
+                                    customObj.genRequirements = (NeighborRequirements)originalRequirements.Clone();
                                     switch (directionOfPattern) {
                                         case OrientationEnum.Southbound:
-                                            n1.genRequirements.initSouthboundVariant();
+                                            customObj.genRequirements.initSouthboundVariant();
                                             break;
                                         case OrientationEnum.Eastbound:
-                                            n1.genRequirements.initEastboundVariant();
+                                            customObj.genRequirements.initEastboundVariant();
                                             break;
                                         case OrientationEnum.Westbound:
-                                            n1.genRequirements.initWestboundVariant();
+                                            customObj.genRequirements.initWestboundVariant();
                                             break;
                                     }
                                 }
@@ -1850,17 +1850,17 @@ namespace ProceduralDungeonToolkit.Scripts {
                                 // A side set to NOREQUIREMENT matches anything. The below side has
                                 // no such escape, so it must match through IsTileTypeMatching
                                 // alone.
-                                requirementsMet = (TileTypeUtils.IsTileTypeMatching(n1.genRequirements.northeast, northeast) || n1.genRequirements.northeast == TileType.NOREQUIREMENT)
-                                    && (TileTypeUtils.IsTileTypeMatching(n1.genRequirements.north, north) || n1.genRequirements.north == TileType.NOREQUIREMENT)
-                                    && (TileTypeUtils.IsTileTypeMatching(n1.genRequirements.northwest, northwest) || n1.genRequirements.northwest == TileType.NOREQUIREMENT)
-                                    && (TileTypeUtils.IsTileTypeMatching(n1.genRequirements.east, east) || n1.genRequirements.east == TileType.NOREQUIREMENT)
-                                    && (TileTypeUtils.IsTileTypeMatching(n1.genRequirements.center, center) || n1.genRequirements.center == TileType.NOREQUIREMENT)
-                                    && (TileTypeUtils.IsTileTypeMatching(n1.genRequirements.west, west) || n1.genRequirements.west == TileType.NOREQUIREMENT)
-                                    && (TileTypeUtils.IsTileTypeMatching(n1.genRequirements.southeast, southeast) || n1.genRequirements.southeast == TileType.NOREQUIREMENT)
-                                    && (TileTypeUtils.IsTileTypeMatching(n1.genRequirements.south, south) || n1.genRequirements.south == TileType.NOREQUIREMENT)
-                                    && (TileTypeUtils.IsTileTypeMatching(n1.genRequirements.southwest, southwest) || n1.genRequirements.southwest == TileType.NOREQUIREMENT)
-                                    && (TileTypeUtils.IsTileTypeMatching(n1.genRequirements.above, above) || n1.genRequirements.above == TileType.NOREQUIREMENT)
-                                    && TileTypeUtils.IsTileTypeMatching(n1.genRequirements.below, below);
+                                requirementsMet = (TileTypeUtils.IsTileTypeMatching(customObj.genRequirements.northeast, northeast) || customObj.genRequirements.northeast == TileType.NOREQUIREMENT)
+                                    && (TileTypeUtils.IsTileTypeMatching(customObj.genRequirements.north, north) || customObj.genRequirements.north == TileType.NOREQUIREMENT)
+                                    && (TileTypeUtils.IsTileTypeMatching(customObj.genRequirements.northwest, northwest) || customObj.genRequirements.northwest == TileType.NOREQUIREMENT)
+                                    && (TileTypeUtils.IsTileTypeMatching(customObj.genRequirements.east, east) || customObj.genRequirements.east == TileType.NOREQUIREMENT)
+                                    && (TileTypeUtils.IsTileTypeMatching(customObj.genRequirements.center, center) || customObj.genRequirements.center == TileType.NOREQUIREMENT)
+                                    && (TileTypeUtils.IsTileTypeMatching(customObj.genRequirements.west, west) || customObj.genRequirements.west == TileType.NOREQUIREMENT)
+                                    && (TileTypeUtils.IsTileTypeMatching(customObj.genRequirements.southeast, southeast) || customObj.genRequirements.southeast == TileType.NOREQUIREMENT)
+                                    && (TileTypeUtils.IsTileTypeMatching(customObj.genRequirements.south, south) || customObj.genRequirements.south == TileType.NOREQUIREMENT)
+                                    && (TileTypeUtils.IsTileTypeMatching(customObj.genRequirements.southwest, southwest) || customObj.genRequirements.southwest == TileType.NOREQUIREMENT)
+                                    && (TileTypeUtils.IsTileTypeMatching(customObj.genRequirements.above, above) || customObj.genRequirements.above == TileType.NOREQUIREMENT)
+                                    && TileTypeUtils.IsTileTypeMatching(customObj.genRequirements.below, below);
 
                                 //if 'invertedPatternMode' is false (default), the object will spawn if the pattern is matched                               
                                 //if set to true, it will have the opposite behavior. if the pattern is matched, the object will NOT spawn. You must also specify it in
@@ -1869,11 +1869,11 @@ namespace ProceduralDungeonToolkit.Scripts {
                                 //EXAMPLE #2 -- False       Pattern isnt' false | don't spawn
                                 //EXAMPLE #3 -- True        Pattern is true | spawn Object
                                 //EXAMPLE #4 -- False       Pattern is false | spawn Object
-                                if (requirementsMet || n1.autoDirectional) {
+                                if (requirementsMet || customObj.autoDirectional) {
                                     // A direction counts as matched when the pattern result
                                     // differs from invertedPatternMode. An inverted pattern counts
                                     // when the neighbourhood does not match.
-                                    if (requirementsMet != n1.genRequirements.invertedPatternMode) {
+                                    if (requirementsMet != customObj.genRequirements.invertedPatternMode) {
                                         matchStates[dirIndex + 1]++;
                                     }
                                 }
@@ -1886,12 +1886,12 @@ namespace ProceduralDungeonToolkit.Scripts {
                                 }
 
                                 //An unmatched direction moves straight on to the next variant.
-                                if (!requirementsMet && n1.autoDirectional && directionOfPattern != OrientationEnum.Westbound) {
+                                if (!requirementsMet && customObj.autoDirectional && directionOfPattern != OrientationEnum.Westbound) {
                                     continue;
                                 }
 
                                 if (orientationSet) { 
-                                    switch (n1.orientation) {
+                                    switch (customObj.orientation) {
                                         case OrientationEnum.Northbound:
                                             direction = -1;
                                             horizontal = false;
@@ -1911,7 +1911,7 @@ namespace ProceduralDungeonToolkit.Scripts {
                                     }
                                 }
 
-                                if (n1.genRequirements.invertedPatternMode != requirementsMet) {
+                                if (customObj.genRequirements.invertedPatternMode != requirementsMet) {
                                     lastPatternInfo = new MatchedPatternInfo();
                                     lastPatternInfo.direction = direction;
                                     lastPatternInfo.horizontal = horizontal;
@@ -1932,12 +1932,12 @@ namespace ProceduralDungeonToolkit.Scripts {
                                 // from the unrotated pattern rather than from an already rotated
                                 // one.
                                 if (r) {
-                                    n1.genRequirements = (NeighborRequirements)originalRequirements.Clone();
+                                    customObj.genRequirements = (NeighborRequirements)originalRequirements.Clone();
                                 }
 
                                 // Objects that are not auto-directional test only the northbound
                                 // form of each pattern.
-                                if (!n1.autoDirectional) {
+                                if (!customObj.autoDirectional) {
                                     break;
                                 }
                             }
@@ -1955,19 +1955,19 @@ namespace ProceduralDungeonToolkit.Scripts {
                             // For Random orientation, one matched direction is chosen.
                             // All_Required only offers a direction in which every pattern matched,
                             // and other modes offer any direction with at least one match.
-                            if (n1.orientation == OrientationEnum.Random) {
+                            if (customObj.orientation == OrientationEnum.Random) {
                                 availableOrientations = new List<OrientationEnum>();
-                                if (n1.extraPatternMode == PatternSelectionMode.All_Required) {
-                                    if (matchStates[1] == n1.extraPatterns.Count) {
+                                if (customObj.extraPatternMode == PatternSelectionMode.All_Required) {
+                                    if (matchStates[1] == customObj.extraPatterns.Count) {
                                         availableOrientations.Add(OrientationEnum.Northbound);
                                     }
-                                    if (matchStates[2] == n1.extraPatterns.Count) {
+                                    if (matchStates[2] == customObj.extraPatterns.Count) {
                                         availableOrientations.Add(OrientationEnum.Southbound);
                                     }
-                                    if (matchStates[3] == n1.extraPatterns.Count) {
+                                    if (matchStates[3] == customObj.extraPatterns.Count) {
                                         availableOrientations.Add(OrientationEnum.Eastbound);
                                     }
-                                    if (matchStates[4] == n1.extraPatterns.Count) {
+                                    if (matchStates[4] == customObj.extraPatterns.Count) {
                                         availableOrientations.Add(OrientationEnum.Westbound);
                                     }
                                 }
@@ -1991,7 +1991,7 @@ namespace ProceduralDungeonToolkit.Scripts {
                                 }
                             }
 
-                            switch (n1.extraPatternMode) {
+                            switch (customObj.extraPatternMode) {
 
 
                                 // This option makes multiple objects with respect to how many patterns are added.
@@ -2001,11 +2001,11 @@ namespace ProceduralDungeonToolkit.Scripts {
                                     // All mode places one object for every recorded match of every
                                     // pattern. With Random orientation, only matches facing the
                                     // chosen direction are placed.
-                                    for (int r = 0; r < n1.extraPatterns.Count; r++) {
+                                    for (int r = 0; r < customObj.extraPatterns.Count; r++) {
                                             if (currentObjectMatchedPatterns.ContainsKey(r)) {
                                             currentObjectMatchedPatterns.TryGetValue(r, out currentInfoList);
                                             foreach (MatchedPatternInfo currentInfo in currentInfoList) {
-                                                if (n1.orientation == OrientationEnum.Random) {
+                                                if (customObj.orientation == OrientationEnum.Random) {
                                                       switch(orientation){
                                                         case OrientationEnum.Northbound: 
                                                             // continue here skips to the next recorded match,
@@ -2028,7 +2028,7 @@ namespace ProceduralDungeonToolkit.Scripts {
                                                 }
 
                                                 newCustomObject(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject,
-                                                       n1.id, currentInfo.direction, currentInfo.horizontal);
+                                                       customObj.id, currentInfo.direction, currentInfo.horizontal);
                                             }
                                         }
                                     }
@@ -2039,12 +2039,12 @@ namespace ProceduralDungeonToolkit.Scripts {
                                     // First mode scans patterns in declaration order and stops
                                     // after the first pattern that has recorded matches. All of
                                     // that pattern's matches are still placed.
-                                    for (int r = 0; r < n1.extraPatterns.Count; r++) {
+                                    for (int r = 0; r < customObj.extraPatterns.Count; r++) {
                                         if (currentObjectMatchedPatterns.ContainsKey(r)) {
                                             currentObjectMatchedPatterns.TryGetValue(r, out currentInfoList);
                                             foreach (MatchedPatternInfo currentInfo in currentInfoList) {
 
-                                                if (n1.orientation == OrientationEnum.Random) {
+                                                if (customObj.orientation == OrientationEnum.Random) {
                                                     switch(orientation){
                                                         case OrientationEnum.Northbound: 
                                                             if (currentInfo.horizontal || currentInfo.direction != -1) continue;
@@ -2063,7 +2063,7 @@ namespace ProceduralDungeonToolkit.Scripts {
                                                     }
                                                 }
                                                 newCustomObject(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject,
-                                                       n1.id, currentInfo.direction, currentInfo.horizontal);
+                                                       customObj.id, currentInfo.direction, currentInfo.horizontal);
                                                 stopLoop = true;
                                             }
                                         } else {
@@ -2078,13 +2078,13 @@ namespace ProceduralDungeonToolkit.Scripts {
                                 case PatternSelectionMode.Last:
                                     // Last mode scans from the last declared pattern backwards and
                                     // stops at the first pattern with matches.
-                                    for (int r = (n1.extraPatterns.Count - 1); r >= 0; r--)  {
+                                    for (int r = (customObj.extraPatterns.Count - 1); r >= 0; r--)  {
 
                                         if (currentObjectMatchedPatterns.ContainsKey(r)) {
                                             currentObjectMatchedPatterns.TryGetValue(r, out currentInfoList);
                                             foreach (MatchedPatternInfo currentInfo in currentInfoList) {
 
-                                                if (n1.orientation == OrientationEnum.Random) {
+                                                if (customObj.orientation == OrientationEnum.Random) {
                                                     switch(orientation){
                                                         case OrientationEnum.Northbound: 
                                                             if (currentInfo.horizontal || currentInfo.direction != -1) continue;
@@ -2104,7 +2104,7 @@ namespace ProceduralDungeonToolkit.Scripts {
                                                 }
 
                                                 newCustomObject(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject,
-                                                       n1.id, currentInfo.direction, currentInfo.horizontal);
+                                                       customObj.id, currentInfo.direction, currentInfo.horizontal);
                                                 stopLoop = true;
                                             }
                                         }
@@ -2124,12 +2124,12 @@ namespace ProceduralDungeonToolkit.Scripts {
                                     // never matched cannot loop forever.
                                     failCount = 0;
                                     do {
-                                        int r = rand.Next(n1.extraPatterns.Count);
+                                        int r = rand.Next(customObj.extraPatterns.Count);
                                         if (currentObjectMatchedPatterns.ContainsKey(r)) {
                                             currentObjectMatchedPatterns.TryGetValue(r, out currentInfoList);
                                             foreach (MatchedPatternInfo currentInfo in currentInfoList) {
 
-                                                if (n1.orientation == OrientationEnum.Random) {
+                                                if (customObj.orientation == OrientationEnum.Random) {
                                                     switch(orientation){
                                                         case OrientationEnum.Northbound: 
                                                             if (currentInfo.horizontal || currentInfo.direction != -1) continue;
@@ -2149,7 +2149,7 @@ namespace ProceduralDungeonToolkit.Scripts {
                                                 }
                                                
                                                 newCustomObject(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject,
-                                                       n1.id, currentInfo.direction, currentInfo.horizontal);
+                                                       customObj.id, currentInfo.direction, currentInfo.horizontal);
                                                 stopLoop = true;
                                             }
                                         }
@@ -2175,30 +2175,30 @@ namespace ProceduralDungeonToolkit.Scripts {
                                     // All_Required places an object only in directions where the
                                     // match count equals the pattern count, meaning every pattern
                                     // matched that way.
-                                    allNorth = matchStates[1] == n1.extraPatterns.Count;
-                                    allSouth = matchStates[2] == n1.extraPatterns.Count;
-                                    allEast = matchStates[3] == n1.extraPatterns.Count;
-                                    allWest = matchStates[4] == n1.extraPatterns.Count;
+                                    allNorth = matchStates[1] == customObj.extraPatterns.Count;
+                                    allSouth = matchStates[2] == customObj.extraPatterns.Count;
+                                    allEast = matchStates[3] == customObj.extraPatterns.Count;
+                                    allWest = matchStates[4] == customObj.extraPatterns.Count;
 
                                     // With a fixed or automatic orientation, every fully matched
                                     // direction gets its own object. Random places a single one in
                                     // a randomly chosen fully matched direction.
-                                    if (n1.orientation != OrientationEnum.Random) { 
+                                    if (customObj.orientation != OrientationEnum.Random) { 
                                         if (allNorth) {
                                             newCustomObject(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject,
-                                                   n1.id, -1, false);
+                                                   customObj.id, -1, false);
                                         } 
                                          if (allSouth) {
                                             newCustomObject(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject,
-                                                   n1.id, 1, false);
+                                                   customObj.id, 1, false);
                                         } 
                                          if (allEast) {
                                             newCustomObject(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject,
-                                                  n1.id, 1, true);
+                                                  customObj.id, 1, true);
                                         }
                                         if (allWest) {
                                             newCustomObject(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject,
-                                                  n1.id, -1, true);
+                                                  customObj.id, -1, true);
                                         }
                                     }
                                     else if(availableOrientations.Count > 0) {
@@ -2206,19 +2206,19 @@ namespace ProceduralDungeonToolkit.Scripts {
                                         switch (orientation) {
                                             case OrientationEnum.Northbound: 
                                                 newCustomObject(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject,
-                                                   n1.id, -1, false);
+                                                   customObj.id, -1, false);
                                             break;
                                             case OrientationEnum.Southbound: 
                                                 newCustomObject(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject,
-                                                   n1.id, 1, false);
+                                                   customObj.id, 1, false);
                                             break;
                                             case OrientationEnum.Eastbound: 
                                                 newCustomObject(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject,
-                                                   n1.id, 1, true);
+                                                   customObj.id, 1, true);
                                             break;
                                             case OrientationEnum.Westbound: 
                                                 newCustomObject(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject,
-                                                  n1.id, -1, true);
+                                                  customObj.id, -1, true);
                                             break;
                                         }
                                     }
