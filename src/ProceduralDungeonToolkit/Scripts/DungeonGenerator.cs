@@ -1449,7 +1449,7 @@ namespace ProceduralDungeonToolkit.Scripts {
                     above = TileType.NOTLOADED,
                     below = TileType.NOTLOADED;
             bool horizontal = false;
-            bool useStoredEntrance = false;
+            bool neighborsFromOffset = false;
             List<OrientationEnum> availableOrientations = new List<OrientationEnum>();
             OrientationEnum[] patternDirections = { OrientationEnum.Northbound, OrientationEnum.Southbound, OrientationEnum.Eastbound, OrientationEnum.Westbound };
 
@@ -1761,7 +1761,7 @@ namespace ProceduralDungeonToolkit.Scripts {
                             j = nodeJ;
 
                             // A pattern with an offset is tested against the tile at that offset.
-                            // useStoredEntrance records that the neighbour values are now for a
+                            // neighborsFromOffset records that the neighbour values are now for a
                             // shifted tile, so the next pattern without an offset reloads the
                             // node's own neighbours.
                             if ((customObj.extraPatterns[patterni].levelOffset) != 0 || (customObj.extraPatterns[patterni].xOffset) != 0 ||
@@ -1772,18 +1772,18 @@ namespace ProceduralDungeonToolkit.Scripts {
                                 TryGetNeighbors(i, j, l, ref center, ref north, ref northeast, ref northwest,
                                     ref east, ref west, ref south, ref southeast, ref southwest,
                                     ref above, ref below);
-                                useStoredEntrance = true;
+                                neighborsFromOffset = true;
                             }
-                            else if (useStoredEntrance) {
+                            else if (neighborsFromOffset) {
                                 TryGetNeighbors(i, j, l, ref center, ref north, ref northeast, ref northwest,
                                     ref east, ref west, ref south, ref southeast, ref southwest,
                                     ref above, ref below);
-                                useStoredEntrance = false;
+                                neighborsFromOffset = false;
                             }
 
                             bool requirementsMet = false;
                             int direction = 0;
-                            bool r = false;
+                            bool rotated = false;
                             horizontal = false;
 
                             availableOrientations = new List<OrientationEnum>();
@@ -1802,7 +1802,7 @@ namespace ProceduralDungeonToolkit.Scripts {
                             for (int dirIndex = 0; dirIndex < patternDirections.Length; dirIndex++) {
                                 var directionOfPattern = patternDirections[dirIndex];
                                 if (directionOfPattern != OrientationEnum.Northbound) {
-                                    r = true;
+                                    rotated = true;
                                     // For rotated variants the pattern offset is rotated too. For
                                     // example, offset (x 1, y 2) becomes (-1, -2) southbound, (+2,
                                     // -1) eastbound and (-2, +1) westbound, relative to the node's
@@ -1931,7 +1931,7 @@ namespace ProceduralDungeonToolkit.Scripts {
                                 // Restoring the clone keeps the next direction's variant starting
                                 // from the unrotated pattern rather than from an already rotated
                                 // one.
-                                if (r) {
+                                if (rotated) {
                                     customObj.genRequirements = (NeighborRequirements)originalRequirements.Clone();
                                 }
 
