@@ -1074,8 +1074,8 @@ namespace ProceduralDungeonToolkit.Scripts {
                 for (int j = -buffer; j < buffer; j++) {
                     for (int l = 0; l < m.levels; l++) {
                         try {
-                            int tilex = ((int) px + i + (width / 2));
-                            int tiley = ((int) py + j + (height/2));
+                            int tilex = (px + i + (width / 2));
+                            int tiley = (py + j + (height/2));
                             if (tilex >= 0 && tilex < width * 2 || tiley >= 0 && tiley < height * 2) {
 
 
@@ -1513,16 +1513,16 @@ namespace ProceduralDungeonToolkit.Scripts {
                         // Each open side rolls its own 1-in-10 chance, so one tile can get up to
                         // four torches.
                         if (center != TileType.Room && center != TileType.Room2 && center != TileType.Entrance && center != TileType.Entrance2) {
-                            if ((int)west == (int)TileType.Empty && (rand.Next(10) < 1)) {
+                            if (west == TileType.Empty && (rand.Next(10) < 1)) {
                                 newTorch(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, -1, true);
                             }
-                            if ((int)east == (int)TileType.Empty && (rand.Next(10) < 1)) {
+                            if (east == TileType.Empty && (rand.Next(10) < 1)) {
                                 newTorch(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, 1, true);
                             }
-                            if ((int)north == (int)TileType.Empty && (rand.Next(10) < 1)) {
+                            if (north == TileType.Empty && (rand.Next(10) < 1)) {
                                 newTorch(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, -1, false);
                             }
-                            if ((int)south == (int)TileType.Empty && (rand.Next(10) < 1)) {
+                            if (south == TileType.Empty && (rand.Next(10) < 1)) {
                                 newTorch(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, 1, false);
                             }
                         }
@@ -1546,10 +1546,10 @@ namespace ProceduralDungeonToolkit.Scripts {
                 // The door is turned to span the passage. North and south empty means an east-west
                 // corridor, which gets the horizontal variant. If neither pair is empty, no door
                 // is placed.
-                if ((int)north == (int)TileType.Empty && (int)south == (int)TileType.Empty) {
+                if (north == TileType.Empty && south == TileType.Empty) {
                     newEntrance(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, 1, true);
                 }
-                else if ((int)east == (int)TileType.Empty && (int)west == (int)TileType.Empty) {
+                else if (east == TileType.Empty && west == TileType.Empty) {
                     newEntrance(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, 1, false);
                 }
             }
@@ -1562,18 +1562,18 @@ namespace ProceduralDungeonToolkit.Scripts {
                         if (addTable) {
                             // Tables need all eight neighbours non-empty, so they only appear away
                             // from walls.
-                            if ((int)east != (int)TileType.Empty && (int)west != (int)TileType.Empty
-                               && (int)north != (int)TileType.Empty && (int)south != (int)TileType.Empty
-                               && (int)southeast != (int)TileType.Empty && (int)southwest != (int)TileType.Empty
-                               && (int)northeast != (int)TileType.Empty && (int)northwest != (int)TileType.Empty) {
+                            if (east != TileType.Empty && west != TileType.Empty
+                               && north != TileType.Empty && south != TileType.Empty
+                               && southeast != TileType.Empty && southwest != TileType.Empty
+                               && northeast != TileType.Empty && northwest != TileType.Empty) {
                                 newTable(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, 1, false);
                             }
                         }
                     }
                     if (n % 11 == 0) {
                         if (addFirepit) {
-                            if ((int)east != (int)TileType.Empty && (int)west != (int)TileType.Empty
-                               && (int)north != (int)TileType.Empty && (int)south != (int)TileType.Empty) {
+                            if (east != TileType.Empty && west != TileType.Empty
+                               && north != TileType.Empty && south != TileType.Empty) {
                                 newFirepit(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, 1, false);
                             }
                         }
@@ -1587,31 +1587,31 @@ namespace ProceduralDungeonToolkit.Scripts {
                                 // Wall-side pieces pick the first open side in the order north,
                                 // south, west, east. Direction -1 with horizontal false faces
                                 // north, and -1 with horizontal true faces west.
-                                if ((int)north == (int)TileType.Empty) {
+                                if (north == TileType.Empty) {
                                     newDrawer(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, -1, false);
                                 }
-                                else if ((int)south == (int)TileType.Empty) {
+                                else if (south == TileType.Empty) {
                                     newDrawer(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, 1, false);
                                 }
-                                else if ((int)west == (int)TileType.Empty) {
+                                else if (west == TileType.Empty) {
                                     newDrawer(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, -1, true);
                                 }
-                                else if ((int)east == (int)TileType.Empty) {
+                                else if (east == TileType.Empty) {
                                     newDrawer(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, 1, true);
                                 }
                             }
                             else {
                                 if (addSmallDrawer) {
-                                    if ((int)north == (int)TileType.Empty) {
+                                    if (north == TileType.Empty) {
                                         newSmallDrawer(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, -1, false);
                                     }
-                                    else if ((int)south == (int)TileType.Empty) {
+                                    else if (south == TileType.Empty) {
                                         newSmallDrawer(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, 1, false);
                                     }
-                                    else if ((int)west == (int)TileType.Empty) {
+                                    else if (west == TileType.Empty) {
                                         newSmallDrawer(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, -1, true);
                                     }
-                                    else if ((int)east == (int)TileType.Empty) {
+                                    else if (east == TileType.Empty) {
                                         newSmallDrawer(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, 1, true);
                                     }
                                 }
@@ -1619,58 +1619,58 @@ namespace ProceduralDungeonToolkit.Scripts {
                         }
                     }
                     else if (addBarrel && n % 7 == 0) {
-                        if ((int)north == (int)TileType.Empty) {
+                        if (north == TileType.Empty) {
                             newBarrel(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, -1, false);
                         }
-                        else if ((int)south == (int)TileType.Empty) {
+                        else if (south == TileType.Empty) {
                             newBarrel(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, 1, false);
                         }
-                        else if ((int)west == (int)TileType.Empty) {
+                        else if (west == TileType.Empty) {
                             newBarrel(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, -1, true);
                         }
-                        else if ((int)east == (int)TileType.Empty) {
+                        else if (east == TileType.Empty) {
                             newBarrel(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, 1, true);
                         }
                     }
                     else if (addBarrelBunch && n % 8 == 0) {
-                        if ((int)north == (int)TileType.Empty) {
+                        if (north == TileType.Empty) {
                             newBarrelBunch(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, -1, false);
                         }
-                        else if ((int)south == (int)TileType.Empty) {
+                        else if (south == TileType.Empty) {
                             newBarrelBunch(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, 1, false);
                         }
-                        else if ((int)west == (int)TileType.Empty) {
+                        else if (west == TileType.Empty) {
                             newBarrelBunch(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, -1, true);
                         }
-                        else if ((int)east == (int)TileType.Empty) {
+                        else if (east == TileType.Empty) {
                             newBarrelBunch(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, 1, true);
                         }
                     }
                     if (n % 11 == 0) {
-                        if ((int)north == (int)TileType.Empty) {
+                        if (north == TileType.Empty) {
                             newPainting1(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, -1, false);
                         }
-                        else if ((int)south == (int)TileType.Empty) {
+                        else if (south == TileType.Empty) {
                             newPainting1(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, 1, false);
                         }
-                        else if ((int)west == (int)TileType.Empty) {
+                        else if (west == TileType.Empty) {
                             newPainting1(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, -1, true);
                         }
-                        else if ((int)east == (int)TileType.Empty) {
+                        else if (east == TileType.Empty) {
                             newPainting1(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, 1, true);
                         }
                     }
                     else if (n % 12 == 0) {
-                        if ((int)north == (int)TileType.Empty) {
+                        if (north == TileType.Empty) {
                             newPainting2(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, -1, false);
                         }
-                        else if ((int)south == (int)TileType.Empty) {
+                        else if (south == TileType.Empty) {
                             newPainting2(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, 1, false);
                         }
-                        else if ((int)west == (int)TileType.Empty) {
+                        else if (west == TileType.Empty) {
                             newPainting2(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, -1, true);
                         }
-                        else if ((int)east == (int)TileType.Empty) {
+                        else if (east == TileType.Empty) {
                             newPainting2(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, 1, true);
                         }
                     }
@@ -1679,52 +1679,52 @@ namespace ProceduralDungeonToolkit.Scripts {
                     // off the map.
                     if (addCell || addCell2) {
                         if (!v2Planar) {
-                            if ((int)south == (int)TileType.Empty && (int)west == (int)TileType.Empty
-                                && (int)east == (int)TileType.Empty) {
+                            if (south == TileType.Empty && west == TileType.Empty
+                                && east == TileType.Empty) {
                                 newCell(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, 1, false, n);
                             }
-                            if ((int)north == (int)TileType.Empty && (int)west == (int)TileType.Empty
-                                && (int)east == (int)TileType.Empty) {
+                            if (north == TileType.Empty && west == TileType.Empty
+                                && east == TileType.Empty) {
                                 newCell(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, -1, false, n);
                             }
-                            if ((int)north == (int)TileType.Empty && (int)south == (int)TileType.Empty
-                                && (int)east == (int)TileType.Empty) {
+                            if (north == TileType.Empty && south == TileType.Empty
+                                && east == TileType.Empty) {
                                 newCell(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, 1, true, n);
                             }
-                            if ((int)north == (int)TileType.Empty && (int)south == (int)TileType.Empty
-                                && (int)west == (int)TileType.Empty) {
+                            if (north == TileType.Empty && south == TileType.Empty
+                                && west == TileType.Empty) {
                                 newCell(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, -1, true, n);
                             }
                         }
                         else {
-                            if ((int)south == (int)TileType.Empty && (int)west == (int)TileType.Empty
-                                && (int)east == (int)TileType.Empty) {
-                                if ((int)above == (int)TileType.Empty || above == TileType.ERROR) {
-                                    if (((int)below == (int)TileType.Empty) || below == TileType.ERROR) {
+                            if (south == TileType.Empty && west == TileType.Empty
+                                && east == TileType.Empty) {
+                                if (above == TileType.Empty || above == TileType.ERROR) {
+                                    if ((below == TileType.Empty) || below == TileType.ERROR) {
                                         newCell(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, 1, false, n);
                                     }
                                 }
                             }
-                            if ((int)north == (int)TileType.Empty && (int)west == (int)TileType.Empty
-                                && (int)east == (int)TileType.Empty) {
-                                if ((int)above == (int)TileType.Empty || above == TileType.ERROR) {
-                                    if (((int)below == (int)TileType.Empty) || below == TileType.ERROR) {
+                            if (north == TileType.Empty && west == TileType.Empty
+                                && east == TileType.Empty) {
+                                if (above == TileType.Empty || above == TileType.ERROR) {
+                                    if ((below == TileType.Empty) || below == TileType.ERROR) {
                                         newCell(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, -1, false, n);
                                     }
                                 }
                             }
-                            if ((int)north == (int)TileType.Empty && (int)south == (int)TileType.Empty
-                                && (int)east == (int)TileType.Empty) {
-                                if ((int)above == (int)TileType.Empty || above == TileType.ERROR) {
-                                    if (((int)below == (int)TileType.Empty) || below == TileType.ERROR) {
+                            if (north == TileType.Empty && south == TileType.Empty
+                                && east == TileType.Empty) {
+                                if (above == TileType.Empty || above == TileType.ERROR) {
+                                    if ((below == TileType.Empty) || below == TileType.ERROR) {
                                         newCell(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, 1, true, n);
                                     }
                                 }
                             }
-                            if ((int)north == (int)TileType.Empty && (int)south == (int)TileType.Empty
-                                && (int)west == (int)TileType.Empty) {
-                                if ((int)above == (int)TileType.Empty || above == TileType.ERROR) {
-                                    if (((int)below == (int)TileType.Empty) || below == TileType.ERROR) {
+                            if (north == TileType.Empty && south == TileType.Empty
+                                && west == TileType.Empty) {
+                                if (above == TileType.Empty || above == TileType.ERROR) {
+                                    if ((below == TileType.Empty) || below == TileType.ERROR) {
                                         newCell(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, -1, true, n);
                                     }
                                 }
