@@ -2879,11 +2879,10 @@ namespace ProceduralDungeonToolkit.Scripts {
         /// </summary>
         public void RegisterInteractiveObjects()
         {
-            iobjects = new INetworkObject[1000];
+            iobjects = new INetworkObject[GeneratorMPLink.IOBJECT_LIMIT];
             //Initialize any objects that need to be multiplayer synchronized.
             InteractiveObject[] objs;
             INetworkObject obj = null;
-            InteractiveObjectState state;
             mplink.InitInteractiveObjects();
             foreach (Vector3 t in nonEmptyNodes)
             {
@@ -2895,26 +2894,25 @@ namespace ProceduralDungeonToolkit.Scripts {
                     switch (objs[i].NetworkType)
                     {
                         case (ObjectTypeFlags.LootChest):
-                            obj = objs[i].obj.GetComponent<LootableChest>() as INetworkObject;
+                            obj = objs[i].obj.GetComponent<LootableChest>();
                             break;
                         case (ObjectTypeFlags.Door):
-                            obj = objs[i].obj.GetComponent<DoorOpener>() as INetworkObject;
+                            obj = objs[i].obj.GetComponent<DoorOpener>();
                             break;
                         case (ObjectTypeFlags.ItemSpawner):
-                            obj = objs[i].obj.GetComponent<CustomItemSpawner>() as INetworkObject;
+                            obj = objs[i].obj.GetComponent<CustomItemSpawner>();
                             break;
                         case (ObjectTypeFlags.Switch):
-                            obj = objs[i].obj.GetComponent<ToggleLever>() as INetworkObject;
+                            obj = objs[i].obj.GetComponent<ToggleLever>();
                             break;
                         case (ObjectTypeFlags.Torch):
-                            obj = objs[i].obj.GetComponent<InteractiveTorch>() as INetworkObject;
+                            obj = objs[i].obj.GetComponent<InteractiveTorch>();
                             break;
                         case (ObjectTypeFlags.Lamp):
-                            obj = objs[i].obj.GetComponent<InteractiveLamp>() as INetworkObject;
+                            obj = objs[i].obj.GetComponent<InteractiveLamp>();
                             break;
                     }
-                    state = obj.GetNetworkState();
-                    objs[i].NetworkID = mplink.AddInteractiveObject(state);
+                    objs[i].NetworkID = mplink.AddInteractiveObject(obj.GetNetworkState());
                     iobjects[objs[i].NetworkID] = obj;
                 }               
             }
