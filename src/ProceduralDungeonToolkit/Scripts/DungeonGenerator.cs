@@ -2882,38 +2882,38 @@ namespace ProceduralDungeonToolkit.Scripts {
             iobjects = new INetworkObject[GeneratorMPLink.IOBJECT_LIMIT];
             //Initialize any objects that need to be multiplayer synchronized.
             InteractiveObject[] objs;
-            INetworkObject obj = null;
+            INetworkObject networkObject = null;
             mplink.InitInteractiveObjects();
             foreach (Vector3 t in nonEmptyNodes)
             {
                 objs = nodes[(int)t.z, (int)t.x, (int)t.y].GetComponentsInChildren<InteractiveObject>();
                 for (int i = 0; i < objs.Length; i++)
                 {
-                    // An object whose NetworkType matches none of these cases reuses obj from the
-                    // previous iteration.
+                    // An object whose NetworkType matches none of these cases reuses networkObject
+                    // from the previous iteration.
                     switch (objs[i].NetworkType)
                     {
                         case (ObjectTypeFlags.LootChest):
-                            obj = objs[i].obj.GetComponent<LootableChest>();
+                            networkObject = objs[i].obj.GetComponent<LootableChest>();
                             break;
                         case (ObjectTypeFlags.Door):
-                            obj = objs[i].obj.GetComponent<DoorOpener>();
+                            networkObject = objs[i].obj.GetComponent<DoorOpener>();
                             break;
                         case (ObjectTypeFlags.ItemSpawner):
-                            obj = objs[i].obj.GetComponent<CustomItemSpawner>();
+                            networkObject = objs[i].obj.GetComponent<CustomItemSpawner>();
                             break;
                         case (ObjectTypeFlags.Switch):
-                            obj = objs[i].obj.GetComponent<ToggleLever>();
+                            networkObject = objs[i].obj.GetComponent<ToggleLever>();
                             break;
                         case (ObjectTypeFlags.Torch):
-                            obj = objs[i].obj.GetComponent<InteractiveTorch>();
+                            networkObject = objs[i].obj.GetComponent<InteractiveTorch>();
                             break;
                         case (ObjectTypeFlags.Lamp):
-                            obj = objs[i].obj.GetComponent<InteractiveLamp>();
+                            networkObject = objs[i].obj.GetComponent<InteractiveLamp>();
                             break;
                     }
-                    objs[i].NetworkID = mplink.AddInteractiveObject(obj.GetNetworkState());
-                    iobjects[objs[i].NetworkID] = obj;
+                    objs[i].NetworkID = mplink.AddInteractiveObject(networkObject.GetNetworkState());
+                    iobjects[objs[i].NetworkID] = networkObject;
                 }               
             }
         }
