@@ -3360,7 +3360,7 @@ namespace ProceduralDungeonToolkit.Scripts {
         //Saves the model list files, as well as converting all referenced file paths to reference the file folder saved
         //in the designated source(the current project this is under.)
         public void ArchiveModelsForBuild() {
-            int tempInt = 0;
+            int modelNumber = 0;
             bool modelfounddirectory = false;
             List<string> newmodelpathlist = new List<string>();
            
@@ -3369,9 +3369,9 @@ namespace ProceduralDungeonToolkit.Scripts {
             }
             foreach (String s in modelLibrary) {
                 if(File.Exists(s)) { 
-                    newmodelpathlist.Add (Application.dataPath + "/Procedural Dungeon Toolkit/Resources/PDTFiles/Saved Data/Models/Model_"+tempInt +".txt");
+                    newmodelpathlist.Add (Application.dataPath + "/Procedural Dungeon Toolkit/Resources/PDTFiles/Saved Data/Models/Model_"+modelNumber +".txt");
                     //copy stuffs to new name and place. then set the string as the new reference.
-                    Model.ExportToFile(Model.ImportFromFile(s), Application.dataPath + "/Procedural Dungeon Toolkit/Resources/PDTFiles/Saved Data/Models/Model_" + tempInt++ + ".txt");
+                    Model.ExportToFile(Model.ImportFromFile(s), Application.dataPath + "/Procedural Dungeon Toolkit/Resources/PDTFiles/Saved Data/Models/Model_" + modelNumber++ + ".txt");
                 }
             }
             modelLibrary = newmodelpathlist;
@@ -4164,8 +4164,8 @@ namespace ProceduralDungeonToolkit.Scripts {
             w1.WriteLine("ModelValue =" + v2ParameterScaling.mval.ToString(System.Globalization.CultureInfo.InvariantCulture)); ;
             w1.WriteLine("CSAvoidValue =" + v2ParameterScaling.cval.ToString(System.Globalization.CultureInfo.InvariantCulture)); ;
             w1.WriteLine("MaxLengthValue =" + v2ParameterScaling.mlval.ToString(System.Globalization.CultureInfo.InvariantCulture)); ;
-            int tempInt;
-            int tempInt1;
+            int maxCount;
+            int minCount;
             //Generation Requirements
             if (v2GenerationRequirements == null)
                 v2GenerationRequirements = new GenerationRequirements(GetCompiledModels(modelLibrary));
@@ -4179,12 +4179,12 @@ namespace ProceduralDungeonToolkit.Scripts {
             // 0.
             w1.WriteLine("ModelRequirementsCount =" + v2GenerationRequirements.maximumModelRequirements.Keys.Count);
             foreach (string t in v2GenerationRequirements.maximumModelRequirements.Keys) {
-                v2GenerationRequirements.maximumModelRequirements.TryGetValue(t, out tempInt);
-                v2GenerationRequirements.minimumModelRequirements.TryGetValue(t, out tempInt1);
+                v2GenerationRequirements.maximumModelRequirements.TryGetValue(t, out maxCount);
+                v2GenerationRequirements.minimumModelRequirements.TryGetValue(t, out minCount);
                 w1.WriteLine("- Model Reqs Start -");
                 w1.WriteLine("ModelType =" + t);
-                w1.WriteLine("MaxCount =" + tempInt);
-                w1.WriteLine("MinCount =" + tempInt1);
+                w1.WriteLine("MaxCount =" + maxCount);
+                w1.WriteLine("MinCount =" + minCount);
             }
             w1.Close();
         }
