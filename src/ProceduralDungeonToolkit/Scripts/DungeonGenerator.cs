@@ -2806,20 +2806,18 @@ namespace ProceduralDungeonToolkit.Scripts {
             Vector3 nodeCenter = getNodeCenter(i, j, l);
 
             if (flr) {
-                GameObject tempfloor = Instantiate(floor);
-                tempfloor.SetActive(true);
-                tempfloor.transform.parent = node.transform;
-                tempfloor.transform.position = this.gameObject.transform.position;
-                tempfloor.transform.Translate(nodeCenter+floorTranslation);
-                node1 = tempfloor;
+                node1 = Instantiate(floor);
+                node1.SetActive(true);
+                node1.transform.parent = node.transform;
+                node1.transform.position = this.gameObject.transform.position;
+                node1.transform.Translate(nodeCenter+floorTranslation);
             }
             else {
-                GameObject tempfloor = Instantiate(ceiling);
-                tempfloor.SetActive(true);
-                tempfloor.transform.parent = node.transform;
-                tempfloor.transform.position = this.gameObject.transform.position;
-                tempfloor.transform.Translate(nodeCenter+ceilingTranslation);
-                node1 = tempfloor;
+                node1 = Instantiate(ceiling);
+                node1.SetActive(true);
+                node1.transform.parent = node.transform;
+                node1.transform.position = this.gameObject.transform.position;
+                node1.transform.Translate(nodeCenter+ceilingTranslation);
             }
 
 
@@ -3836,8 +3834,7 @@ namespace ProceduralDungeonToolkit.Scripts {
             }
             // The Resources branch parses the same layout as the editor branch above. The path
             // argument is only recorded.
-            var p = ((TextAsset)Resources.Load("PDTFiles/Saved Data/Settings", typeof(TextAsset))).text;
-            StringReader r1 = new StringReader(p);
+            StringReader r1 = new StringReader(((TextAsset)Resources.Load("PDTFiles/Saved Data/Settings", typeof(TextAsset))).text);
             r1.ReadLine();
             #region /Intensive Region
             if ((temp = r1.ReadLine()).Contains("Branch =")) {
