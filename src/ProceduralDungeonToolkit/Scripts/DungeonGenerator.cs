@@ -2958,14 +2958,14 @@ namespace ProceduralDungeonToolkit.Scripts {
                                 // Doing this will basically allow us to unify all possible versions of this object to be checked into a single
                                 // parsing loop, eliminating the need for one huge nested loop for every variation check to be performed.
                                 List<CustomObjectVariation> allpossiblevariations = new List<CustomObjectVariation>(c.variations.ToArray());
-                                CustomObjectVariation t = new CustomObjectVariation();
-                                t.prefabName = c.prefabName;
-                                allpossiblevariations.Add(t);
+                                CustomObjectVariation baseVariation = new CustomObjectVariation();
+                                baseVariation.prefabName = c.prefabName;
+                                allpossiblevariations.Add(baseVariation);
                                 //Parse through all possible variations/subtypes/the object templates defined by the list of parameters
                                 //in each customobject.
-                                foreach (CustomObjectVariation cattempt in allpossiblevariations) {
+                                foreach (CustomObjectVariation variation in allpossiblevariations) {
                                     //Check the hierarchy on the 0th index child. all placed things are grouped here under an empty object
-                                    if (nodes[l, i, j].transform.GetChild(0).Find(cattempt.prefabName + "(Clone)") != null) {
+                                    if (nodes[l, i, j].transform.GetChild(0).Find(variation.prefabName + "(Clone)") != null) {
                                         //Dereference and parse the custom object "might avoid" list.
                                         if (c.useAvoidanceList) {
                                             if (c.AvoidanceDebug) {
@@ -2999,7 +2999,7 @@ namespace ProceduralDungeonToolkit.Scripts {
                                                                 if (c.AvoidanceDebug) {
                                                                     Debug.Log(c.name + " : " + c.globalPriority + " Offending object priority higher, destroying self! " + foundname + " : " + foundpriority);
                                                                 }
-                                                                Destroy(nodes[l, i, j].transform.GetChild(0).Find(cattempt.prefabName + "(Clone)").gameObject);
+                                                                Destroy(nodes[l, i, j].transform.GetChild(0).Find(variation.prefabName + "(Clone)").gameObject);
                                                                 destroyedSelf = true;
                                                                 break;
                                                             }         
