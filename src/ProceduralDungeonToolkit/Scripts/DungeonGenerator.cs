@@ -1074,8 +1074,8 @@ namespace ProceduralDungeonToolkit.Scripts {
                 for (int j = -buffer; j < buffer; j++) {
                     for (int l = 0; l < m.levels; l++) {
                         try {
-                            int tilex = ((int) px + i + (width / 2));
-                            int tiley = ((int) py + j + (height/2));
+                            int tilex = (px + i + (width / 2));
+                            int tiley = (py + j + (height/2));
                             if (tilex >= 0 && tilex < width * 2 || tiley >= 0 && tiley < height * 2) {
 
 
@@ -1436,7 +1436,7 @@ namespace ProceduralDungeonToolkit.Scripts {
         /// at the end if nothing was placed.
         /// </summary>
         private void PlaceObjectsOnTile(int i, int j, int l) {
-            int n, b = l, c = i, d = j;
+            int n, nodeL = l, nodeI = i, nodeJ = j;
             TileType center = TileType.NOTLOADED,
                     north = TileType.NOTLOADED,
                     east = TileType.NOTLOADED,
@@ -1449,7 +1449,7 @@ namespace ProceduralDungeonToolkit.Scripts {
                     above = TileType.NOTLOADED,
                     below = TileType.NOTLOADED;
             bool horizontal = false;
-            bool useStoredEntrance = false;
+            bool neighborsFromOffset = false;
             List<OrientationEnum> availableOrientations = new List<OrientationEnum>();
             OrientationEnum[] patternDirections = { OrientationEnum.Northbound, OrientationEnum.Southbound, OrientationEnum.Eastbound, OrientationEnum.Westbound };
 
@@ -1461,9 +1461,9 @@ namespace ProceduralDungeonToolkit.Scripts {
 
             //Init Game obj
             nodes[l, i, j] = new GameObject();
-            GameObject tempgameobj = new GameObject();
-            tempgameobj.transform.parent = nodes[l, i, j].transform; ;
-            tempgameobj.name = "NodeObjects";
+            GameObject nodeObjects = new GameObject();
+            nodeObjects.transform.parent = nodes[l, i, j].transform; ;
+            nodeObjects.name = "NodeObjects";
             nodes[l, i, j].name = "Node ( " + i + " , " + j + " )";
             nodes[l, i, j].transform.parent = this.gameObject.transform;
             nodes[l, i, j].SetActive(true);
@@ -1513,16 +1513,16 @@ namespace ProceduralDungeonToolkit.Scripts {
                         // Each open side rolls its own 1-in-10 chance, so one tile can get up to
                         // four torches.
                         if (center != TileType.Room && center != TileType.Room2 && center != TileType.Entrance && center != TileType.Entrance2) {
-                            if ((int)west == (int)TileType.Empty && (rand.Next(10) < 1)) {
+                            if (west == TileType.Empty && (rand.Next(10) < 1)) {
                                 newTorch(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, -1, true);
                             }
-                            if ((int)east == (int)TileType.Empty && (rand.Next(10) < 1)) {
+                            if (east == TileType.Empty && (rand.Next(10) < 1)) {
                                 newTorch(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, 1, true);
                             }
-                            if ((int)north == (int)TileType.Empty && (rand.Next(10) < 1)) {
+                            if (north == TileType.Empty && (rand.Next(10) < 1)) {
                                 newTorch(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, -1, false);
                             }
-                            if ((int)south == (int)TileType.Empty && (rand.Next(10) < 1)) {
+                            if (south == TileType.Empty && (rand.Next(10) < 1)) {
                                 newTorch(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, 1, false);
                             }
                         }
@@ -1546,10 +1546,10 @@ namespace ProceduralDungeonToolkit.Scripts {
                 // The door is turned to span the passage. North and south empty means an east-west
                 // corridor, which gets the horizontal variant. If neither pair is empty, no door
                 // is placed.
-                if ((int)north == (int)TileType.Empty && (int)south == (int)TileType.Empty) {
+                if (north == TileType.Empty && south == TileType.Empty) {
                     newEntrance(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, 1, true);
                 }
-                else if ((int)east == (int)TileType.Empty && (int)west == (int)TileType.Empty) {
+                else if (east == TileType.Empty && west == TileType.Empty) {
                     newEntrance(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, 1, false);
                 }
             }
@@ -1562,18 +1562,18 @@ namespace ProceduralDungeonToolkit.Scripts {
                         if (addTable) {
                             // Tables need all eight neighbours non-empty, so they only appear away
                             // from walls.
-                            if ((int)east != (int)TileType.Empty && (int)west != (int)TileType.Empty
-                               && (int)north != (int)TileType.Empty && (int)south != (int)TileType.Empty
-                               && (int)southeast != (int)TileType.Empty && (int)southwest != (int)TileType.Empty
-                               && (int)northeast != (int)TileType.Empty && (int)northwest != (int)TileType.Empty) {
+                            if (east != TileType.Empty && west != TileType.Empty
+                               && north != TileType.Empty && south != TileType.Empty
+                               && southeast != TileType.Empty && southwest != TileType.Empty
+                               && northeast != TileType.Empty && northwest != TileType.Empty) {
                                 newTable(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, 1, false);
                             }
                         }
                     }
                     if (n % 11 == 0) {
                         if (addFirepit) {
-                            if ((int)east != (int)TileType.Empty && (int)west != (int)TileType.Empty
-                               && (int)north != (int)TileType.Empty && (int)south != (int)TileType.Empty) {
+                            if (east != TileType.Empty && west != TileType.Empty
+                               && north != TileType.Empty && south != TileType.Empty) {
                                 newFirepit(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, 1, false);
                             }
                         }
@@ -1587,31 +1587,31 @@ namespace ProceduralDungeonToolkit.Scripts {
                                 // Wall-side pieces pick the first open side in the order north,
                                 // south, west, east. Direction -1 with horizontal false faces
                                 // north, and -1 with horizontal true faces west.
-                                if ((int)north == (int)TileType.Empty) {
+                                if (north == TileType.Empty) {
                                     newDrawer(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, -1, false);
                                 }
-                                else if ((int)south == (int)TileType.Empty) {
+                                else if (south == TileType.Empty) {
                                     newDrawer(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, 1, false);
                                 }
-                                else if ((int)west == (int)TileType.Empty) {
+                                else if (west == TileType.Empty) {
                                     newDrawer(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, -1, true);
                                 }
-                                else if ((int)east == (int)TileType.Empty) {
+                                else if (east == TileType.Empty) {
                                     newDrawer(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, 1, true);
                                 }
                             }
                             else {
                                 if (addSmallDrawer) {
-                                    if ((int)north == (int)TileType.Empty) {
+                                    if (north == TileType.Empty) {
                                         newSmallDrawer(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, -1, false);
                                     }
-                                    else if ((int)south == (int)TileType.Empty) {
+                                    else if (south == TileType.Empty) {
                                         newSmallDrawer(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, 1, false);
                                     }
-                                    else if ((int)west == (int)TileType.Empty) {
+                                    else if (west == TileType.Empty) {
                                         newSmallDrawer(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, -1, true);
                                     }
-                                    else if ((int)east == (int)TileType.Empty) {
+                                    else if (east == TileType.Empty) {
                                         newSmallDrawer(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, 1, true);
                                     }
                                 }
@@ -1619,58 +1619,58 @@ namespace ProceduralDungeonToolkit.Scripts {
                         }
                     }
                     else if (addBarrel && n % 7 == 0) {
-                        if ((int)north == (int)TileType.Empty) {
+                        if (north == TileType.Empty) {
                             newBarrel(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, -1, false);
                         }
-                        else if ((int)south == (int)TileType.Empty) {
+                        else if (south == TileType.Empty) {
                             newBarrel(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, 1, false);
                         }
-                        else if ((int)west == (int)TileType.Empty) {
+                        else if (west == TileType.Empty) {
                             newBarrel(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, -1, true);
                         }
-                        else if ((int)east == (int)TileType.Empty) {
+                        else if (east == TileType.Empty) {
                             newBarrel(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, 1, true);
                         }
                     }
                     else if (addBarrelBunch && n % 8 == 0) {
-                        if ((int)north == (int)TileType.Empty) {
+                        if (north == TileType.Empty) {
                             newBarrelBunch(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, -1, false);
                         }
-                        else if ((int)south == (int)TileType.Empty) {
+                        else if (south == TileType.Empty) {
                             newBarrelBunch(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, 1, false);
                         }
-                        else if ((int)west == (int)TileType.Empty) {
+                        else if (west == TileType.Empty) {
                             newBarrelBunch(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, -1, true);
                         }
-                        else if ((int)east == (int)TileType.Empty) {
+                        else if (east == TileType.Empty) {
                             newBarrelBunch(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, 1, true);
                         }
                     }
                     if (n % 11 == 0) {
-                        if ((int)north == (int)TileType.Empty) {
+                        if (north == TileType.Empty) {
                             newPainting1(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, -1, false);
                         }
-                        else if ((int)south == (int)TileType.Empty) {
+                        else if (south == TileType.Empty) {
                             newPainting1(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, 1, false);
                         }
-                        else if ((int)west == (int)TileType.Empty) {
+                        else if (west == TileType.Empty) {
                             newPainting1(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, -1, true);
                         }
-                        else if ((int)east == (int)TileType.Empty) {
+                        else if (east == TileType.Empty) {
                             newPainting1(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, 1, true);
                         }
                     }
                     else if (n % 12 == 0) {
-                        if ((int)north == (int)TileType.Empty) {
+                        if (north == TileType.Empty) {
                             newPainting2(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, -1, false);
                         }
-                        else if ((int)south == (int)TileType.Empty) {
+                        else if (south == TileType.Empty) {
                             newPainting2(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, 1, false);
                         }
-                        else if ((int)west == (int)TileType.Empty) {
+                        else if (west == TileType.Empty) {
                             newPainting2(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, -1, true);
                         }
-                        else if ((int)east == (int)TileType.Empty) {
+                        else if (east == TileType.Empty) {
                             newPainting2(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, 1, true);
                         }
                     }
@@ -1679,52 +1679,52 @@ namespace ProceduralDungeonToolkit.Scripts {
                     // off the map.
                     if (addCell || addCell2) {
                         if (!v2Planar) {
-                            if ((int)south == (int)TileType.Empty && (int)west == (int)TileType.Empty
-                                && (int)east == (int)TileType.Empty) {
+                            if (south == TileType.Empty && west == TileType.Empty
+                                && east == TileType.Empty) {
                                 newCell(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, 1, false, n);
                             }
-                            if ((int)north == (int)TileType.Empty && (int)west == (int)TileType.Empty
-                                && (int)east == (int)TileType.Empty) {
+                            if (north == TileType.Empty && west == TileType.Empty
+                                && east == TileType.Empty) {
                                 newCell(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, -1, false, n);
                             }
-                            if ((int)north == (int)TileType.Empty && (int)south == (int)TileType.Empty
-                                && (int)east == (int)TileType.Empty) {
+                            if (north == TileType.Empty && south == TileType.Empty
+                                && east == TileType.Empty) {
                                 newCell(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, 1, true, n);
                             }
-                            if ((int)north == (int)TileType.Empty && (int)south == (int)TileType.Empty
-                                && (int)west == (int)TileType.Empty) {
+                            if (north == TileType.Empty && south == TileType.Empty
+                                && west == TileType.Empty) {
                                 newCell(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, -1, true, n);
                             }
                         }
                         else {
-                            if ((int)south == (int)TileType.Empty && (int)west == (int)TileType.Empty
-                                && (int)east == (int)TileType.Empty) {
-                                if ((int)above == (int)TileType.Empty || above == TileType.ERROR) {
-                                    if (((int)below == (int)TileType.Empty) || below == TileType.ERROR) {
+                            if (south == TileType.Empty && west == TileType.Empty
+                                && east == TileType.Empty) {
+                                if (above == TileType.Empty || above == TileType.ERROR) {
+                                    if ((below == TileType.Empty) || below == TileType.ERROR) {
                                         newCell(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, 1, false, n);
                                     }
                                 }
                             }
-                            if ((int)north == (int)TileType.Empty && (int)west == (int)TileType.Empty
-                                && (int)east == (int)TileType.Empty) {
-                                if ((int)above == (int)TileType.Empty || above == TileType.ERROR) {
-                                    if (((int)below == (int)TileType.Empty) || below == TileType.ERROR) {
+                            if (north == TileType.Empty && west == TileType.Empty
+                                && east == TileType.Empty) {
+                                if (above == TileType.Empty || above == TileType.ERROR) {
+                                    if ((below == TileType.Empty) || below == TileType.ERROR) {
                                         newCell(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, -1, false, n);
                                     }
                                 }
                             }
-                            if ((int)north == (int)TileType.Empty && (int)south == (int)TileType.Empty
-                                && (int)east == (int)TileType.Empty) {
-                                if ((int)above == (int)TileType.Empty || above == TileType.ERROR) {
-                                    if (((int)below == (int)TileType.Empty) || below == TileType.ERROR) {
+                            if (north == TileType.Empty && south == TileType.Empty
+                                && east == TileType.Empty) {
+                                if (above == TileType.Empty || above == TileType.ERROR) {
+                                    if ((below == TileType.Empty) || below == TileType.ERROR) {
                                         newCell(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, 1, true, n);
                                     }
                                 }
                             }
-                            if ((int)north == (int)TileType.Empty && (int)south == (int)TileType.Empty
-                                && (int)west == (int)TileType.Empty) {
-                                if ((int)above == (int)TileType.Empty || above == TileType.ERROR) {
-                                    if (((int)below == (int)TileType.Empty) || below == TileType.ERROR) {
+                            if (north == TileType.Empty && south == TileType.Empty
+                                && west == TileType.Empty) {
+                                if (above == TileType.Empty || above == TileType.ERROR) {
+                                    if ((below == TileType.Empty) || below == TileType.ERROR) {
                                         newCell(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject, -1, true, n);
                                     }
                                 }
@@ -1735,15 +1735,15 @@ namespace ProceduralDungeonToolkit.Scripts {
             }
 
             // Custom objects each draw a fresh roll, after all built-in pieces have drawn theirs.
-            foreach (CustomObject n1 in customObjectContainer.list.customObjects) {
+            foreach (CustomObject customObj in customObjectContainer.list.customObjects) {
                 n = rand.Next(200);
 
                 //Basic patterns still need to be checked, but they will be converted into an extended pattern in memory.
-                if (n1.toggle) {
+                if (customObj.toggle) {
                     // scaledChance is compared against n / 200, a value in [0, 0.995]. For
                     // example, scaledChance 0.25 accepts n from 0 to 50, which is 51 of 200 rolls.
                     // Objects with useChance off skip the roll but still consume it.
-                    if ((((float)n / 200f) <= n1.scaledChance) || !n1.useChance) {
+                    if ((((float)n / 200f) <= customObj.scaledChance) || !customObj.useChance) {
                         currentObjectMatchedPatterns = new Dictionary<int, List<MatchedPatternInfo>>();
                         // Keys 1 to 4 count how many patterns matched northbound, southbound,
                         // eastbound and westbound. They are indexed by dirIndex + 1.
@@ -1753,75 +1753,75 @@ namespace ProceduralDungeonToolkit.Scripts {
                         matchStates.Add(3,0);
                         matchStates.Add(4,0);
                         var orientation = OrientationEnum.Automatic;
-                        for (int patterni = 0; patterni < n1.extraPatterns.Count; patterni++) {
+                        for (int patterni = 0; patterni < customObj.extraPatterns.Count; patterni++) {
                             // Pattern offsets and the direction variants below move i, j and l.
                             // They are reset to the node's own tile before each pattern.
-                            l = b;
-                            i = c;
-                            j = d;
+                            l = nodeL;
+                            i = nodeI;
+                            j = nodeJ;
 
                             // A pattern with an offset is tested against the tile at that offset.
-                            // useStoredEntrance records that the neighbour values are now for a
+                            // neighborsFromOffset records that the neighbour values are now for a
                             // shifted tile, so the next pattern without an offset reloads the
                             // node's own neighbours.
-                            if ((n1.extraPatterns[patterni].levelOffset) != 0 || (n1.extraPatterns[patterni].xOffset) != 0 ||
-                                (n1.extraPatterns[patterni].yOffset) != 0) {
-                                l += n1.extraPatterns[patterni].levelOffset;
-                                i += n1.extraPatterns[patterni].xOffset;
-                                j += n1.extraPatterns[patterni].yOffset;
+                            if ((customObj.extraPatterns[patterni].levelOffset) != 0 || (customObj.extraPatterns[patterni].xOffset) != 0 ||
+                                (customObj.extraPatterns[patterni].yOffset) != 0) {
+                                l += customObj.extraPatterns[patterni].levelOffset;
+                                i += customObj.extraPatterns[patterni].xOffset;
+                                j += customObj.extraPatterns[patterni].yOffset;
                                 TryGetNeighbors(i, j, l, ref center, ref north, ref northeast, ref northwest,
                                     ref east, ref west, ref south, ref southeast, ref southwest,
                                     ref above, ref below);
-                                useStoredEntrance = true;
+                                neighborsFromOffset = true;
                             }
-                            else if (useStoredEntrance) {
+                            else if (neighborsFromOffset) {
                                 TryGetNeighbors(i, j, l, ref center, ref north, ref northeast, ref northwest,
                                     ref east, ref west, ref south, ref southeast, ref southwest,
                                     ref above, ref below);
-                                useStoredEntrance = false;
+                                neighborsFromOffset = false;
                             }
 
                             bool requirementsMet = false;
                             int direction = 0;
-                            bool r = false;
+                            bool rotated = false;
                             horizontal = false;
 
                             availableOrientations = new List<OrientationEnum>();
                             // genRequirements is overwritten with a clone of the current pattern.
                             // The stored extraPatterns entries are never mutated by the direction
                             // variants.
-                            n1.genRequirements = (NeighborRequirements)n1.extraPatterns[patterni].Clone();
-                            NeighborRequirements originalRequirements = (NeighborRequirements)n1.genRequirements.Clone();
+                            customObj.genRequirements = (NeighborRequirements)customObj.extraPatterns[patterni].Clone();
+                            NeighborRequirements originalRequirements = (NeighborRequirements)customObj.genRequirements.Clone();
                             // A fixed Northbound, Southbound, Eastbound or Westbound orientation
                             // overrides the direction the pattern matched in. Automatic and Random
                             // take the direction from the match.
-                            var orientationSet = (n1.orientation != OrientationEnum.Automatic && n1.orientation != OrientationEnum.Random) ? true : false;
+                            var orientationSet = (customObj.orientation != OrientationEnum.Automatic && customObj.orientation != OrientationEnum.Random) ? true : false;
 
                             //The pattern is checked northbound first. Auto directional objects then also check the
                             //southbound, eastbound and westbound variants of the pattern.
                             for (int dirIndex = 0; dirIndex < patternDirections.Length; dirIndex++) {
                                 var directionOfPattern = patternDirections[dirIndex];
                                 if (directionOfPattern != OrientationEnum.Northbound) {
-                                    r = true;
+                                    rotated = true;
                                     // For rotated variants the pattern offset is rotated too. For
                                     // example, offset (x 1, y 2) becomes (-1, -2) southbound, (+2,
                                     // -1) eastbound and (-2, +1) westbound, relative to the node's
                                     // tile.
-                                    if (n1.genRequirements.xOffset != 0 || n1.genRequirements.yOffset != 0) {
-                                        j = d;
-                                        i = c;
+                                    if (customObj.genRequirements.xOffset != 0 || customObj.genRequirements.yOffset != 0) {
+                                        j = nodeJ;
+                                        i = nodeI;
                                         switch (directionOfPattern) {
                                             case OrientationEnum.Southbound:
-                                                j -= n1.genRequirements.yOffset;
-                                                i -= n1.genRequirements.xOffset;
+                                                j -= customObj.genRequirements.yOffset;
+                                                i -= customObj.genRequirements.xOffset;
                                                 break;
                                             case OrientationEnum.Eastbound:
-                                                i += n1.genRequirements.yOffset;
-                                                j -= n1.genRequirements.xOffset;
+                                                i += customObj.genRequirements.yOffset;
+                                                j -= customObj.genRequirements.xOffset;
                                                 break;
                                             case OrientationEnum.Westbound:
-                                                i -= n1.genRequirements.yOffset;
-                                                j += n1.genRequirements.xOffset;
+                                                i -= customObj.genRequirements.yOffset;
+                                                j += customObj.genRequirements.xOffset;
                                                 break;
                                         }
                                         TryGetNeighbors(i, j, l, ref center, ref north, ref northeast, ref northwest,
@@ -1830,19 +1830,19 @@ namespace ProceduralDungeonToolkit.Scripts {
                                         // i and j go back to the node's tile right after the
                                         // neighbour read, because objects are always placed on the
                                         // node itself, not on the offset tile.
-                                        j = d;
-                                        i = c;
+                                        j = nodeJ;
+                                        i = nodeI;
                                     }
-                                    n1.genRequirements = (NeighborRequirements)originalRequirements.Clone();
+                                    customObj.genRequirements = (NeighborRequirements)originalRequirements.Clone();
                                     switch (directionOfPattern) {
                                         case OrientationEnum.Southbound:
-                                            n1.genRequirements.initSouthboundVariant();
+                                            customObj.genRequirements.initSouthboundVariant();
                                             break;
                                         case OrientationEnum.Eastbound:
-                                            n1.genRequirements.initEastboundVariant();
+                                            customObj.genRequirements.initEastboundVariant();
                                             break;
                                         case OrientationEnum.Westbound:
-                                            n1.genRequirements.initWestboundVariant();
+                                            customObj.genRequirements.initWestboundVariant();
                                             break;
                                     }
                                 }
@@ -1850,17 +1850,17 @@ namespace ProceduralDungeonToolkit.Scripts {
                                 // A side set to NOREQUIREMENT matches anything. The below side has
                                 // no such escape, so it must match through IsTileTypeMatching
                                 // alone.
-                                requirementsMet = (TileTypeUtils.IsTileTypeMatching(n1.genRequirements.northeast, northeast) || n1.genRequirements.northeast == TileType.NOREQUIREMENT)
-                                    && (TileTypeUtils.IsTileTypeMatching(n1.genRequirements.north, north) || n1.genRequirements.north == TileType.NOREQUIREMENT)
-                                    && (TileTypeUtils.IsTileTypeMatching(n1.genRequirements.northwest, northwest) || n1.genRequirements.northwest == TileType.NOREQUIREMENT)
-                                    && (TileTypeUtils.IsTileTypeMatching(n1.genRequirements.east, east) || n1.genRequirements.east == TileType.NOREQUIREMENT)
-                                    && (TileTypeUtils.IsTileTypeMatching(n1.genRequirements.center, center) || n1.genRequirements.center == TileType.NOREQUIREMENT)
-                                    && (TileTypeUtils.IsTileTypeMatching(n1.genRequirements.west, west) || n1.genRequirements.west == TileType.NOREQUIREMENT)
-                                    && (TileTypeUtils.IsTileTypeMatching(n1.genRequirements.southeast, southeast) || n1.genRequirements.southeast == TileType.NOREQUIREMENT)
-                                    && (TileTypeUtils.IsTileTypeMatching(n1.genRequirements.south, south) || n1.genRequirements.south == TileType.NOREQUIREMENT)
-                                    && (TileTypeUtils.IsTileTypeMatching(n1.genRequirements.southwest, southwest) || n1.genRequirements.southwest == TileType.NOREQUIREMENT)
-                                    && (TileTypeUtils.IsTileTypeMatching(n1.genRequirements.above, above) || n1.genRequirements.above == TileType.NOREQUIREMENT)
-                                    && TileTypeUtils.IsTileTypeMatching(n1.genRequirements.below, below);
+                                requirementsMet = (TileTypeUtils.IsTileTypeMatching(customObj.genRequirements.northeast, northeast) || customObj.genRequirements.northeast == TileType.NOREQUIREMENT)
+                                    && (TileTypeUtils.IsTileTypeMatching(customObj.genRequirements.north, north) || customObj.genRequirements.north == TileType.NOREQUIREMENT)
+                                    && (TileTypeUtils.IsTileTypeMatching(customObj.genRequirements.northwest, northwest) || customObj.genRequirements.northwest == TileType.NOREQUIREMENT)
+                                    && (TileTypeUtils.IsTileTypeMatching(customObj.genRequirements.east, east) || customObj.genRequirements.east == TileType.NOREQUIREMENT)
+                                    && (TileTypeUtils.IsTileTypeMatching(customObj.genRequirements.center, center) || customObj.genRequirements.center == TileType.NOREQUIREMENT)
+                                    && (TileTypeUtils.IsTileTypeMatching(customObj.genRequirements.west, west) || customObj.genRequirements.west == TileType.NOREQUIREMENT)
+                                    && (TileTypeUtils.IsTileTypeMatching(customObj.genRequirements.southeast, southeast) || customObj.genRequirements.southeast == TileType.NOREQUIREMENT)
+                                    && (TileTypeUtils.IsTileTypeMatching(customObj.genRequirements.south, south) || customObj.genRequirements.south == TileType.NOREQUIREMENT)
+                                    && (TileTypeUtils.IsTileTypeMatching(customObj.genRequirements.southwest, southwest) || customObj.genRequirements.southwest == TileType.NOREQUIREMENT)
+                                    && (TileTypeUtils.IsTileTypeMatching(customObj.genRequirements.above, above) || customObj.genRequirements.above == TileType.NOREQUIREMENT)
+                                    && TileTypeUtils.IsTileTypeMatching(customObj.genRequirements.below, below);
 
                                 //if 'invertedPatternMode' is false (default), the object will spawn if the pattern is matched                               
                                 //if set to true, it will have the opposite behavior. if the pattern is matched, the object will NOT spawn. You must also specify it in
@@ -1869,11 +1869,11 @@ namespace ProceduralDungeonToolkit.Scripts {
                                 //EXAMPLE #2 -- False       Pattern isnt' false | don't spawn
                                 //EXAMPLE #3 -- True        Pattern is true | spawn Object
                                 //EXAMPLE #4 -- False       Pattern is false | spawn Object
-                                if (requirementsMet || n1.autoDirectional) {
+                                if (requirementsMet || customObj.autoDirectional) {
                                     // A direction counts as matched when the pattern result
                                     // differs from invertedPatternMode. An inverted pattern counts
                                     // when the neighbourhood does not match.
-                                    if (requirementsMet != n1.genRequirements.invertedPatternMode) {
+                                    if (requirementsMet != customObj.genRequirements.invertedPatternMode) {
                                         matchStates[dirIndex + 1]++;
                                     }
                                 }
@@ -1886,12 +1886,12 @@ namespace ProceduralDungeonToolkit.Scripts {
                                 }
 
                                 //An unmatched direction moves straight on to the next variant.
-                                if (!requirementsMet && n1.autoDirectional && directionOfPattern != OrientationEnum.Westbound) {
+                                if (!requirementsMet && customObj.autoDirectional && directionOfPattern != OrientationEnum.Westbound) {
                                     continue;
                                 }
 
                                 if (orientationSet) { 
-                                    switch (n1.orientation) {
+                                    switch (customObj.orientation) {
                                         case OrientationEnum.Northbound:
                                             direction = -1;
                                             horizontal = false;
@@ -1911,7 +1911,7 @@ namespace ProceduralDungeonToolkit.Scripts {
                                     }
                                 }
 
-                                if (n1.genRequirements.invertedPatternMode != requirementsMet) {
+                                if (customObj.genRequirements.invertedPatternMode != requirementsMet) {
                                     lastPatternInfo = new MatchedPatternInfo();
                                     lastPatternInfo.direction = direction;
                                     lastPatternInfo.horizontal = horizontal;
@@ -1931,13 +1931,13 @@ namespace ProceduralDungeonToolkit.Scripts {
                                 // Restoring the clone keeps the next direction's variant starting
                                 // from the unrotated pattern rather than from an already rotated
                                 // one.
-                                if (r) {
-                                    n1.genRequirements = (NeighborRequirements)originalRequirements.Clone();
+                                if (rotated) {
+                                    customObj.genRequirements = (NeighborRequirements)originalRequirements.Clone();
                                 }
 
                                 // Objects that are not auto-directional test only the northbound
                                 // form of each pattern.
-                                if (!n1.autoDirectional) {
+                                if (!customObj.autoDirectional) {
                                     break;
                                 }
                             }
@@ -1945,9 +1945,9 @@ namespace ProceduralDungeonToolkit.Scripts {
 
                         // Restore the node's own tile before placing, since pattern offsets may
                         // have moved i, j and l.
-                        l = b;
-                        i = c;
-                        j = d;
+                        l = nodeL;
+                        i = nodeI;
+                        j = nodeJ;
 
                         //EXAMPLE on how to correctly make use of the new patterns.
                         if (currentObjectMatchedPatterns.Keys.Count > 0) {
@@ -1955,19 +1955,19 @@ namespace ProceduralDungeonToolkit.Scripts {
                             // For Random orientation, one matched direction is chosen.
                             // All_Required only offers a direction in which every pattern matched,
                             // and other modes offer any direction with at least one match.
-                            if (n1.orientation == OrientationEnum.Random) {
+                            if (customObj.orientation == OrientationEnum.Random) {
                                 availableOrientations = new List<OrientationEnum>();
-                                if (n1.extraPatternMode == PatternSelectionMode.All_Required) {
-                                    if (matchStates[1] == n1.extraPatterns.Count) {
+                                if (customObj.extraPatternMode == PatternSelectionMode.All_Required) {
+                                    if (matchStates[1] == customObj.extraPatterns.Count) {
                                         availableOrientations.Add(OrientationEnum.Northbound);
                                     }
-                                    if (matchStates[2] == n1.extraPatterns.Count) {
+                                    if (matchStates[2] == customObj.extraPatterns.Count) {
                                         availableOrientations.Add(OrientationEnum.Southbound);
                                     }
-                                    if (matchStates[3] == n1.extraPatterns.Count) {
+                                    if (matchStates[3] == customObj.extraPatterns.Count) {
                                         availableOrientations.Add(OrientationEnum.Eastbound);
                                     }
-                                    if (matchStates[4] == n1.extraPatterns.Count) {
+                                    if (matchStates[4] == customObj.extraPatterns.Count) {
                                         availableOrientations.Add(OrientationEnum.Westbound);
                                     }
                                 }
@@ -1991,7 +1991,7 @@ namespace ProceduralDungeonToolkit.Scripts {
                                 }
                             }
 
-                            switch (n1.extraPatternMode) {
+                            switch (customObj.extraPatternMode) {
 
 
                                 // This option makes multiple objects with respect to how many patterns are added.
@@ -2001,11 +2001,11 @@ namespace ProceduralDungeonToolkit.Scripts {
                                     // All mode places one object for every recorded match of every
                                     // pattern. With Random orientation, only matches facing the
                                     // chosen direction are placed.
-                                    for (int r = 0; r < n1.extraPatterns.Count; r++) {
+                                    for (int r = 0; r < customObj.extraPatterns.Count; r++) {
                                             if (currentObjectMatchedPatterns.ContainsKey(r)) {
                                             currentObjectMatchedPatterns.TryGetValue(r, out currentInfoList);
                                             foreach (MatchedPatternInfo currentInfo in currentInfoList) {
-                                                if (n1.orientation == OrientationEnum.Random) {
+                                                if (customObj.orientation == OrientationEnum.Random) {
                                                       switch(orientation){
                                                         case OrientationEnum.Northbound: 
                                                             // continue here skips to the next recorded match,
@@ -2028,7 +2028,7 @@ namespace ProceduralDungeonToolkit.Scripts {
                                                 }
 
                                                 newCustomObject(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject,
-                                                       n1.id, currentInfo.direction, currentInfo.horizontal);
+                                                       customObj.id, currentInfo.direction, currentInfo.horizontal);
                                             }
                                         }
                                     }
@@ -2039,12 +2039,12 @@ namespace ProceduralDungeonToolkit.Scripts {
                                     // First mode scans patterns in declaration order and stops
                                     // after the first pattern that has recorded matches. All of
                                     // that pattern's matches are still placed.
-                                    for (int r = 0; r < n1.extraPatterns.Count; r++) {
+                                    for (int r = 0; r < customObj.extraPatterns.Count; r++) {
                                         if (currentObjectMatchedPatterns.ContainsKey(r)) {
                                             currentObjectMatchedPatterns.TryGetValue(r, out currentInfoList);
                                             foreach (MatchedPatternInfo currentInfo in currentInfoList) {
 
-                                                if (n1.orientation == OrientationEnum.Random) {
+                                                if (customObj.orientation == OrientationEnum.Random) {
                                                     switch(orientation){
                                                         case OrientationEnum.Northbound: 
                                                             if (currentInfo.horizontal || currentInfo.direction != -1) continue;
@@ -2063,7 +2063,7 @@ namespace ProceduralDungeonToolkit.Scripts {
                                                     }
                                                 }
                                                 newCustomObject(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject,
-                                                       n1.id, currentInfo.direction, currentInfo.horizontal);
+                                                       customObj.id, currentInfo.direction, currentInfo.horizontal);
                                                 stopLoop = true;
                                             }
                                         } else {
@@ -2078,13 +2078,13 @@ namespace ProceduralDungeonToolkit.Scripts {
                                 case PatternSelectionMode.Last:
                                     // Last mode scans from the last declared pattern backwards and
                                     // stops at the first pattern with matches.
-                                    for (int r = (n1.extraPatterns.Count - 1); r >= 0; r--)  {
+                                    for (int r = (customObj.extraPatterns.Count - 1); r >= 0; r--)  {
 
                                         if (currentObjectMatchedPatterns.ContainsKey(r)) {
                                             currentObjectMatchedPatterns.TryGetValue(r, out currentInfoList);
                                             foreach (MatchedPatternInfo currentInfo in currentInfoList) {
 
-                                                if (n1.orientation == OrientationEnum.Random) {
+                                                if (customObj.orientation == OrientationEnum.Random) {
                                                     switch(orientation){
                                                         case OrientationEnum.Northbound: 
                                                             if (currentInfo.horizontal || currentInfo.direction != -1) continue;
@@ -2104,7 +2104,7 @@ namespace ProceduralDungeonToolkit.Scripts {
                                                 }
 
                                                 newCustomObject(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject,
-                                                       n1.id, currentInfo.direction, currentInfo.horizontal);
+                                                       customObj.id, currentInfo.direction, currentInfo.horizontal);
                                                 stopLoop = true;
                                             }
                                         }
@@ -2124,12 +2124,12 @@ namespace ProceduralDungeonToolkit.Scripts {
                                     // never matched cannot loop forever.
                                     failCount = 0;
                                     do {
-                                        int r = rand.Next(n1.extraPatterns.Count);
+                                        int r = rand.Next(customObj.extraPatterns.Count);
                                         if (currentObjectMatchedPatterns.ContainsKey(r)) {
                                             currentObjectMatchedPatterns.TryGetValue(r, out currentInfoList);
                                             foreach (MatchedPatternInfo currentInfo in currentInfoList) {
 
-                                                if (n1.orientation == OrientationEnum.Random) {
+                                                if (customObj.orientation == OrientationEnum.Random) {
                                                     switch(orientation){
                                                         case OrientationEnum.Northbound: 
                                                             if (currentInfo.horizontal || currentInfo.direction != -1) continue;
@@ -2149,7 +2149,7 @@ namespace ProceduralDungeonToolkit.Scripts {
                                                 }
                                                
                                                 newCustomObject(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject,
-                                                       n1.id, currentInfo.direction, currentInfo.horizontal);
+                                                       customObj.id, currentInfo.direction, currentInfo.horizontal);
                                                 stopLoop = true;
                                             }
                                         }
@@ -2175,30 +2175,30 @@ namespace ProceduralDungeonToolkit.Scripts {
                                     // All_Required places an object only in directions where the
                                     // match count equals the pattern count, meaning every pattern
                                     // matched that way.
-                                    allNorth = matchStates[1] == n1.extraPatterns.Count;
-                                    allSouth = matchStates[2] == n1.extraPatterns.Count;
-                                    allEast = matchStates[3] == n1.extraPatterns.Count;
-                                    allWest = matchStates[4] == n1.extraPatterns.Count;
+                                    allNorth = matchStates[1] == customObj.extraPatterns.Count;
+                                    allSouth = matchStates[2] == customObj.extraPatterns.Count;
+                                    allEast = matchStates[3] == customObj.extraPatterns.Count;
+                                    allWest = matchStates[4] == customObj.extraPatterns.Count;
 
                                     // With a fixed or automatic orientation, every fully matched
                                     // direction gets its own object. Random places a single one in
                                     // a randomly chosen fully matched direction.
-                                    if (n1.orientation != OrientationEnum.Random) { 
+                                    if (customObj.orientation != OrientationEnum.Random) { 
                                         if (allNorth) {
                                             newCustomObject(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject,
-                                                   n1.id, -1, false);
+                                                   customObj.id, -1, false);
                                         } 
                                          if (allSouth) {
                                             newCustomObject(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject,
-                                                   n1.id, 1, false);
+                                                   customObj.id, 1, false);
                                         } 
                                          if (allEast) {
                                             newCustomObject(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject,
-                                                  n1.id, 1, true);
+                                                  customObj.id, 1, true);
                                         }
                                         if (allWest) {
                                             newCustomObject(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject,
-                                                  n1.id, -1, true);
+                                                  customObj.id, -1, true);
                                         }
                                     }
                                     else if(availableOrientations.Count > 0) {
@@ -2206,19 +2206,19 @@ namespace ProceduralDungeonToolkit.Scripts {
                                         switch (orientation) {
                                             case OrientationEnum.Northbound: 
                                                 newCustomObject(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject,
-                                                   n1.id, -1, false);
+                                                   customObj.id, -1, false);
                                             break;
                                             case OrientationEnum.Southbound: 
                                                 newCustomObject(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject,
-                                                   n1.id, 1, false);
+                                                   customObj.id, 1, false);
                                             break;
                                             case OrientationEnum.Eastbound: 
                                                 newCustomObject(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject,
-                                                   n1.id, 1, true);
+                                                   customObj.id, 1, true);
                                             break;
                                             case OrientationEnum.Westbound: 
                                                 newCustomObject(i, j, l, nodes[l, i, j].transform.GetChild(0).gameObject,
-                                                  n1.id, -1, true);
+                                                  customObj.id, -1, true);
                                             break;
                                         }
                                     }
@@ -2806,20 +2806,18 @@ namespace ProceduralDungeonToolkit.Scripts {
             Vector3 nodeCenter = getNodeCenter(i, j, l);
 
             if (flr) {
-                GameObject tempfloor = Instantiate(floor);
-                tempfloor.SetActive(true);
-                tempfloor.transform.parent = node.transform;
-                tempfloor.transform.position = this.gameObject.transform.position;
-                tempfloor.transform.Translate(nodeCenter+floorTranslation);
-                node1 = tempfloor;
+                node1 = Instantiate(floor);
+                node1.SetActive(true);
+                node1.transform.parent = node.transform;
+                node1.transform.position = this.gameObject.transform.position;
+                node1.transform.Translate(nodeCenter+floorTranslation);
             }
             else {
-                GameObject tempfloor = Instantiate(ceiling);
-                tempfloor.SetActive(true);
-                tempfloor.transform.parent = node.transform;
-                tempfloor.transform.position = this.gameObject.transform.position;
-                tempfloor.transform.Translate(nodeCenter+ceilingTranslation);
-                node1 = tempfloor;
+                node1 = Instantiate(ceiling);
+                node1.SetActive(true);
+                node1.transform.parent = node.transform;
+                node1.transform.position = this.gameObject.transform.position;
+                node1.transform.Translate(nodeCenter+ceilingTranslation);
             }
 
 
@@ -2879,43 +2877,41 @@ namespace ProceduralDungeonToolkit.Scripts {
         /// </summary>
         public void RegisterInteractiveObjects()
         {
-            iobjects = new INetworkObject[1000];
+            iobjects = new INetworkObject[GeneratorMPLink.IOBJECT_LIMIT];
             //Initialize any objects that need to be multiplayer synchronized.
             InteractiveObject[] objs;
-            INetworkObject obj = null;
-            InteractiveObjectState state;
+            INetworkObject networkObject = null;
             mplink.InitInteractiveObjects();
             foreach (Vector3 t in nonEmptyNodes)
             {
                 objs = nodes[(int)t.z, (int)t.x, (int)t.y].GetComponentsInChildren<InteractiveObject>();
                 for (int i = 0; i < objs.Length; i++)
                 {
-                    // An object whose NetworkType matches none of these cases reuses obj from the
-                    // previous iteration.
+                    // An object whose NetworkType matches none of these cases reuses networkObject
+                    // from the previous iteration.
                     switch (objs[i].NetworkType)
                     {
                         case (ObjectTypeFlags.LootChest):
-                            obj = objs[i].obj.GetComponent<LootableChest>() as INetworkObject;
+                            networkObject = objs[i].obj.GetComponent<LootableChest>();
                             break;
                         case (ObjectTypeFlags.Door):
-                            obj = objs[i].obj.GetComponent<DoorOpener>() as INetworkObject;
+                            networkObject = objs[i].obj.GetComponent<DoorOpener>();
                             break;
                         case (ObjectTypeFlags.ItemSpawner):
-                            obj = objs[i].obj.GetComponent<CustomItemSpawner>() as INetworkObject;
+                            networkObject = objs[i].obj.GetComponent<CustomItemSpawner>();
                             break;
                         case (ObjectTypeFlags.Switch):
-                            obj = objs[i].obj.GetComponent<ToggleLever>() as INetworkObject;
+                            networkObject = objs[i].obj.GetComponent<ToggleLever>();
                             break;
                         case (ObjectTypeFlags.Torch):
-                            obj = objs[i].obj.GetComponent<InteractiveTorch>() as INetworkObject;
+                            networkObject = objs[i].obj.GetComponent<InteractiveTorch>();
                             break;
                         case (ObjectTypeFlags.Lamp):
-                            obj = objs[i].obj.GetComponent<InteractiveLamp>() as INetworkObject;
+                            networkObject = objs[i].obj.GetComponent<InteractiveLamp>();
                             break;
                     }
-                    state = obj.GetNetworkState();
-                    objs[i].NetworkID = mplink.AddInteractiveObject(state);
-                    iobjects[objs[i].NetworkID] = obj;
+                    objs[i].NetworkID = mplink.AddInteractiveObject(networkObject.GetNetworkState());
+                    iobjects[objs[i].NetworkID] = networkObject;
                 }               
             }
         }
@@ -2962,14 +2958,14 @@ namespace ProceduralDungeonToolkit.Scripts {
                                 // Doing this will basically allow us to unify all possible versions of this object to be checked into a single
                                 // parsing loop, eliminating the need for one huge nested loop for every variation check to be performed.
                                 List<CustomObjectVariation> allpossiblevariations = new List<CustomObjectVariation>(c.variations.ToArray());
-                                CustomObjectVariation t = new CustomObjectVariation();
-                                t.prefabName = c.prefabName;
-                                allpossiblevariations.Add(t);
+                                CustomObjectVariation baseVariation = new CustomObjectVariation();
+                                baseVariation.prefabName = c.prefabName;
+                                allpossiblevariations.Add(baseVariation);
                                 //Parse through all possible variations/subtypes/the object templates defined by the list of parameters
                                 //in each customobject.
-                                foreach (CustomObjectVariation cattempt in allpossiblevariations) {
+                                foreach (CustomObjectVariation variation in allpossiblevariations) {
                                     //Check the hierarchy on the 0th index child. all placed things are grouped here under an empty object
-                                    if (nodes[l, i, j].transform.GetChild(0).Find(cattempt.prefabName + "(Clone)") != null) {
+                                    if (nodes[l, i, j].transform.GetChild(0).Find(variation.prefabName + "(Clone)") != null) {
                                         //Dereference and parse the custom object "might avoid" list.
                                         if (c.useAvoidanceList) {
                                             if (c.AvoidanceDebug) {
@@ -3003,7 +2999,7 @@ namespace ProceduralDungeonToolkit.Scripts {
                                                                 if (c.AvoidanceDebug) {
                                                                     Debug.Log(c.name + " : " + c.globalPriority + " Offending object priority higher, destroying self! " + foundname + " : " + foundpriority);
                                                                 }
-                                                                Destroy(nodes[l, i, j].transform.GetChild(0).Find(cattempt.prefabName + "(Clone)").gameObject);
+                                                                Destroy(nodes[l, i, j].transform.GetChild(0).Find(variation.prefabName + "(Clone)").gameObject);
                                                                 destroyedSelf = true;
                                                                 break;
                                                             }         
@@ -3362,7 +3358,7 @@ namespace ProceduralDungeonToolkit.Scripts {
         //Saves the model list files, as well as converting all referenced file paths to reference the file folder saved
         //in the designated source(the current project this is under.)
         public void ArchiveModelsForBuild() {
-            int tempInt = 0;
+            int modelNumber = 0;
             bool modelfounddirectory = false;
             List<string> newmodelpathlist = new List<string>();
            
@@ -3371,9 +3367,9 @@ namespace ProceduralDungeonToolkit.Scripts {
             }
             foreach (String s in modelLibrary) {
                 if(File.Exists(s)) { 
-                    newmodelpathlist.Add (Application.dataPath + "/Procedural Dungeon Toolkit/Resources/PDTFiles/Saved Data/Models/Model_"+tempInt +".txt");
+                    newmodelpathlist.Add (Application.dataPath + "/Procedural Dungeon Toolkit/Resources/PDTFiles/Saved Data/Models/Model_"+modelNumber +".txt");
                     //copy stuffs to new name and place. then set the string as the new reference.
-                    Model.ExportToFile(Model.ImportFromFile(s), Application.dataPath + "/Procedural Dungeon Toolkit/Resources/PDTFiles/Saved Data/Models/Model_" + tempInt++ + ".txt");
+                    Model.ExportToFile(Model.ImportFromFile(s), Application.dataPath + "/Procedural Dungeon Toolkit/Resources/PDTFiles/Saved Data/Models/Model_" + modelNumber++ + ".txt");
                 }
             }
             modelLibrary = newmodelpathlist;
@@ -3838,8 +3834,7 @@ namespace ProceduralDungeonToolkit.Scripts {
             }
             // The Resources branch parses the same layout as the editor branch above. The path
             // argument is only recorded.
-            var p = ((TextAsset)Resources.Load("PDTFiles/Saved Data/Settings", typeof(TextAsset))).text;
-            StringReader r1 = new StringReader(p);
+            StringReader r1 = new StringReader(((TextAsset)Resources.Load("PDTFiles/Saved Data/Settings", typeof(TextAsset))).text);
             r1.ReadLine();
             #region /Intensive Region
             if ((temp = r1.ReadLine()).Contains("Branch =")) {
@@ -4166,8 +4161,8 @@ namespace ProceduralDungeonToolkit.Scripts {
             w1.WriteLine("ModelValue =" + v2ParameterScaling.mval.ToString(System.Globalization.CultureInfo.InvariantCulture)); ;
             w1.WriteLine("CSAvoidValue =" + v2ParameterScaling.cval.ToString(System.Globalization.CultureInfo.InvariantCulture)); ;
             w1.WriteLine("MaxLengthValue =" + v2ParameterScaling.mlval.ToString(System.Globalization.CultureInfo.InvariantCulture)); ;
-            int tempInt;
-            int tempInt1;
+            int maxCount;
+            int minCount;
             //Generation Requirements
             if (v2GenerationRequirements == null)
                 v2GenerationRequirements = new GenerationRequirements(GetCompiledModels(modelLibrary));
@@ -4181,12 +4176,12 @@ namespace ProceduralDungeonToolkit.Scripts {
             // 0.
             w1.WriteLine("ModelRequirementsCount =" + v2GenerationRequirements.maximumModelRequirements.Keys.Count);
             foreach (string t in v2GenerationRequirements.maximumModelRequirements.Keys) {
-                v2GenerationRequirements.maximumModelRequirements.TryGetValue(t, out tempInt);
-                v2GenerationRequirements.minimumModelRequirements.TryGetValue(t, out tempInt1);
+                v2GenerationRequirements.maximumModelRequirements.TryGetValue(t, out maxCount);
+                v2GenerationRequirements.minimumModelRequirements.TryGetValue(t, out minCount);
                 w1.WriteLine("- Model Reqs Start -");
                 w1.WriteLine("ModelType =" + t);
-                w1.WriteLine("MaxCount =" + tempInt);
-                w1.WriteLine("MinCount =" + tempInt1);
+                w1.WriteLine("MaxCount =" + maxCount);
+                w1.WriteLine("MinCount =" + minCount);
             }
             w1.Close();
         }
